@@ -1,0 +1,249 @@
+using System;
+using System.Threading;
+
+using JaltaTia.CommonLibrary;
+using JaltaTia.PPTCompLibrary;
+
+
+namespace JaltaTia.CML
+{
+	internal class CompFormatPPT : ICompFormat
+	{
+		string							  strTempDirectory;
+		CompConfig						  myCompConfig;
+		bool							  blGenerateCompLog;
+		PPTCompManager pptCompMan;
+		CompressionQuality enCompQuailty;
+
+		TimeSpan						tsStarted;
+		bool							blAbandonedCompression;
+		// Bool is true when the compression request has returned.
+		bool							blCompressionComplete;
+
+		internal override event myIntDel OnSectionCounted;
+		internal override event myIntDel OnSectionCompressed;
+
+		internal override CompressionTypeEnum CompressionType
+		{
+			get{return CompressionTypeEnum.Word;}
+		}
+
+		internal override string[] Extensions
+		{
+			get{return (new string[]{"ppt", "pptx"});}
+		}
+
+		internal override string GetCompLevel()
+		{
+			return (enCompQuailty.ToString());
+		}
+
+		internal override string	LibraryVersion
+		{
+			get	{return(PPTCompManager.LibraryVersion);}
+		}
+
+		internal override bool StopCompression
+		{
+			set{pptCompMan.StopCompression = value;}
+			get{return (pptCompMan.StopCompression);}
+		}
+
+		internal override bool IsActive
+		{
+			get{return (pptCompMan.IsActive);}
+		}
+
+		internal CompFormatPPT()
+		{
+			blAbandonedCompression = false;
+			blCompressionComplete  = false;
+		}
+
+		/// <summary>
+		/// objCompQuality must hold a boxed CompressionQuality, or the cast throws
+		/// InvalidCastException. pptCompMan is only created here, so this must run before any other
+		/// member that uses it.
+		/// </summary>
+		internal override void OneTimeInit(object objCompQuality, bool blWriteCompressionLogs, string strTempDirectory, bool blAllowKillOfOfficeApp)
+		{
+			enCompQuailty = (CompressionQuality) objCompQuality;
+
+			// Make sure PowerPoint is installed
+			if (Type.GetTypeFromProgID("PowerPoint.Application") == null)
+			{
+				// GetTypeFromProgID returns null when the PowerPoint ProgID is not registered, so
+				// this fails before any manager is built.
+				throw new Exception("The JaltaTia CML requires Microsoft PowerPoint XP(2002) or later to be installed on your system.  It could not be found.");
+			}
+
+			myCompConfig = new CompConfig();
+			myCompConfig.CompressionQuailty = GetCompQuailty(enCompQuailty);
+			myCompConfig.CompressionLevel   = MapToPPTLibraryCompEnum(enCompQuailty);
+			myCompConfig.IsTrialVersion		= false;
+
+			blGenerateCompLog				= blWriteCompressionLogs;
+			// PowerPoint gets its own subfolder of the shared temp directory, so "C:\Temp" becomes
+			// "C:\Temp\PPTCompLib".
+			this.strTempDirectory			= strTempDirectory + "\\PPTCompLib";
+
+			pptCompMan = new PPTCompManager (myCompConfig, blGenerateCompLog, this.strTempDirectory,blAllowKillOfOfficeApp);
+			pptCompMan.OnDivisionCounted    += new myIntDel(pptCompMan_OnDivisionCounted);
+			pptCompMan.OnDivisionCompressed += new myIntDel(pptCompMan_OnDivisionCompressed);
+		}
+
+		internal override void OneTimeDispose()
+		{
+
+		}
+
+		/// <summary>
+		/// Compresses on the calling thread while a background watchdog may close PowerPoint if the
+		/// job runs past two hours.
+		/// </summary>
+		internal override CMLResultArgs Process(string strInputPresentationPath, string strOutputPresentationPath)
+		{
+			// Reset on every call so a flag left by an earlier job does not leak into this one.
+			blAbandonedCompression = false;
+			blCompressionComplete  = false;
+
+			Thread myThread = new Thread(new ThreadStart(CheckProcessTimeThread));
+			myThread.Name = "PPT Abort Thread";
+			// A background thread cannot keep the process alive if this call never returns.
+			myThread.IsBackground = true;
+
+			myThread.Start();
+
+			PPTCompLibraryResultArgs objResult;
+
+			objResult = pptCompMan.CompressPresentation(strInputPresentationPath, strOutputPresentationPath);
+			
+			// This must be set before the Join below. The watchdog sees it within one 100 ms sleep
+			// slice and exits; without it, Join waits for the two-hour limit.
+			blCompressionComplete = true;
+
+			CMLResultArgs objCMLResult = new CMLResultArgs();
+
+			objCMLResult.FatalException  = objResult.FatalException;
+			objCMLResult.IsOriginal      = objResult.IsOriginal;
+			objCMLResult.NewFileLength   = objResult.NewFileLength;
+			objCMLResult.OldFileLength   = objResult.OldFileLength;
+			objCMLResult.OutputFileName  = objResult.OutputFileName;
+			objCMLResult.Reduction       = objResult.Reduction;
+			objCMLResult.IsCanceled      = objResult.IsCanceled;
+			
+			// After an abandon, the manager's exception and the canceled flag replace whatever
+			// CompressPresentation reported.
+			if (blAbandonedCompression == true)
+			{
+				objCMLResult.FatalException = pptCompMan.GetAbandonedException();
+				objCMLResult.IsCanceled     = true;
+			}
+
+			CommonUtil.WriteCompressionMsg("\r\n\r\nKilling Abort Thread");
+			myThread.Join();
+			CommonUtil.WriteCompressionMsg("\tKilled");
+
+			return(objCMLResult);
+		}
+
+		/// <summary>
+		/// Sleeps in 10000 / 100 = 100 ms slices and checks elapsed time after 100 slices (10 s).
+		/// PowerPoint is therefore closed between 2:00:00 and about 2:00:10 after start.
+		/// </summary>
+		void	CheckProcessTimeThread()
+		{
+			tsStarted = DateTime.Now.TimeOfDay;
+
+			bool blExit = false;
+
+			// Wait 2 hours; kill PPT if the compression timed out (COM Task Manager may be causing a problem)
+			// Tries to get out of the sleep loop every 1/10th of a second in case the compression returns - prevents delay in disposing of the Abort Thread
+			float intSleepTime = 10000;  // Milliseconds - 1/1000 of a second
+
+			while (blExit == false)
+			{
+				for(int time=0; time<100; time++) // 100 loops
+				{
+					if (blCompressionComplete == true)
+					{
+						return;
+					}
+
+					int intFractionOfSleepTime = (int)(intSleepTime/100);
+					Thread.Sleep(intFractionOfSleepTime);
+				}
+
+				TimeSpan tsCurrent = DateTime.Now.TimeOfDay;
+				TimeSpan tsElapsed = tsCurrent.Subtract(tsStarted);
+				// Only the time of day is used, so a run across midnight gives a negative span.
+				// One day is added: 23:30 to 01:30 gives -22 h + 24 h = 2 h.
+				if (tsElapsed < TimeSpan.Zero)
+				{
+					tsElapsed = tsElapsed.Add(TimeSpan.FromDays(1));
+				}
+
+				// Hours is only the hour component, which is enough because the span is under 24 h
+				// after the wrap.
+				if (tsElapsed.Hours >= 2)
+				{
+				    CommonUtil.WriteCompressionMsg("\r\n\r\nABANDONING COMPRESSION - Killing PPT");
+
+					// The flag is set before PowerPoint is closed, so Process sees it once the
+					// compress call returns.
+					blAbandonedCompression = true;
+
+					PPTCompManager.ClosePowerPointIfOpen(true);
+ 					
+					blExit = true;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Any value outside the three levels maps to Low.
+		/// </summary>
+		private CompLevel MapToPPTLibraryCompEnum(CompressionQuality enCompQuality)
+		{
+			switch (enCompQuality)
+			{
+				case CompressionQuality.Low:
+				{
+					return (CompLevel.Low);
+				}
+				case CompressionQuality.Medium:
+				{
+					return (CompLevel.Medium);
+				}
+				case CompressionQuality.High:
+				{
+					return (CompLevel.High);
+				}
+			}
+
+			// Should never get here
+			return (CompLevel.Low);
+		}
+
+		/// <summary>
+		/// Relays the manager's division events as section events and does nothing when there is no
+		/// subscriber.
+		/// </summary>
+		private void pptCompMan_OnDivisionCounted(int objTotalNumber)
+		{
+			if (OnSectionCounted != null)
+			{
+				OnSectionCounted(objTotalNumber);
+			}
+		}
+
+		private void pptCompMan_OnDivisionCompressed(int intObjCount)
+		{
+			if (OnSectionCompressed != null)
+			{
+				OnSectionCompressed(intObjCount);
+			}
+		}
+
+	}
+}

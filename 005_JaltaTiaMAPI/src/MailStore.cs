@@ -1,0 +1,31 @@
+using MAPILib;
+
+
+
+namespace JaltaTia.MAPI
+{
+    /// <summary>
+    /// Contains the pointer to the MAPI Message Store
+    /// </summary>
+    public class MailStore : MapiProp
+    {
+        /// <summary>
+        /// Null means the store was never opened or has been released. Disposed reports exactly
+        /// this.
+        /// </summary>
+        private unsafe IMsgStore* pMdb;
+        private string displayname;
+        
+        #region Properties
+        /// <summary>
+        /// True whenever the store pointer is null, including before it is first assigned.
+        /// </summary>
+        public unsafe bool Disposed { get { return (pMdb == null)? true : false; } }		
+        /// <summary>
+        /// Raw pointer, no reference added. Do not release it through this property.
+        /// </summary>
+        public unsafe IMsgStore* Interface { get { return this.pMdb; } }
+        public string Name { get { return displayname; } }
+        #endregion
+    }
+}

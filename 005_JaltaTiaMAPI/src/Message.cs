@@ -1,0 +1,61 @@
+using System;
+
+using MAPILib;
+
+namespace JaltaTia.MAPI
+{
+	/// <summary>
+	/// Wraps one unmanaged IMessage pointer. The wrapper owns one reference to it, which Dispose
+	/// gives back.
+	/// </summary>
+	public class Message : MapiProp
+	{
+		
+		/// <summary>
+		/// Only Dispose clears this. Interface returns it unchanged and keeps no extra reference.
+		/// </summary>
+		private unsafe IMessage* messagePtr;
+		
+		private string from;
+		private string from_email;
+		private string subject;
+		private string to;
+		private int size;
+		private DateTime sentDate;
+		
+		/// <summary>
+		/// Public field, so callers can overwrite it. Nothing in this class checks that it matches
+		/// the wrapped pointer.
+		/// </summary>
+		public MapiIdentifier Id;
+		
+		
+		/// <summary>
+		/// Callers get the raw pointer without an added reference. They must not release it or use
+		/// it after Dispose.
+		/// </summary>
+		public unsafe IMessage* Interface {	get { return messagePtr; } }
+		public string From      { get { return from; }}
+		public string FromEmail { get { return from_email; }}
+		public string Subject   { get { return subject; }}
+		public string ToEmail   { get { return to; }}
+		public int Size         { get { return size; }}
+		public DateTime SentDate{ get { return sentDate; }}
+
+		/// <summary>
+		/// Releases the message reference, then nulls the pointer. A second call finds null and
+		/// does nothing, so calling Dispose twice is harmless.
+		/// </summary>
+		public unsafe override void Dispose()
+		{
+			IMessage* p = (IMessage*) messagePtr;
+			
+			// Guards against releasing a pointer that was never set or was already released.
+			if (unchecked((IntPtr)p != (IntPtr)0)) {
+				UnmanagedCode.UlRelease(p);
+			}
+			// Nulling after release stops a later Dispose from releasing the same reference again.
+			messagePtr = null;
+		}
+	}
+}
