@@ -1,0 +1,1 @@
+int JPEG_placeholder(void){return 0;}

@@ -1,0 +1,10 @@
+using Xunit;
+
+namespace JaltaTia.Tests
+{
+	public class ICLTests
+	{
+		[Fact]
+		public void Placeholder() { }
+	}
+}
