@@ -1,10 +1,130 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using JaltaTia.ICL;
 using Xunit;
 
 namespace JaltaTia.Tests
 {
-	public class ICLTests
+	public class ICLTests : IDisposable
 	{
+		private readonly string dir = Path.Combine(Path.GetTempPath(), "icl-" + Guid.NewGuid().ToString("N"));
+
+		public ICLTests()
+		{
+			Directory.CreateDirectory(dir);
+			// Every format that has a library here; NEF's native library may be absent.
+			ICL.ICL.Initialise(ImageFormatEnum.Jpeg, ImageFormatEnum.Png, ImageFormatEnum.Bmp, ImageFormatEnum.Gif, ImageFormatEnum.Tiff);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(dir, true);
+		}
+
+		/// <summary>A photo-like picture: smooth gradients with grain, as a camera gives.</summary>
+		internal static Bitmap MakePhoto(int width, int height, bool alpha = false)
+		{
+			Bitmap b = new Bitmap(width, height, alpha ? PixelFormat.Format32bppArgb : PixelFormat.Format24bppRgb);
+			b.SetResolution(72, 72);
+			Random r = new Random(7);
+			BitmapData d = b.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, b.PixelFormat);
+			int bpp = alpha ? 4 : 3;
+			byte[] row = new byte[d.Stride];
+			for (int y = 0; y < height; y++)
+			{
+				for (int x = 0; x < width; x++)
+				{
+					int n = r.Next(-12, 12);
+					row[x * bpp] = (byte)Math.Max(0, Math.Min(255, 128 + 100 * Math.Sin(x / 90.0) + n));
+					row[x * bpp + 1] = (byte)Math.Max(0, Math.Min(255, y * 255 / height + n));
+					row[x * bpp + 2] = (byte)Math.Max(0, Math.Min(255, (x + y) * 255 / (width + height) + n));
+					if (alpha)
+						row[x * bpp + 3] = (byte)(x < width / 2 ? 60 : 255);
+				}
+				System.Runtime.InteropServices.Marshal.Copy(row, 0, d.Scan0 + y * d.Stride, d.Stride);
+			}
+			b.UnlockBits(d);
+			return b;
+		}
+
+		/// <summary>Saved through ICL's own JPEG library, which keeps the resolution (libgdiplus writes none).</summary>
+		internal static string SaveJpeg(Bitmap b, string path, int quality)
+		{
+			ICL.ICL.Initialise();
+			ICL.ICL.SaveImageToFile(b, path, false, quality, 72, false, ImageFormatEnum.Jpeg);
+			return path;
+		}
+
+		private ResultArgs Process(string input, ProcessArgs args)
+		{
+			ResultArgs result;
+			ICL.ICL.Process(Path.Combine(dir, "tmp"), input, Path.Combine(dir, "out" + Path.GetExtension(input)), ref args, out result);
+			return result;
+		}
+
 		[Fact]
-		public void Placeholder() { }
+		public void PhotoIsRecompressedSmallerAtTheLowerQuality()
+		{
+			string input = SaveJpeg(MakePhoto(1600, 1200), Path.Combine(dir, "photo.jpg"), 95);
+			ResultArgs r = Process(input, new ProcessArgs { CompressionQuality = 60 });
+
+			Assert.Null(r.ErrorException);
+			Assert.False(r.IsOriginal);
+			Assert.Equal(ImageFormatEnum.Jpeg, r.OutputFormat);
+			Assert.True(r.NewFileLength < r.OldFileLength);
+			Assert.True(r.Reduction > 0);
+			int quality = -1;
+			using (Bitmap b = ICL.ICL.GetImageFormatter(ImageFormatEnum.Jpeg).Load(r.OutputFilename, ref quality))
+				Assert.Equal(new Size(1600, 1200), b.Size);
+			Assert.InRange(quality, 57, 63);
+		}
+
+		[Fact]
+		public void ImageWithRealAlphaIsKeptAsPng()
+		{
+			string input = Path.Combine(dir, "alpha.png");
+			MakePhoto(400, 300, true).Save(input, ImageFormat.Png);
+			ResultArgs r = Process(input, new ProcessArgs { CompressionQuality = 60, PreserveOriginalIfSmaller = false });
+
+			Assert.Null(r.ErrorException);
+			Assert.Equal(ImageFormatEnum.Png, r.OutputFormat);
+			using (Bitmap b = new Bitmap(r.OutputFilename))
+				Assert.Equal(60, b.GetPixel(10, 10).A);
+		}
+
+		[Fact]
+		public void ResizeGivesTheRequestedSize()
+		{
+			string input = SaveJpeg(MakePhoto(800, 600), Path.Combine(dir, "big.jpg"), 95);
+			ResultArgs r = Process(input, new ProcessArgs { CompressionQuality = 80, Resize = new Size(200, 150) });
+
+			Assert.True(r.Resized);
+			using (Bitmap b = new Bitmap(r.OutputFilename))
+				Assert.Equal(new Size(200, 150), b.Size);
+		}
+
+		[Fact]
+		public void OriginalIsKeptWhenTheResultWouldBeLarger()
+		{
+			string input = SaveJpeg(MakePhoto(400, 300), Path.Combine(dir, "low.jpg"), 20);
+			ResultArgs r = Process(input, new ProcessArgs { CompressionQuality = 100, PreserveOriginalIfSmaller = true });
+
+			Assert.True(r.IsOriginal);
+			Assert.Equal(r.OldFileLength, r.NewFileLength);
+			Assert.Equal(File.ReadAllBytes(input), File.ReadAllBytes(r.OutputFilename));
+		}
+
+		[Fact]
+		public void UnknownExtensionThrows()
+		{
+			string input = Path.Combine(dir, "notes.xyz");
+			File.WriteAllText(input, "not a picture");
+			ProcessArgs args = new ProcessArgs();
+			ResultArgs result;
+			Exception e = Assert.Throws<Exception>(() => ICL.ICL.Process(dir, input, input + ".out", ref args, out result));
+			Assert.Equal("Extension unknown", e.Message);
+		}
 	}
 }
