@@ -15,6 +15,8 @@ using JaltaTia.CommonLibrary;
 using System.IO;
 using Security = JaltaTia.CommonLibrary.Security;
 
+using Outlook = Microsoft.Office.Interop.Outlook;
+
 namespace JaltaTia.MailPackITMO
 {
 	/// <summary>

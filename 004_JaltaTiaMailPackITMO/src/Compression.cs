@@ -381,7 +381,7 @@ namespace JaltaTia.MailPackITMO
                         // as the log line says. Such attachments return false so they are not
                         // saved, optimised or removed from the message. Any failure to read the
                         // property falls through and the attachment is treated as normal.
-                        if (((int)messageAttachment.GetProperty(JaltaTia.MAPI.MapiProperty.PR_ATTACH_FLAGS) & 0x00000004) > 0)
+                        if (((int)messageAttachment.GetProperty(JaltaTia.MAPI.MapiProperty.ATTACH_FLAGS) & 0x00000004) > 0)
                         {
                             App.WriteCompLog("Image embedded in HTML, ignoring");
                             return false;
@@ -427,7 +427,7 @@ namespace JaltaTia.MailPackITMO
                     // The flag is written under this GUID and id pair, and IsAlreadyCompressed
                     // reads the same pair. Both must change together. A failed write is swallowed,
                     // yet the success line below is still logged.
-                    message.SetNamedProperty(this.compressedGuid, this.compressedId, JaltaTia.MAPI.MapiPropertyType.PT_BOOLEAN, (object)true);
+                    message.SetNamedProperty(this.compressedGuid, this.compressedId, JaltaTia.MAPI.MapiPropertyType.Boolean, (object)true);
                 }
                 catch { }
                 App.WriteCompLog("Email marked as compressed");
@@ -463,7 +463,7 @@ namespace JaltaTia.MailPackITMO
                         // A missing property, a read failure, or a cast failure is swallowed, and
                         // the method falls through to false. A message is therefore only reported
                         // as already compressed when the flag was stored as true.
-                        return (bool)message.GetNamedProperty(this.compressedGuid, this.compressedId, JaltaTia.MAPI.MapiPropertyType.PT_BOOLEAN);
+                        return (bool)message.GetNamedProperty(this.compressedGuid, this.compressedId, JaltaTia.MAPI.MapiPropertyType.Boolean);
                     }
                     catch { };
                 }
@@ -690,7 +690,7 @@ namespace JaltaTia.MailPackITMO
             try
             {
                 FastZipEvents events = new FastZipEvents();
-                events.ProcessFile = new ICSharpCode.SharpZipLib.Core.ProcessFileDelegate(OnFileZipped);
+                events.ProcessFile = new ICSharpCode.SharpZipLib.Core.ProcessFileHandler(OnFileZipped);
                 FastZip fastzip = new FastZip(events);
                 // Non-recursive, with every file in the zip folder included. This includes the
                 // summary when it was written there.
@@ -951,7 +951,7 @@ namespace JaltaTia.MailPackITMO
 
                         if (App.CompressionMode != CompressionMode.ZipOnly)
                         {
-                            App.CompressForm.Invoke(new EventHandler(SetGroupBoxString), new object[] { "Optimising Attachments: " + (this.itemNumber + 1) + " of " + this.attachmentFiles.Count });
+                            App.CompressForm.Invoke(new EventHandler(SetGroupBoxString), new object[] { "Optimising Attachments: " + (this.itemNumber + 1) + " of " + this.attachmentFiles.Count, EventArgs.Empty });
                         }
 
                         // Add to the old size total
@@ -1070,9 +1070,9 @@ namespace JaltaTia.MailPackITMO
             // Reset the progress bar
             App.CompressForm.Invoke(new UpdateProgressBarDelegate(this.SetProgressBarValue), new object[] { 0, 0, 0 });
 
-            // itemNumber was reset to 0 in the finally block above, so the maximum is set to 0
-            // here. During zipping, OnFileZipped then counts up from 0 once per file added.
-            App.CompressForm.Invoke(new EventHandler(SetProgressBarMaximum), new object[] { this.itemNumber });
+            // The zip folder holds at most one file per attachment plus the summary. During
+            // zipping, OnFileZipped then counts up from 0 once per file added.
+            App.CompressForm.Invoke(new EventHandler(SetProgressBarMaximum), new object[] { this.attachmentFiles.Count + 1, EventArgs.Empty });
 
             this.currentItemCount = this.itemNumber = 0;
 
@@ -1090,7 +1090,7 @@ namespace JaltaTia.MailPackITMO
             // Zip the files if we need to
             if (App.CompressionMode == CompressionMode.OptimiseAndZip || App.CompressionMode == CompressionMode.ZipOnly)
             {
-                App.CompressForm.Invoke(new EventHandler(SetGroupBoxString), new object[] { "Adding Attachments To Zip..." });
+                App.CompressForm.Invoke(new EventHandler(SetGroupBoxString), new object[] { "Adding Attachments To Zip...", EventArgs.Empty });
 
                 this.CreateZip(this.outputPath + Path.DirectorySeparatorChar + "attachments.zip", this.zippath);
 

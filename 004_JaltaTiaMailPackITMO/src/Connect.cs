@@ -4,6 +4,9 @@ using Extensibility;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Diagnostics;
+using System.IO;
+
+using Outlook = Microsoft.Office.Interop.Outlook;
 
 using JaltaTia.CommonLibrary.GUI.Util;
 
@@ -144,6 +147,12 @@ namespace JaltaTia.MailPackITMO
 			m.Close();
 
 			GC.KeepAlive(m);
+
+			// Named mutexes are not shared between processes on Mono, file locks are: the resource
+			// process also locks a file of the mutex's name in the temp folder while it runs.
+			if (createdNew)
+				try { using (FileStream f = new FileStream(Path.Combine(Path.GetTempPath(), ourmutexname), FileMode.OpenOrCreate)) f.Lock(0, 1); }
+				catch (IOException) { createdNew = false; }
 
 			if (createdNew == false)
 			{

@@ -1,0 +1,33 @@
+using System;
+
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace JaltaTia.MailPackITMO
+{
+	public partial class Connect
+	{
+		/// <summary>
+		/// Runs from the timer once the resource process holds the named mutex: creates and
+		/// initialises the App, then hooks the send and options events through the fields that
+		/// Shutdown unhooks.
+		/// </summary>
+		private void DoConnection()
+		{
+			try
+			{
+				app = new App();
+				app.Initialise();
+
+				itemSendHandler = new Outlook.ApplicationEvents_10_ItemSendEventHandler(app_ItemSend);
+				outlookApp.ItemSend += itemSendHandler;
+
+				optionsPageHandler = new Outlook.ApplicationEvents_10_OptionsPagesAddEventHandler(applicationObject_OptionsPagesAdd);
+				outlookApp.OptionsPagesAdd += optionsPageHandler;
+			}
+			catch (Exception ex)
+			{
+				App.HandleError(ex, "Error connecting the add-in to Outlook");
+			}
+		}
+	}
+}
