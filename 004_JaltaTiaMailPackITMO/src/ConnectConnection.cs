@@ -18,6 +18,10 @@ namespace JaltaTia.MailPackITMO
 				app = new App();
 				app.Initialise();
 
+				// A refused licence or an ended trial leaves the add-in hooked but doing nothing.
+				if (App.AddinCompletelyDisabled)
+					JaltaTia.CommonLibrary.CommonUtil.LogError(new Exception("No valid licence, or the trial has ended"), "MailPackIT MO is disabled");
+
 				itemSendHandler = new Outlook.ApplicationEvents_10_ItemSendEventHandler(app_ItemSend);
 				outlookApp.ItemSend += itemSendHandler;
 

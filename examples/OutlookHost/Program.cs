@@ -36,13 +36,15 @@ static class Program
 		addIn.OnStartupComplete(ref custom);
 
 		// The add-in connects from its own timer, once its resource process holds the mutex, and
-		// then ends that process: the user's part starts when it is gone.
+		// then ends that process: the user's part starts when it is gone. Mono names the process
+		// after the runtime, so it is found by its command line.
 		Timer wait = new Timer();
 		wait.Interval = 200;
 		wait.Tick += delegate
 		{
-			if (Process.GetProcessesByName("MailPackIT_Resources").Length > 0)
-				return;
+			foreach (Process process in Process.GetProcesses())
+				try { if (File.ReadAllText("/proc/" + process.Id + "/cmdline").Contains("MailPackIT_Resources.exe")) return; }
+				catch (IOException) { }
 			wait.Stop();
 			UserPart();
 			Application.ExitThread();
