@@ -148,7 +148,7 @@ namespace JaltaTia.MAPI
 			if (num != 0)
 			{
 				byte[] array = new byte[num];
-				nint source = new IntPtr(*(int*)((nint)sbin + 4));
+				nint source = new IntPtr(*(void**)((nint)sbin + sizeof(nint)));
 				Marshal.Copy(source, array, 0, *(int*)sbin);
 				return array;
 			}

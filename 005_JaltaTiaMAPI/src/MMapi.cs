@@ -47,7 +47,7 @@ namespace JaltaTia.MAPI
 				// uninitialising would call into a torn-down subsystem.
 				if(this.profileAdmin != null) profileAdmin.Dispose();
 				this.profileAdmin = null;
-				UnmanagedCode.MAPIUninitialize();
+				MAPILibrary.MAPIUninitialize();
 				disposed = true;
 			}
 		}

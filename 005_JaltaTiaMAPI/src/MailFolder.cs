@@ -29,7 +29,7 @@ namespace JaltaTia.MAPI
 			IMAPIFolder* p = (IMAPIFolder*) lpFolder;
 			
 			if (unchecked((IntPtr)p != (IntPtr)0)) {
-				UnmanagedCode.UlRelease(p);
+				MAPILibrary.UlRelease(p);
 			}
 			// After this, Interface returns null, so callers must not cache the earlier pointer.
 			lpFolder = null;
@@ -41,5 +41,49 @@ namespace JaltaTia.MAPI
 		/// </summary>
 		public unsafe IMAPIFolder* Interface { get { return this.lpFolder; } }
 		public string Name { get { return name; } }
+
+		/// <summary>
+		/// Takes over the reference held by folder.
+		/// </summary>
+		internal unsafe MailFolder(MailStore store, IMAPIFolder* folder, string name, MapiIdentifier id)
+			: base((IMAPIContainer*)folder)
+		{
+			mailStore = store;
+			lpFolder = folder;
+			this.name = name;
+			this.id = id;
+		}
+
+		/// <summary>
+		/// Opens the folders directly under this one. The caller disposes them.
+		/// </summary>
+		public unsafe System.Collections.ArrayList GetSubFolders()
+		{
+			string[] names;
+			MapiIdentifier[] ids = GetEntries(true, out names);
+			System.Collections.ArrayList folders = new System.Collections.ArrayList();
+			for (int i = 0; i < ids.Length; i++)
+			{
+				folders.Add(new MailFolder(mailStore, (IMAPIFolder*)OpenEntry(ids[i]), names[i], ids[i]));
+			}
+			return folders;
+		}
+
+		/// <summary>
+		/// Opens the messages of this folder. The caller disposes them.
+		/// </summary>
+		public unsafe System.Collections.ArrayList GetMessages()
+		{
+			string[] names;
+			MapiIdentifier[] ids = GetEntries(false, out names);
+			System.Collections.ArrayList messages = new System.Collections.ArrayList();
+			for (int i = 0; i < ids.Length; i++)
+			{
+				Message message = new Message((IMessage*)OpenEntry(ids[i]));
+				message.Id = ids[i];
+				messages.Add(message);
+			}
+			return messages;
+		}
 	}	
 }

@@ -27,5 +27,24 @@ namespace JaltaTia.MAPI
         public unsafe IMsgStore* Interface { get { return this.pMdb; } }
         public string Name { get { return displayname; } }
         #endregion
+
+        /// <summary>
+        /// Takes over the reference held by store.
+        /// </summary>
+        internal unsafe MailStore(IMsgStore* store, string name)
+            : base((IMAPIProp*)store)
+        {
+            pMdb = store;
+            displayname = name;
+        }
+
+        public override unsafe void Dispose()
+        {
+            if (pMdb != null)
+            {
+                MAPILibrary.UlRelease(pMdb);
+            }
+            pMdb = null;
+        }
     }
 }

@@ -43,6 +43,42 @@ namespace JaltaTia.MAPI
 		public DateTime SentDate{ get { return sentDate; }}
 
 		/// <summary>
+		/// From the IUnknown that an Outlook item gives (its MAPIOBJECT). The message takes its own
+		/// reference, so the caller still releases the one it holds.
+		/// </summary>
+		public unsafe Message(IntPtr unknown)
+			: this((IMessage*)MAPILibrary.QueryInterface(unknown, MAPIWrapper.MapiDefs.IID_IMessage))
+		{
+		}
+
+		/// <summary>
+		/// Takes over the reference held by message.
+		/// </summary>
+		internal unsafe Message(IMessage* message)
+			: base((IMAPIProp*)message)
+		{
+			messagePtr = message;
+		}
+
+		/// <summary>
+		/// Opens every attachment listed in the attachment table. The caller disposes them.
+		/// </summary>
+		public unsafe System.Collections.ArrayList GetAttachments()
+		{
+			IMessage* p = messagePtr;
+			IMAPITable* table = null;
+			MAPILibrary.TestHResult(((delegate* unmanaged[Stdcall]<IMessage*, uint, IMAPITable**, int>)MAPILibrary.VtblSlot(p, 14))(p, 0, &table), "Cannot read the attachment table");
+			System.Collections.ArrayList attachments = new System.Collections.ArrayList();
+			foreach (object[] row in MAPILibrary.QueryAllRows(table, MapiProperty.ATTACH_NUM))
+			{
+				IAttach* attach = null;
+				MAPILibrary.TestHResult(((delegate* unmanaged[Stdcall]<IMessage*, uint, _GUID*, uint, IAttach**, int>)MAPILibrary.VtblSlot(p, 15))(p, (uint)(int)row[0], null, MAPIWrapper.MapiDefs.MAPI_BEST_ACCESS, &attach), "Cannot open attachment " + row[0]);
+				attachments.Add(new MessageAttachment(attach));
+			}
+			return attachments;
+		}
+
+		/// <summary>
 		/// Releases the message reference, then nulls the pointer. A second call finds null and
 		/// does nothing, so calling Dispose twice is harmless.
 		/// </summary>
@@ -52,7 +88,7 @@ namespace JaltaTia.MAPI
 			
 			// Guards against releasing a pointer that was never set or was already released.
 			if (unchecked((IntPtr)p != (IntPtr)0)) {
-				UnmanagedCode.UlRelease(p);
+				MAPILibrary.UlRelease(p);
 			}
 			// Nulling after release stops a later Dispose from releasing the same reference again.
 			messagePtr = null;
