@@ -13,6 +13,7 @@
  * MapiStub_CreateMessage / MapiStub_AddAttachment / MapiStub_GetAttachmentData let a host (the
  * Outlook stand-in, the tests) make a message with attachments and hand out their IUnknown*.
  */
+#include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -295,6 +296,8 @@ struct store {
 };
 
 static store *g_stores;
+/* Mono releases COM objects from its finalizer thread: the store list and counts are locked */
+static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 
 static node *node_add(store *st, node *parent, int type)
 {
@@ -444,25 +447,31 @@ static void store_free(store *st)
 
 static void store_unref(store *st)
 {
-	if (--st->refs > 0)
-		return;
-	for (store **pp = &g_stores; *pp; pp = &(*pp)->next)
-		if (*pp == st) {
-			*pp = st->next;
-			break;
-		}
-	store_free(st);
+	pthread_mutex_lock(&g_lock);
+	int last = --st->refs == 0;
+	if (last)
+		for (store **pp = &g_stores; *pp; pp = &(*pp)->next)
+			if (*pp == st) {
+				*pp = st->next;
+				break;
+			}
+	pthread_mutex_unlock(&g_lock);
+	if (last)
+		store_free(st);
 }
 
 /* the live store of this path (NULL: the default store), else loaded from its file, else new */
 static HRESULT store_open(const char *path, store **out)
 {
+	pthread_mutex_lock(&g_lock);
 	for (store *s = g_stores; s; s = s->next)
 		if ((!path && !s->path) || (path && s->path && !strcmp(path, s->path))) {
 			s->refs++;
 			*out = s;
+			pthread_mutex_unlock(&g_lock);
 			return S_OK;
 		}
+	pthread_mutex_unlock(&g_lock);
 	store *st = calloc(1, sizeof(store));
 	st->refs = 1;
 	st->next_id = 1;
@@ -483,8 +492,10 @@ static HRESULT store_open(const char *path, store **out)
 			return MAPI_E_NO_ACCESS;
 		}
 	}
+	pthread_mutex_lock(&g_lock);
 	st->next = g_stores;
 	g_stores = st;
+	pthread_mutex_unlock(&g_lock);
 	*out = st;
 	return S_OK;
 }
@@ -534,8 +545,11 @@ static mobj *mk(int kind, store *st, node *n)
 	o->kind = kind;
 	o->st = st;
 	o->n = n;
-	if (st)
+	if (st) {
+		pthread_mutex_lock(&g_lock);
 		st->refs++;
+		pthread_mutex_unlock(&g_lock);
+	}
 	return o;
 }
 
@@ -562,17 +576,18 @@ static HRESULT QueryInterface(mobj *o, const uint8_t *riid, void **ppv)
 		ok = ids[o->kind][i] && ids[o->kind][i] == d1;
 	if (!ok)
 		return E_NOINTERFACE;
-	o->refs++;
+	__atomic_add_fetch(&o->refs, 1, __ATOMIC_SEQ_CST);
 	*ppv = o;
 	return S_OK;
 }
 
-static ULONG AddRef(mobj *o) { return ++o->refs; }
+static ULONG AddRef(mobj *o) { return __atomic_add_fetch(&o->refs, 1, __ATOMIC_SEQ_CST); }
 
 static ULONG Release(mobj *o)
 {
-	if (--o->refs > 0)
-		return o->refs;
+	ULONG left = __atomic_sub_fetch(&o->refs, 1, __ATOMIC_SEQ_CST);
+	if (left > 0)
+		return left;
 	for (int i = 0; i < o->nrows; i++)
 		bag_free(&o->rows[i]);
 	free(o->rows);
@@ -723,6 +738,32 @@ static HRESULT GetIDsFromNames(mobj *o, ULONG n, MAPINAMEID **names, ULONG flags
 			t->aulPropTag[i] = PROP_TAG(PT_UNSPECIFIED, 0x8000 + found);
 	}
 	*out = t;
+	return hr;
+}
+
+/* the flat helpers over any IMAPIProp, through its vtable */
+
+HRESULT HrGetOneProp(void *prop, ULONG tag, SPropValue **out)
+{
+	SPropTagArray tags = { 1, { tag } };
+	ULONG count;
+	HRESULT hr = ((HRESULT (*)(void *, SPropTagArray *, ULONG, ULONG *, SPropValue **))(*(void ***)prop)[5])(prop, &tags, 0, &count, out);
+	if (hr < 0)
+		return hr;
+	if (PROP_TYPE((*out)->ulPropTag) == PT_ERROR) {
+		hr = (*out)->Value.err;
+		MAPIFreeBuffer(*out);
+		*out = NULL;
+		return hr;
+	}
+	return S_OK;
+}
+
+HRESULT HrSetOneProp(void *prop, SPropValue *value)
+{
+	void *problems = NULL;
+	HRESULT hr = ((HRESULT (*)(void *, ULONG, SPropValue *, void **))(*(void ***)prop)[8])(prop, 1, value, &problems);
+	MAPIFreeBuffer(problems);
 	return hr;
 }
 
