@@ -10,7 +10,7 @@ namespace JaltaTia.CommonLibrary
     /// <summary>
     /// EMF and WMF have no value of their own, so GetFileExt sorts emz files under WMZ.
     /// </summary>
-    public enum ImageType { NonImage = 0, JPEG = 1, PNG = 2, GIF = 3, WMZ = 4 };
+    public enum ImageType { NonImage = 0, JPEG = 1, PNG = 2, GIF = 3, WMZ = 4, BMP = 5, CompressedJPEG = 6, MaxCompJPEG = 7 };
 
     /// <summary>
     /// Only callers signed with the matching strong-name public key may link to this class.

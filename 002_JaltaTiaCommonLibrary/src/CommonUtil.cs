@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Xml;
-using Shell32;
+using JaltaTia.CommonLibrary.GUI.Components;
 using System.ComponentModel;
 using System.Xml.XPath;
 using System.Net;

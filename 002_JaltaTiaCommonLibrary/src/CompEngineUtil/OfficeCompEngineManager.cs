@@ -4,7 +4,6 @@ using System.IO;
 using Microsoft.Win32;
 using JaltaTia.CommonLibrary;
 using JaltaTia.CommonLibrary.CompEngineUtil;
-using JaltaTia.CommonLibrary.GUI.FileExplorer;
 
 
 
@@ -152,7 +151,7 @@ namespace JaltaTia.CommonLibrary.CompEngineUtil
         protected void Initialise()
         {
             // Initialise the comp engines
-            ImageFormatEnum[] ImageFormats = new ImageFormatEnum[] { ImageFormatEnum.JPEG, ImageFormatEnum.PNG, ImageFormatEnum.GIF, ImageFormatEnum.WMZ, ImageFormatEnum.EMF, ImageFormatEnum.WMF };
+            ImageFormatEnum[] ImageFormats = new ImageFormatEnum[] { ImageFormatEnum.Jpeg, ImageFormatEnum.Png, ImageFormatEnum.Gif, ImageFormatEnum.Wmz, ImageFormatEnum.Emf, ImageFormatEnum.Wmf };
             // The format list passed here decides which image types the engine is set up for.
             ICL.ICL.Initialise(ImageFormats);
 

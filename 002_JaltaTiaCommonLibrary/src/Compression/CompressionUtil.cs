@@ -1,5 +1,4 @@
 using System.IO;
-using Shell32;
 using DSOFile;
 using System.Management;
 

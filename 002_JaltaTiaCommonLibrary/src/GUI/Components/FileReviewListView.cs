@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Collections;
 using System.Windows.Forms;
-using JaltaTia.CommonLibrary.GUI.Common;
 using JaltaTia.CommonLibrary.GUI.Controls.ListViewXP;
 using JaltaTia.CommonLibrary.GUI.Util;
 using JaltaTia.CommonLibrary.GUI.Util.ListView.ListViewUtils;
@@ -45,7 +44,7 @@ namespace JaltaTia.CommonLibrary.GUI.Components
 		public void LoadViewItems(ArrayList aryItems, ProductType pType)
 		{
             // Product types not listed here keep the current header text and image list.
-            if (pType == ProductType.PowerPointIT)
+            if (pType == ProductType.PointPackIT)
 			{
 				columnHeader1.Text = "Presentation";
                 

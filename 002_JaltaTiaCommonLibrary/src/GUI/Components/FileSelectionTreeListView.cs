@@ -12,7 +12,7 @@ using JaltaTia.CommonLibrary;
 using JaltaTia.CommonLibrary.GUI.Components;
 using JaltaTia.CommonLibrary.GUI.Controls.XPButton;
 using JaltaTia.CommonLibrary.GUI.Util;
-using JaltaTia.CommonLibrary.GUI.Util.ListView;
+using ListViewUtils = JaltaTia.CommonLibrary.GUI.Util.ListView.ListViewUtils;
 using JaltaTia.CommonLibrary.LocalMachine;
 using JaltaTia.CommonLibrary.Security;
 using Timer = System.Windows.Forms.Timer;
