@@ -10,7 +10,7 @@ namespace JaltaTia.Tests
 	public class NEFTests
 	{
 		// The smallest TIFF that libraw decodes as a Nikon NEF: make, model, orientation and one
-		// uncompressed 16-bit raw strip.
+		// uncompressed 16-bit raw strip. Make "NIKON" lies at 98, model "D1" in its tag, the raw at 104.
 		static string WriteNef(string dir, int width, int height, ushort orientation)
 		{
 			MemoryStream s = new MemoryStream();
