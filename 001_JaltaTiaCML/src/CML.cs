@@ -124,11 +124,11 @@ namespace JaltaTia.CML
                 object oCompressionLevel = 0;
                 switch (cType)
                 {
-                    case JaltaTia.CommonLibrary.CompressionTypeEnum.Image:
+                    case JaltaTia.CommonLibrary.CompressionTypeEnum.Images:
                         compFormatter = new CompFormatImage();
                         oCompressionLevel = myCMLInitArgs.ImageCompressionQuailty;
                         break;
-                    case JaltaTia.CommonLibrary.CompressionTypeEnum.Powerpoint:
+                    case JaltaTia.CommonLibrary.CompressionTypeEnum.PowerPoint:
                         compFormatter = new CompFormatPPT();
                         oCompressionLevel = myCMLInitArgs.PowerPointCompressionQuality;
                         break;

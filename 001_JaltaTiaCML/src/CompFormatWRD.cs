@@ -208,20 +208,20 @@ namespace JaltaTia.CML
 			{
 				case CompressionQuality.Low:
 				{
-					return (CompLevel.Low);
+					return (CompLevel.C_Normal);
 				}
 				case CompressionQuality.Medium:
 				{
-					return (CompLevel.Medium);
+					return (CompLevel.C_Medium);
 				}
 				case CompressionQuality.High:
 				{
-					return (CompLevel.High);
+					return (CompLevel.C_Optimum);
 				}
 			}
 
 			// Should never get here
-			return (CompLevel.Low);
+			return (CompLevel.C_Normal);
 		}
 
 		/// <summary>

@@ -41,12 +41,21 @@ namespace JaltaTia.CommonLibrary
 		public bool Populated;
 		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
 		public string CompressionLevel;
-		public DateTime CompressionTime;
+		private double dtCompressionTime;
 		public float Reduction;
 		public long InitialSize;
 		public long CompressedSize;
 		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
 		public string LibVersion;
+
+		/// <summary>
+		/// Kept as an OLE date, which is how DateTime is marshalled.
+		/// </summary>
+		public DateTime CompressionTime
+		{
+			get { return DateTime.FromOADate(dtCompressionTime); }
+			set { dtCompressionTime = value.ToOADate(); }
+		}
 	}
 
 	public struct FileTimeStampInfo

@@ -381,12 +381,8 @@ namespace JaltaTia.CommonLibrary
         /// <returns></returns>
         public static string GetApplicationPath()
         {
-            string strPath = GetFolderFromFilePath(Assembly.GetExecutingAssembly().EscapedCodeBase.ToLower());
-            strPath = strPath.Replace("/", "\\");
+            string strPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath) + Path.DirectorySeparatorChar;
 
-            strPath = strPath.Replace("file:\\\\\\", "");
-            strPath = strPath.Replace("%20", " ");
-            
             // The returned folder ends with a separator. Callers rely on this when they append
             // "Log\\" or "userconfig.xml" directly.
             return strPath;
@@ -1445,7 +1441,7 @@ namespace JaltaTia.CommonLibrary
         /// <param name="strDetails">Error detail string.  If blank then only the error will be logged</param>
         public static void LogError(Exception Exp, string strDetails)
         {
-            string strLogDir = GetApplicationPath() + "Log\\";
+            string strLogDir = GetApplicationPath() + "Log" + Path.DirectorySeparatorChar;
 
             string strLogFileName = "ErrorLog.txt";
 

@@ -9,7 +9,6 @@ using System.Drawing;
 using CommonUtil = JaltaTia.CommonLibrary.CommonUtil;
 using NativeWin = JaltaTia.CommonLibrary.WinAPI.NativeWIN32;
 using JaltaTia.CommonLibrary.GUI.Util;
-using JaltaTia.CommonLibrary.GUI.Widgets;
 using JaltaTia.CommonLibrary.GUI.Forms;
 using JaltaTia.CommonLibrary;
 using System.IO;

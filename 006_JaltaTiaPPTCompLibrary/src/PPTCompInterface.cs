@@ -143,7 +143,7 @@ namespace JaltaTia.PPTCompLibrary
 
 					CommonUtil.WriteCompressionMsg("\tFailed");
 					
-					PPTException refreshTempException = new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToRefreshTempFolder,
+					PPTException refreshTempException = new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToCreateTempDir,
 						exCreateTemp, CompressionConfig.TempFolder);
 					// If this does not throw, the code retries with "_" appended to the folder
 					// name. Success is recorded in blUsingNewTempDir.
@@ -168,7 +168,7 @@ namespace JaltaTia.PPTCompLibrary
 					}
 					catch (Exception exCreateTemp1)
 					{
-						throw new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToRefreshTempFolder,
+						throw new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToCreateTempDir,
 							exCreateTemp1, CompressionConfig.TempFolder);
 					}
 				}
@@ -210,7 +210,7 @@ namespace JaltaTia.PPTCompLibrary
 			catch (Exception ex)
 			{
                 ClosePresentation();
-				throw new PPTException(CompEngineUtil.CEngineFatalExpType.UnknownError, ex);
+				throw new PPTException(CompEngineUtil.CEngineFatalExpType.Unknown, ex);
 			}			
 		}
 		#endregion Constructors
@@ -307,7 +307,7 @@ namespace JaltaTia.PPTCompLibrary
 						catch(Exception exForSavingHTML)
 						{
 							throw new PPTException(
-								CompEngineUtil.CEngineFatalExpType.UnableToOpenPresentation , exForSavingHTML, strIndexHTMLPath);
+								CompEngineUtil.CEngineFatalExpType.FailedToSaveHTML , exForSavingHTML, strIndexHTMLPath);
 						}
 					}
 					finally
@@ -429,7 +429,7 @@ namespace JaltaTia.PPTCompLibrary
 					//In case we are unable to close the presentation
 				catch (Exception exForSav)
 				{
-					PPTException exPPTInputRestore = new PPTException (CompEngineUtil.CEngineFatalExpType.ErrorResettingInput,
+					PPTException exPPTInputRestore = new PPTException (CompEngineUtil.CEngineFatalExpType.FailedToResetInput,
 						exForSav);
                     exPPTInputRestore.ThrowAndLogIfRequired();
                 }
@@ -438,7 +438,7 @@ namespace JaltaTia.PPTCompLibrary
                 // exception is returned in the result rather than thrown.
                 if (!(ex is PPTException))
 				{
-                    ex = new PPTException(CompEngineUtil.CEngineFatalExpType.UnknownError, ex);
+                    ex = new PPTException(CompEngineUtil.CEngineFatalExpType.Unknown, ex);
 				}
 				
 				//Setting the Exception that was thrown
@@ -490,7 +490,7 @@ namespace JaltaTia.PPTCompLibrary
 			}
 			catch (Exception ex)
 			{
-				throw new PPTException (CompEngineUtil.CEngineFatalExpType.ErrorResettingInput, ex);
+				throw new PPTException (CompEngineUtil.CEngineFatalExpType.FailedToResetInput, ex);
 			}
 			return;
 		}
@@ -859,7 +859,7 @@ namespace JaltaTia.PPTCompLibrary
 			}
 			catch(Exception ex)
 			{
-				throw new PPTException(CompEngineUtil.CEngineFatalExpType.UnableToSavePresentation , ex, strOutputFileName);
+				throw new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToSaveOutput , ex, strOutputFileName);
 			}
 		}
 

@@ -162,7 +162,7 @@ namespace JaltaTia.PPTCompLibrary
 
         public Exception GetAbandonedException()
         {
-            return new PPTException(CEngineFatalExpType.DebuggerAbandoned);
+            return new PPTException(CEngineFatalExpType.AbandoningCompression);
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace JaltaTia.WRDCompLibrary
                 catch (Exception ex)
                 {
                     CommonUtil.WriteCompressionMsg("\tFailed");
-                    WRDException WRD_DirAccessEx = new WRDException(CompEngineUtil.CEngineFatalExpType.RequiredDirCannotBeCreated, ex, CompressionConfig.TempFolder);
+                    WRDException WRD_DirAccessEx = new WRDException(CompEngineUtil.CEngineFatalExpType.FailedToCreateTempDir, ex, CompressionConfig.TempFolder);
                     // ThrowAndLogIfRequired can throw here; only when it returns is the
                     // alternative folder tried.
                     WRD_DirAccessEx.ThrowAndLogIfRequired();
@@ -129,7 +129,7 @@ namespace JaltaTia.WRDCompLibrary
                     }
                     catch (Exception exRetry)
                     {
-                        throw new WRDException(CompEngineUtil.CEngineFatalExpType.RequiredDirCannotBeCreated, exRetry, CompressionConfig.TempFolder);
+                        throw new WRDException(CompEngineUtil.CEngineFatalExpType.FailedToCreateTempDir, exRetry, CompressionConfig.TempFolder);
                     }
                 }
 
@@ -163,7 +163,7 @@ namespace JaltaTia.WRDCompLibrary
                 // are made.
                 if (IsProtectedDocument(wrdCurrentDoc))
                 {
-                    throw new WRDException(CompEngineUtil.CEngineFatalExpType.ProtectedDoc);
+                    throw new WRDException(CompEngineUtil.CEngineFatalExpType.InputFileProtected);
                 }
                 #endregion
 
@@ -223,7 +223,7 @@ namespace JaltaTia.WRDCompLibrary
             catch (System.Exception ex)
             {
                 CloseDocument(false);
-                throw new WRDException(CompEngineUtil.CEngineFatalExpType.UnexpectedExp, ex);
+                throw new WRDException(CompEngineUtil.CEngineFatalExpType.Unknown, ex);
             }
         }
         #endregion
@@ -435,7 +435,7 @@ namespace JaltaTia.WRDCompLibrary
                 }
                 catch (System.Exception CleanUpEx)
                 {
-                    WRDException WRDCleanExp = new WRDException(CompEngineUtil.CEngineFatalExpType.FailedCleanUp, CleanUpEx);
+                    WRDException WRDCleanExp = new WRDException(CompEngineUtil.CEngineFatalExpType.FailedToResetInput, CleanUpEx);
                     WRDCleanExp.ThrowAndLogIfRequired();
                 }
 
@@ -443,7 +443,7 @@ namespace JaltaTia.WRDCompLibrary
                 // UnexpectedExp.
                 if (ex is WRDException == false)
                 {
-                    ex = new WRDException(CompEngineUtil.CEngineFatalExpType.UnexpectedExp, ex); 
+                    ex = new WRDException(CompEngineUtil.CEngineFatalExpType.Unknown, ex); 
                 }
                 resArgs.FatalException =  ex;
             }
@@ -481,7 +481,7 @@ namespace JaltaTia.WRDCompLibrary
             }
             catch (System.Exception ex)
             {
-                throw new WRDException(CompEngineUtil.CEngineFatalExpType.DocCloseFailed, ex);
+                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FailedToCloseInput, ex);
             }
         }
 
@@ -956,7 +956,7 @@ namespace JaltaTia.WRDCompLibrary
             }
             catch (System.Exception ex)
             {
-                throw new WRDException(CompEngineUtil.CEngineFatalExpType.SaveDocFailed, ex, strOutputFileName);
+                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FailedToSaveOutput, ex, strOutputFileName);
             }
         }
         #endregion

@@ -154,7 +154,7 @@ namespace JaltaTia.WRDCompLibrary
 		}
 		
 		public Exception GetAbandonedException() {
-			return new WRDException(CEngineFatalExpType.UIAbandoned);
+			return new WRDException(CEngineFatalExpType.AbandoningCompression);
 		}
 
 		public WRDCompLibraryResultArgs CompressDocument(string strPresInputPath, string strPresOutputPath) {
@@ -206,7 +206,7 @@ namespace JaltaTia.WRDCompLibrary
 					try {
 						CommonUtil.DeleteTempDir(strTempDir);
 					} catch(Exception expDel) {
-						new WRDException(CEngineFatalExpType.Del, expDel).LogIfRequired();
+						new WRDException(CEngineFatalExpType.FailedToDeleteTempDir, expDel).LogIfRequired();
 					}
 				}
 

@@ -52,7 +52,7 @@ namespace JaltaTia.CommonLibrary.CompEngineUtil
         /// <summary>
         /// Set to true to stop compression immediately
         /// </summary>
-        public bool StopCompression
+        public virtual bool StopCompression
         {
             get { return this.blStopCompression; }
             set { this.blStopCompression = value; }

@@ -115,7 +115,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
                     procArgs.AddWatermark = AppBase.IsTrialVersion;
 
                     ResultArgs resultArgs = new ResultArgs();
-                    string strOutputImagePath = CommonUtil.BuildOutBackGroundString(CompressionConfig.TempFolder, ImageType.BackGround, CompressionConfig.ImageCount);
+                    string strOutputImagePath = CommonUtil.BuildOutBackGroundString(CompressionConfig.TempFolder, ImageType.JPEG, CompressionConfig.ImageCount);
 
                     // CompressionConfig.ImageCount is part of the output name, so it must be
                     // incremented after each image to avoid reusing the same temp file.
@@ -174,7 +174,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
             //Call the Image Compression Library only if it's a normal shape or a picRect with a resizing
             if(!blFailedCreateImage && picResizeInfo.NewSize != Rectangle.Empty.Size)
             {
-                string strOutputImagePath = CommonUtil.BuildOutString(CompressionConfig.TempFolder, ImageType.Original, CompressionConfig.ImageCount);
+                string strOutputImagePath = CommonUtil.BuildOutString(CompressionConfig.TempFolder, ImageType.JPEG, CompressionConfig.ImageCount);
 
                 //Building new Output object
                 JaltaTia.ICL.ProcessArgs procArgs = new JaltaTia.ICL.ProcessArgs();
@@ -200,7 +200,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
                 if (resultArgs.ErrorException != null)
                 {
                     //ICL Error Occurred
-                    throw new JaltaTia.PPTCompLibrary.Globals.PPTException(CompEngineUtil.CEngineRecoverableExpType.ImageCompression, resultArgs.ErrorException, "ImageFile = " + strOriginalImage);
+                    throw new JaltaTia.PPTCompLibrary.Globals.PPTException(CompEngineUtil.CEngineRecoverableExpType.ICLFailed, resultArgs.ErrorException, "ImageFile = " + strOriginalImage);
                 }
             }
             else
@@ -227,7 +227,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
                 // This guards AddPicture and UserPicture below against a missing output path.
                 if (!System.IO.File.Exists(resultArgs.OutputFilename))
                 {
-                    throw new PPTException(CompEngineUtil.CEngineRecoverableExpType.ImageCompressionFail, resultArgs.OutputFilename);
+                    throw new PPTException(CompEngineUtil.CEngineRecoverableExpType.OutputImageDoesntExist, resultArgs.OutputFilename);
                 }
 
                 strNewImageFilename = resultArgs.OutputFilename;
@@ -1600,7 +1600,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
 
         internal static void AddTagInfo(PowerPoint.Tags objTags, string strImagePath)
         {
-            ImageType imgType = ImageType.Original;
+            ImageType imgType = ImageType.JPEG;
 
             imgType = JaltaTia.CommonLibrary.CommonImage.GetFileExt(strImagePath);
 
@@ -1906,7 +1906,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
 
             // An OLE type not in the list is reported through ThrowAndLogIfRequired; if that
             // returns, false is returned and the caller throws.
-            PPTException theEx = new PPTException(CompEngineUtil.CEngineRecoverableExpType.OLE, "Invalid OLE Type found - " + strFormat);
+            PPTException theEx = new PPTException(CompEngineUtil.CEngineRecoverableExpType.InvalidOLEType, "Invalid OLE Type found - " + strFormat);
             theEx.ThrowAndLogIfRequired();
 
             return false;
@@ -1949,27 +1949,27 @@ namespace JaltaTia.PPTCompLibrary.Compression
             if (HasTransColor(aShape))
             {
                 Helpers.CommonUtil.WriteCompressionMsg("\tHas Trans Colour");
-                throw new PPTException(CompEngineUtil.CEngineRecoverableExpType.HasTransColor, "Filename = " + strImagePath);
+                throw new PPTException(CompEngineUtil.CEngineRecoverableExpType.HasTransColour, "Filename = " + strImagePath);
             }
 
             //Test to see if the Shape has OLE data associated with it.
             if (!IsValidOLEFormat(aShape))
             {
-                throw new PPTException(CompEngineUtil.CEngineRecoverableExpType.OLE, "Filename = " + strImagePath);
+                throw new PPTException(CompEngineUtil.CEngineRecoverableExpType.InvalidOLEType, "Filename = " + strImagePath);
             }
 
             //Test to see if the Shape is a RotatedShapeWithPictureFill
             if (IsRotatedShapeWithPictureFill(aShape))
             {
                 Helpers.CommonUtil.WriteCompressionMsg("\tIs Rotated PicRect");
-                throw new PPTException(CompEngineUtil.CEngineRecoverableExpType.RotatedShapeWithPictureFill, "Filename = " + strImagePath);
+                throw new PPTException(CompEngineUtil.CEngineRecoverableExpType.RotatedPicRect, "Filename = " + strImagePath);
             }
 
             //Test to see if the Shape is a PictureWithPictureFill
             if (IsPictureWithPictureFill(aShape))
             {
                 Helpers.CommonUtil.WriteCompressionMsg("\tPicture with Filled Rect");
-                throw new PPTException(CompEngineUtil.CEngineRecoverableExpType.PictureWithPictureFill, "Filename = " + strImagePath);
+                throw new PPTException(CompEngineUtil.CEngineRecoverableExpType.PictuteWithFilledPicRect, "Filename = " + strImagePath);
             }
         }
 

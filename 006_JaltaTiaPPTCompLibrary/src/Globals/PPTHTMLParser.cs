@@ -150,7 +150,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             else
             {
                 CommonUtil.WriteCompressionMsg("\tShape Mismatch ID = " + myShape.Id.ToString());
-                PPTException excp = new PPTException (CEngineRecoverableExpType.FailedToFindShape ,"Slide Number = " + strSlideNumber + ".  ID = " + myShape.Id.ToString());
+                PPTException excp = new PPTException (CEngineRecoverableExpType.FailedToMatchShape ,"Slide Number = " + strSlideNumber + ".  ID = " + myShape.Id.ToString());
                  excp.ThrowAndLogIfRequired();               
                 return false;
             }
@@ -178,7 +178,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             else
             {
                 CommonUtil.WriteCompressionMsg("\tGrouped Shape Mismatch ID = " + myShape.Id.ToString());
-                PPTException excp = new PPTException(CEngineRecoverableExpType.MismatchInInternalObjectMap, "Slide Number = " + strSlideNumber + ".  ID = " + myShape.Id.ToString());
+                PPTException excp = new PPTException(CEngineRecoverableExpType.FailedToMatchGroupedShape, "Slide Number = " + strSlideNumber + ".  ID = " + myShape.Id.ToString());
                 excp.ThrowAndLogIfRequired();
                 return false;
             }

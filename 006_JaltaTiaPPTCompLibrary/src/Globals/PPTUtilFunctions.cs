@@ -59,7 +59,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
 
             if (!File.Exists(strInputFileName))
             {
-                throw new PPTException(CEngineFatalExpType.PresentationDoestExist);
+                throw new PPTException(CEngineFatalExpType.InputFileDoesntExists);
             }
 
             string newFileName = "";
@@ -72,7 +72,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
 			}
             catch (Exception exp)
             {
-                throw new PPTException(CEngineFatalExpType.FailedToMakePresNotReadOnly, exp);
+                throw new PPTException(CEngineFatalExpType.FailedToMakeReadOnly, exp);
             }
 
             try
@@ -86,14 +86,14 @@ namespace JaltaTia.PPTCompLibrary.Globals
             catch (Exception exp)
             {
 
-                throw new PPTException(CEngineFatalExpType.FailedToMakeCopyOfPres, exp, newFileName);
+                throw new PPTException(CEngineFatalExpType.FailedToInputCopyLocal, exp, newFileName);
             }
             pptPres = OpenPresenation(pptApp, strInputFileName);
             // A read-only open would block saving the compressed result, so it is treated as
             // fatal.
             if (pptPres.ReadOnly == Office.MsoTriState.msoTrue)
             {
-                    throw new PPTException(CEngineFatalExpType.PresIsReadOnly);
+                    throw new PPTException(CEngineFatalExpType.InputFileReadOnly);
             }
             return pptPres;
         }
@@ -108,7 +108,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             MsgBoxKiller msgKiller = new MsgBoxKiller(5000);
             try
             {
-                MsgBoxDetails aMsgBox = new MsgBoxDetails(MsgBoxType.Enter);
+                MsgBoxDetails aMsgBox = new MsgBoxDetails(MsgBoxType.PPTPassword);
                 msgKiller.AddMsgBox(aMsgBox);
                 msgKiller.Start();
                 CommonUtil.WriteCompressionMsg("\tOpening");
@@ -116,7 +116,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             }
             catch (Exception exp)
             {
-                throw new PPTException(CEngineFatalExpType.FailedToOpenPres, exp);
+                throw new PPTException(CEngineFatalExpType.FailedToOpenInput, exp);
             }
             finally
             {
@@ -573,7 +573,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             catch (Exception exp)
             {
                 CommonUtil.WriteCompressionMsg("\tFAILED - Unknown");
-                PPTException pptExp = new PPTException(CEngineRecoverableExpType.UnKnownError, exp, "Matched image = " + imageName);
+                PPTException pptExp = new PPTException(CEngineRecoverableExpType.Unknown, exp, "Matched image = " + imageName);
                 pptExp.ThrowAndLogIfRequired();
             }
             finally
@@ -603,7 +603,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             ImageType myType = CommonImage.GetFileExt(strOrigSource);
             Microsoft.Office.Interop.PowerPoint.Shape retShape = null;
             // WMF sources are left alone, and null is returned so ParseShape keeps the original.
-            if (myType != ImageType.WMF)
+            if (myType != ImageType.WMZ)
             {
                 retShape = ShapeFunctions.CompressImage(currentShape, shapeCollection);
                 return retShape;

@@ -133,7 +133,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
 
                     ResultArgs resultArgs = new ResultArgs();
 
-                    string outFileName = CommonUtil.BuildOutBackGroundString(CompressionConfig.TempFolder, ImageType.Background, CompressionConfig.ImageCount);
+                    string outFileName = CommonUtil.BuildOutBackGroundString(CompressionConfig.TempFolder, ImageType.JPEG, CompressionConfig.ImageCount);
                     ICL.ICL.Process(CompressionConfig.TempFolder, strOriginalImagePath, outFileName, ref p, out resultArgs);
 
                     // With PreserveOriginalIfSmaller the processor may decide the original is
@@ -188,7 +188,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             {
                 string outFileName;
                 ProcessArgs p;
-                outFileName = CommonUtil.BuildOutString(CompressionConfig.TempFolder, ImageType.Normal, CompressionConfig.ImageCount);
+                outFileName = CommonUtil.BuildOutString(CompressionConfig.TempFolder, ImageType.JPEG, CompressionConfig.ImageCount);
                 // create settings
                 p = new ProcessArgs();
                 p.CompressionQuality = CompressionConfig.CompressionQuailty;
@@ -216,7 +216,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 // raised here as a recoverable error to skip this picture.
                 if (pResultArgs.ErrorException != null)
                 {
-                    throw new WRDException(CEngineRecoverableExpType.ICLProcessError, pResultArgs.ErrorException, "Image filename = " + strOriginalImage);
+                    throw new WRDException(CEngineRecoverableExpType.ICLFailed, pResultArgs.ErrorException, "Image filename = " + strOriginalImage);
                 }
             }
             else
@@ -238,7 +238,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 // missing file would otherwise leave the picture removed with nothing put back.
                 if (!File.Exists(pResultArgs.OutputFilename))
                 {
-                    throw new WRDException(CEngineRecoverableExpType.CompressedImageNotCreatedICL,
+                    throw new WRDException(CEngineRecoverableExpType.OutputImageDoesntExist,
                         pResultArgs.OutputFilename);     // compressed file not found
                 }
 
@@ -265,7 +265,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
                     catch (System.Exception exp)
                     {
                         CommonUtil.WriteCompressionMsg("\tHalted - Failed to GetVitals");
-                        throw new WRDException(CEngineRecoverableExpType.UnableToGetVitalsWord, exp);
+                        throw new WRDException(CEngineRecoverableExpType.GetVitals, exp);
                     }
 
                     CommonUtil.WriteCompressionMsg("\tInserting Shape");
@@ -1189,13 +1189,13 @@ namespace JaltaTia.WRDCompLibrary.Compression
             float scalingThreshold = 0f;
             switch (cmpLevel)
             {
-                case CompLevel.Standard:
+                case CompLevel.C_Normal:
                     scalingThreshold = .60f;
                     break;
-                case CompLevel.High:
+                case CompLevel.C_Medium:
                     scalingThreshold = .75f;
                     break;
-                case CompLevel.Extreme:
+                case CompLevel.C_Optimum:
                     scalingThreshold = 1f;
                     break;
             }
@@ -2807,11 +2807,11 @@ namespace JaltaTia.WRDCompLibrary.Compression
             if (HasTransColor(aShape))
             {
                 CommonUtil.WriteCompressionMsg("\t Has Trans Colour");
-                throw new WRDException(CEngineRecoverableExpType.TransColorFound, "Filename = " + strImagePath);
+                throw new WRDException(CEngineRecoverableExpType.HasTransColour, "Filename = " + strImagePath);
             }
             if (!IsValidOLEFormat(aShape))
             {
-                throw new WRDException(CEngineRecoverableExpType.ShapeContainsInvalidOLE, "Filename = " + strImagePath);
+                throw new WRDException(CEngineRecoverableExpType.InvalidOLEType, "Filename = " + strImagePath);
             }
             if (!IsValidWrapFormat(aShape))
             {
@@ -2826,17 +2826,17 @@ namespace JaltaTia.WRDCompLibrary.Compression
             if (IsRotatedShapeWithPictureFill(aShape))
             {
                 CommonUtil.WriteCompressionMsg("\tIs Rotated PicRect");
-                throw new WRDException(CEngineRecoverableExpType.PicRectRotated, "Filename = " + strImagePath);
+                throw new WRDException(CEngineRecoverableExpType.RotatedPicRect, "Filename = " + strImagePath);
             }
             if (IsPictureWithPictureFill(aShape))
             {
                 CommonUtil.WriteCompressionMsg("\tPicture with Filled Rect");
-                throw new WRDException(CEngineRecoverableExpType.PictureContainsPicturefillRect, "Filename = " + strImagePath);
+                throw new WRDException(CEngineRecoverableExpType.PictuteWithFilledPicRect, "Filename = " + strImagePath);
             }
             if (IsTinyPicture(aShape))
             {
                 CommonUtil.WriteCompressionMsg("\tTiny Picture");
-                throw new WRDException(CEngineRecoverableExpType.PictureContainsPicturefillRect, "Filename = " + strImagePath);
+                throw new WRDException(CEngineRecoverableExpType.TinyPicture, "Filename = " + strImagePath);
             }
 
             // 2007 Checks
@@ -2853,12 +2853,12 @@ namespace JaltaTia.WRDCompLibrary.Compression
             if (IsInlinePictureWithShadow(aShape))
             {
                 CommonUtil.WriteCompressionMsg("\t Is Pic With Shadow");
-                throw new WRDException(CEngineRecoverableExpType.InlineWithShadow, "Filename = " + strImagePath);
+                throw new WRDException(CEngineRecoverableExpType.PictureWithShadow, "Filename = " + strImagePath);
             }
             if (IsInlinePictureWithThreeD(aShape))
             {
                 CommonUtil.WriteCompressionMsg("\t Is Pic With 3D");
-                throw new WRDException(CEngineRecoverableExpType.InlineWith3D, "Filename = " + strImagePath);
+                throw new WRDException(CEngineRecoverableExpType.PictureWith3D, "Filename = " + strImagePath);
             }
         }
 

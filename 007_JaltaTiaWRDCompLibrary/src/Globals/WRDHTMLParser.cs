@@ -10,7 +10,6 @@
     using JaltaTia.CommonLibrary;
     using System.Collections;
 
-    using JaltaTia.CommonLibrary.Exceptions;
 
     namespace JaltaTia.WRDCompLibrary.Globals
     {
@@ -53,7 +52,7 @@
              {
                 // Any failure while parsing, including a duplicate shape ID added to a Hashtable,
                 // is reported as a fatal HTMLParserFail.
-                throw new WRDException(CEngineFatalExpType.HTMLParserFail, ex);
+                throw new WRDException(CEngineFatalExpType.FailedToParseHTML, ex);
              }
           }
 
@@ -100,7 +99,7 @@
              else
              {
                 CommonUtil.WriteCompressionMsg("\tShape ID cant be matched in HTML");
-                WRDException knownMatchFail = new WRDException(CEngineRecoverableExpType.ShapeHTMLMatchFail, "  ID = " + myShape.ID.ToString());
+                WRDException knownMatchFail = new WRDException(CEngineRecoverableExpType.FailedToMatchShape, "  ID = " + myShape.ID.ToString());
                 // Whether this throws or only logs is decided inside ThrowAndLogIfRequired. When
                 // it returns, false is reported.
                 knownMatchFail.ThrowAndLogIfRequired();
@@ -485,7 +484,7 @@
              else
              {
                 CommonUtil.WriteCompressionMsg("\tGrouped Shape Mismatch ID = " + myShape.ID);
-                WRDException shapeHTMLMatchFail = new WRDException(CEngineRecoverableExpType.GroupedShapeMatchFail, "ID = " + myShape.ID.ToString());
+                WRDException shapeHTMLMatchFail = new WRDException(CEngineRecoverableExpType.FailedToMatchGroupedShape, "ID = " + myShape.ID.ToString());
                 shapeHTMLMatchFail.ThrowAndLogIfRequired();
              }
 

@@ -31,7 +31,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
 
             if (!File.Exists(strInputFileName))
             {
-                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FatalF0004_DocumentNotExist);
+                throw new WRDException(CompEngineUtil.CEngineFatalExpType.InputFileDoesntExists);
             }
 
             try
@@ -41,7 +41,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
             }
             catch (Exception expEx)
             {
-                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FatalF0003_AccessToInFileDenied, expEx);
+                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FailedToMakeReadOnly, expEx);
             }
 
             string strCopiedPath = "";
@@ -59,14 +59,14 @@ namespace JaltaTia.WRDCompLibrary.Globals
             }
             catch (Exception expEx)
             {
-                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FatalF0005_FailureCopyWordInputFileToTemp, expEx, strCopiedPath);
+                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FailedToInputCopyLocal, expEx, strCopiedPath);
             }
 
             wrdDoc = OpenDocument(wrdApp, strInputFileName);
             // A document that opens read-only cannot be saved back, so it is treated as fatal.
             if (wrdDoc.ReadOnly)
             {
-                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FatalF0013_FileCannotBeMadeReadOnly);
+                throw new WRDException(CompEngineUtil.CEngineFatalExpType.InputFileReadOnly);
             }
 
             return wrdDoc;
@@ -83,7 +83,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
 
             try
             {
-                MsgBoxDetails msgConvert = new MsgBoxDetails(MsgBoxType.Convert);
+                MsgBoxDetails msgConvert = new MsgBoxDetails(MsgBoxType.WRDConvertFile);
                 msgKiller.AddMsgBox(msgConvert);
 
                 MsgBoxDetails msgNotSupported = new MsgBoxDetails(MsgBoxType.DocNotSupported);
@@ -119,7 +119,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
             }
             catch (Exception expEx)
             {
-                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FatalF0006_OpeningWordDocFailed, expEx);
+                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FailedToOpenInput, expEx);
             }
             finally
             {
@@ -150,7 +150,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
             }
             catch (Exception expEx)
             {
-                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FatalF0008_SaveAsHTMLFailed, expEx, strHTMLPath);
+                throw new WRDException(CompEngineUtil.CEngineFatalExpType.FailedToSaveHTML, expEx, strHTMLPath);
             }
         }
 
@@ -848,7 +848,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
                 catch (Exception ex)
                 {
                     CommonUtil.WriteCompressionMsg("\tFailed to compress Grouped Shape");
-                    WRDException myWRDException = new WRDException(CompEngineUtil.CEngineRecoverableExpType.RecovR0016_FailedToCompressGroup, ex, " ID = " + myGroupedShape.ID);
+                    WRDException myWRDException = new WRDException(CompEngineUtil.CEngineRecoverableExpType.FailedToCompressGroupShape, ex, " ID = " + myGroupedShape.ID);
                     myWRDException.ThrowAndLogIfRequired();
                     return myGroupedShape;
                 }
@@ -1184,7 +1184,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
             catch (Exception expEx)
             {
                 CommonUtil.WriteCompressionMsg("\tFAILED - Unknown");
-                WRDException expWRDEx = new WRDException(CompEngineUtil.CEngineRecoverableExpType.RecovR0017_FailedToCompressShapeUnknownReason, expEx, "Matched image = " + strImgName);
+                WRDException expWRDEx = new WRDException(CompEngineUtil.CEngineRecoverableExpType.Unknown, expEx, "Matched image = " + strImgName);
                 expWRDEx.ThrowAndLogIfRequired();
             }
             finally
@@ -1218,7 +1218,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
             ImageType myImageType = CommonImage.GetFileExt(strValue);
             // Only shapes whose tagged path has a recognised image extension are compressed. Any
             // other shape is returned unchanged.
-            if (myImageType != ImageType.Undefined)
+            if (myImageType != ImageType.NonImage)
             {
                 return ShapeFunctions.CompressImage(myShape, myShapeColl);
             }
