@@ -1999,7 +1999,7 @@ namespace JaltaTia.CommonLibrary
 
         #endregion HTML
 
-        public static bool CheckPowerPointIsInstalled(int[] aryVersions)
+        public static bool CheckPowerPointIsInstalled(params int[] aryVersions)
         {
             foreach (int version in aryVersions)
             {
@@ -2019,7 +2019,7 @@ namespace JaltaTia.CommonLibrary
             return (typePPT != null);
         }
 
-        public static bool CheckWordIsInstalled(int[] aryVersions)
+        public static bool CheckWordIsInstalled(params int[] aryVersions)
         {
             foreach (int version in aryVersions)
             {

@@ -73,6 +73,25 @@ namespace JaltaTia.Tests
 		}
 
 		[Fact]
+		public void TrialRunCounterRefusesAnAlteredCountFile()
+		{
+			AppBase.AppProductType = ProductType.FSO_Pro;
+			AppBase.KeyPath = CommonUtil.GetKeyPath();
+			CommonUtil.RemoveHiddenFileAndRegistryKey();
+			try
+			{
+				LimitationManager limits = new LimitationManager(AppBase.KeyPath, false, false);
+				Assert.True(limits.InitialiseRunChecks(null, null, 5));
+				File.WriteAllBytes(CommonUtil.GetHiddenFilename(), new byte[16]);
+				Assert.False(limits.InitialiseRunChecks(null, null, 5));
+			}
+			finally
+			{
+				CommonUtil.RemoveHiddenFileAndRegistryKey();
+			}
+		}
+
+		[Fact]
 		public void CompressionStatsAndTimesStayWithTheOutput()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "stats-" + Guid.NewGuid().ToString("N"));
