@@ -381,12 +381,8 @@ namespace JaltaTia.CommonLibrary
         /// <returns></returns>
         public static string GetApplicationPath()
         {
-            string strPath = GetFolderFromFilePath(Assembly.GetExecutingAssembly().EscapedCodeBase.ToLower());
-            strPath = strPath.Replace("/", "\\");
+            string strPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath) + Path.DirectorySeparatorChar;
 
-            strPath = strPath.Replace("file:\\\\\\", "");
-            strPath = strPath.Replace("%20", " ");
-            
             // The returned folder ends with a separator. Callers rely on this when they append
             // "Log\\" or "userconfig.xml" directly.
             return strPath;
@@ -1445,7 +1441,7 @@ namespace JaltaTia.CommonLibrary
         /// <param name="strDetails">Error detail string.  If blank then only the error will be logged</param>
         public static void LogError(Exception Exp, string strDetails)
         {
-            string strLogDir = GetApplicationPath() + "Log\\";
+            string strLogDir = GetApplicationPath() + "Log" + Path.DirectorySeparatorChar;
 
             string strLogFileName = "ErrorLog.txt";
 
@@ -2003,7 +1999,7 @@ namespace JaltaTia.CommonLibrary
 
         #endregion HTML
 
-        public static bool CheckPowerPointIsInstalled(int[] aryVersions)
+        public static bool CheckPowerPointIsInstalled(params int[] aryVersions)
         {
             foreach (int version in aryVersions)
             {
@@ -2023,7 +2019,7 @@ namespace JaltaTia.CommonLibrary
             return (typePPT != null);
         }
 
-        public static bool CheckWordIsInstalled(int[] aryVersions)
+        public static bool CheckWordIsInstalled(params int[] aryVersions)
         {
             foreach (int version in aryVersions)
             {
