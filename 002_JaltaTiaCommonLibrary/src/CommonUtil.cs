@@ -1022,12 +1022,16 @@ namespace JaltaTia.CommonLibrary
 
             // SHGFI_USEFILEATTRIBUTES makes the shell pick the icon from the extension alone, so
             // ".jpg" works without a real file.
-            Win32.SHGetFileInfo(strFilePath, 0, ref info, (uint)Marshal.SizeOf(info), (uint)(SHGFI.SHGFI_ICON | SHGFI.SHGFI_SMALLICON | SHGFI.SHGFI_USEFILEATTRIBUTES));
-
             try
             {
+                Win32.SHGetFileInfo(strFilePath, 0, ref info, (uint)Marshal.SizeOf(info), (uint)(SHGFI.SHGFI_ICON | SHGFI.SHGFI_SMALLICON | SHGFI.SHGFI_USEFILEATTRIBUTES));
                 Icon myIcon = System.Drawing.Icon.FromHandle(info.hIcon);
                 aryImageList.Images.Add(myIcon);
+            }
+            catch (DllNotFoundException)
+            {
+                // No shell here: a stock icon keeps the list's indexes in step.
+                aryImageList.Images.Add(SystemIcons.Application);
             }
             catch (Exception error)
             {
@@ -1044,12 +1048,16 @@ namespace JaltaTia.CommonLibrary
         {
             SHFILEINFO info = new SHFILEINFO();
 
-            Win32.SHGetFileInfo(strFilePath, 0, ref info, (uint)Marshal.SizeOf(info), (uint)(SHGFI.SHGFI_ICON | SHGFI.SHGFI_SMALLICON));
-
             try
             {
+                Win32.SHGetFileInfo(strFilePath, 0, ref info, (uint)Marshal.SizeOf(info), (uint)(SHGFI.SHGFI_ICON | SHGFI.SHGFI_SMALLICON));
                 Icon myIcon = System.Drawing.Icon.FromHandle(info.hIcon);
                 aryImageList.Images.Add(myIcon);
+            }
+            catch (DllNotFoundException)
+            {
+                // No shell here: a stock icon keeps the list's indexes in step.
+                aryImageList.Images.Add(SystemIcons.Application);
             }
             catch (Exception error)
             {

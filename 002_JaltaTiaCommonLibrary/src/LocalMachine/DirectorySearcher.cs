@@ -50,7 +50,14 @@ namespace JaltaTia.CommonLibrary.LocalMachine
 			callback(di.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, aryFiles);
 
 			foreach (DirectoryInfo sub in di.GetDirectories())
-				Search(sub.FullName, callback);
+			{
+				// A link to a folder can lead back up the tree, so links are not followed; a
+				// folder that can't be read is left out, and the search goes on.
+				if ((sub.Attributes & FileAttributes.ReparsePoint) != 0)
+					continue;
+				try { Search(sub.FullName, callback); }
+				catch (UnauthorizedAccessException) { }
+			}
 		}
 
 		private static FILETIME ToFileTime(DateTime dt)

@@ -623,11 +623,9 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         /// <param name="aryFiles"></param>
         private void AddFolderToView(string strFolderName, ArrayList aryFiles)
         {
-            try
-            {
-                lstFileView.BeginInvoke(new myStringDel(UpdateProgressLabel), new object[] { strFolderName });
-            }
-            catch (InvalidOperationException) { }
+            // Called directly, since this already runs on the UI thread: posted, it would land
+            // after UpdateComplete and cover "Search Complete".
+            UpdateProgressLabel(strFolderName);
 
             TreeListViewItem tlvFolder = new TreeListViewItem(strFolderName);
             TreeListViewItemTag myTLVTagFolder = new TreeListViewItemTag();
@@ -1436,7 +1434,7 @@ namespace JaltaTia.CommonLibrary.GUI.Components
             this.lblSearchInfo.FlatStyle = System.Windows.Forms.FlatStyle.System;
             this.lblSearchInfo.Location = new System.Drawing.Point(56, 24);
             this.lblSearchInfo.Name = "lblSearchInfo";
-            this.lblSearchInfo.Size = new System.Drawing.Size(432, 13);
+            this.lblSearchInfo.Size = new System.Drawing.Size(432, 18);
             this.lblSearchInfo.TabIndex = 0;
             // 
             // prbSearchProgress

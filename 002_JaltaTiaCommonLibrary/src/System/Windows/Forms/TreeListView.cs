@@ -22,13 +22,18 @@ namespace System.Windows.Forms
 	}
 
 	/// <summary>
-	/// A list view whose items can hold child items. Only the top level rows are shown.
+	/// A list view whose items can hold child items. The top level rows are always shown; the
+	/// children of an expanded row are shown, indented, below it. Clicking a row's icon expands or
+	/// collapses it. With Recursive check boxes, checking a row checks its children.
 	/// </summary>
 	public class TreeListView : ListViewXP
 	{
 		private TreeListViewItemCollection items;
 		private ArrayList aryDisabledItems = new ArrayList();
 		private CheckBoxesTypes checkBoxes = CheckBoxesTypes.None;
+		private IComparer comparer;
+		// Set while rows are shown or hidden, so that no check event is raised for them.
+		private bool blMovingRows;
 
 		public event TreeItemCheckEventHandler TreeItemCheck;
 		public event TreeItemCheckEventHandler AfterTreeItemCheck;
@@ -38,6 +43,8 @@ namespace System.Windows.Forms
 		public TreeListView()
 		{
 			items = new TreeListViewItemCollection(this);
+			View = View.Details;
+			FullRowSelect = true;
 		}
 
 		public new TreeListViewItemCollection Items
@@ -60,18 +67,21 @@ namespace System.Windows.Forms
 			}
 		}
 
+		/// <summary>
+		/// Orders the rows of each level of the tree; the rows stay under their parents.
+		/// </summary>
 		public IComparer Comparer
 		{
-			get { return ListViewItemSorter; }
-			set { ListViewItemSorter = value; }
+			get { return comparer; }
+			set { comparer = value; }
 		}
 
 		/// <summary>
-		/// The checked rows of the list.
+		/// The checked items at every level of the tree, shown or not.
 		/// </summary>
 		public ArrayList GetCheckedItems()
 		{
-			return new ArrayList(base.CheckedItems);
+			return new ArrayList(GetAllCheckedItems());
 		}
 
 		/// <summary>
@@ -107,21 +117,93 @@ namespace System.Windows.Forms
 
 		protected override void OnItemCheck(ItemCheckEventArgs ice)
 		{
-			TreeListViewItem item = (TreeListViewItem)base.Items[ice.Index];
-			if (aryDisabledItems.Contains(item))
+			if (aryDisabledItems.Contains(base.Items[ice.Index]))
 				ice.NewValue = ice.CurrentValue;
-			else if (TreeItemCheck != null)
-				TreeItemCheck(this, new TreeItemCheckEventArgs(item, ice.CurrentValue, ice.NewValue));
 			base.OnItemCheck(ice);
 		}
 
+		/// <summary>
+		/// TreeItemCheck is raised once the row holds its new state; then its children follow it,
+		/// each shown child raising its own events, and AfterTreeItemCheck closes the change.
+		/// </summary>
 		protected override void OnItemChecked(ItemCheckedEventArgs e)
 		{
 			base.OnItemChecked(e);
+			if (blMovingRows)
+				return;
+			TreeListViewItem item = (TreeListViewItem)e.Item;
+			CheckState newValue = item.Checked ? CheckState.Checked : CheckState.Unchecked;
+			CheckState oldValue = item.Checked ? CheckState.Unchecked : CheckState.Checked;
+			if (TreeItemCheck != null)
+				TreeItemCheck(this, new TreeItemCheckEventArgs(item, oldValue, newValue));
+			if (checkBoxes == CheckBoxesTypes.Recursive)
+				CheckChildren(item);
 			if (AfterTreeItemCheck != null)
+				AfterTreeItemCheck(this, new TreeItemCheckEventArgs(item, oldValue, newValue));
+		}
+
+		private void CheckChildren(TreeListViewItem item)
+		{
+			foreach (TreeListViewItem child in item.Items)
 			{
-				CheckState state = e.Item.Checked ? CheckState.Checked : CheckState.Unchecked;
-				AfterTreeItemCheck(this, new TreeItemCheckEventArgs((TreeListViewItem)e.Item, state, state));
+				if (child.Checked == item.Checked || aryDisabledItems.Contains(child))
+					continue;
+				child.Checked = item.Checked;
+				// A hidden row raises no event, so its own children are set here.
+				if (child.ListView == null)
+					CheckChildren(child);
+			}
+		}
+
+		protected override void OnMouseClick(MouseEventArgs e)
+		{
+			base.OnMouseClick(e);
+			TreeListViewItem item = GetItemAt(e.X, e.Y) as TreeListViewItem;
+			if (item == null || item.Items.Count == 0 || !item.GetBounds(ItemBoundsPortion.Icon).Contains(e.Location))
+				return;
+			if (item.IsExpanded)
+				item.Collapse();
+			else
+				item.Expand();
+		}
+
+		/// <summary>
+		/// Puts a row into the list at index, with its children below it when it is expanded.
+		/// Returns the index after the last row put in.
+		/// </summary>
+		internal int ShowRow(TreeListViewItem item, int index, int indent)
+		{
+			blMovingRows = true;
+			try
+			{
+				item.IndentCount = indent;
+				base.Items.Insert(index++, item);
+			}
+			finally
+			{
+				blMovingRows = false;
+			}
+			if (item.IsExpanded)
+				index = ShowChildren(item, index);
+			return index;
+		}
+
+		internal int ShowChildren(TreeListViewItem item, int index)
+		{
+			item.Items.Sort(comparer);
+			foreach (TreeListViewItem child in item.Items)
+				index = ShowRow(child, index, item.IndentCount + 1);
+			return index;
+		}
+
+		internal void HideChildren(TreeListViewItem item)
+		{
+			foreach (TreeListViewItem child in item.Items)
+			{
+				if (child.ListView != this)
+					continue;
+				HideChildren(child);
+				base.Items.Remove(child);
 			}
 		}
 	}
@@ -153,13 +235,26 @@ namespace System.Windows.Forms
 			get { return blExpanded; }
 		}
 
+		/// <summary>
+		/// Shows the children below the row, when the row itself is shown.
+		/// </summary>
 		public void Expand()
 		{
+			if (blExpanded)
+				return;
 			blExpanded = true;
+			TreeListView tlv = ListView as TreeListView;
+			if (tlv != null)
+				tlv.ShowChildren(this, Index + 1);
 		}
 
 		public void Collapse()
 		{
+			if (!blExpanded)
+				return;
+			TreeListView tlv = ListView as TreeListView;
+			if (tlv != null)
+				tlv.HideChildren(this);
 			blExpanded = false;
 		}
 
@@ -171,7 +266,7 @@ namespace System.Windows.Forms
 		public void Redraw()
 		{
 			if (ListView != null)
-				ListView.RedrawItems(Index, Index, false);
+				ListView.Invalidate(Bounds);
 		}
 	}
 
@@ -197,13 +292,27 @@ namespace System.Windows.Forms
 			get { return (TreeListViewItem)List[index]; }
 		}
 
+		/// <summary>
+		/// Adds the item in the order of the list's Comparer. A top level item is shown at once; a
+		/// child is shown when its parent is shown and expanded.
+		/// </summary>
 		public int Add(TreeListViewItem item)
 		{
 			if (parent != null)
 				item.Parent = parent;
+			int index = Count;
+			if (owner != null && owner.Comparer != null)
+				while (index > 0 && owner.Comparer.Compare(item, List[index - 1]) < 0)
+					index--;
+			List.Insert(index, item);
 			if (owner != null)
-				owner.BaseItems.Add(item);
-			return List.Add(item);
+				owner.ShowRow(item, index + 1 < Count ? this[index + 1].Index : owner.BaseItems.Count, 0);
+			else if (parent != null && parent.IsExpanded && parent.ListView != null)
+			{
+				parent.Collapse();
+				parent.Expand();
+			}
+			return index;
 		}
 
 		public void AddRange(TreeListViewItemCollection col)
@@ -215,6 +324,12 @@ namespace System.Windows.Forms
 		public bool Contains(TreeListViewItem item)
 		{
 			return List.Contains(item);
+		}
+
+		internal void Sort(IComparer comparer)
+		{
+			if (comparer != null)
+				InnerList.Sort(comparer);
 		}
 
 		protected override void OnClear()
