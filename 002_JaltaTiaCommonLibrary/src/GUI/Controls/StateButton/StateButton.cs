@@ -207,7 +207,9 @@ namespace JaltaTia.CommonLibrary.GUI.Controls.StateButton
 																								 this.tBtnState});
 			this.myOptionsToolBar.ButtonSize = new System.Drawing.Size(23, 23);
 			this.myOptionsToolBar.Divider = false;
-			this.myOptionsToolBar.Dock = System.Windows.Forms.DockStyle.Fill;
+			// Docked to the top: on Mono a filling tool bar on a scaled form resizes itself
+			// without end, as its own height and the panel's differ.
+			this.myOptionsToolBar.Dock = System.Windows.Forms.DockStyle.Top;
 			this.myOptionsToolBar.DropDownArrows = true;
 			this.myOptionsToolBar.ImageList = this.imgListButtonDown;
 			this.myOptionsToolBar.Location = new System.Drawing.Point(0, 0);
