@@ -32,8 +32,9 @@ namespace System.Windows.Forms
 		private ArrayList aryDisabledItems = new ArrayList();
 		private CheckBoxesTypes checkBoxes = CheckBoxesTypes.None;
 		private IComparer comparer;
-		// Set while rows are shown or hidden, so that no check event is raised for them.
-		private bool blMovingRows;
+		// Set while rows are shown or hidden, or a locked row is set back, so that no check event
+		// is raised for them.
+		private bool blQuiet;
 
 		public event TreeItemCheckEventHandler TreeItemCheck;
 		public event TreeItemCheckEventHandler AfterTreeItemCheck;
@@ -129,9 +130,17 @@ namespace System.Windows.Forms
 		protected override void OnItemChecked(ItemCheckedEventArgs e)
 		{
 			base.OnItemChecked(e);
-			if (blMovingRows)
+			if (blQuiet)
 				return;
 			TreeListViewItem item = (TreeListViewItem)e.Item;
+			if (aryDisabledItems.Contains(item))
+			{
+				// Mono changes the state whatever OnItemCheck left in NewValue, so it is set back.
+				blQuiet = true;
+				item.Checked = !item.Checked;
+				blQuiet = false;
+				return;
+			}
 			CheckState newValue = item.Checked ? CheckState.Checked : CheckState.Unchecked;
 			CheckState oldValue = item.Checked ? CheckState.Unchecked : CheckState.Checked;
 			if (TreeItemCheck != null)
@@ -173,7 +182,7 @@ namespace System.Windows.Forms
 		/// </summary>
 		internal int ShowRow(TreeListViewItem item, int index, int indent)
 		{
-			blMovingRows = true;
+			blQuiet = true;
 			try
 			{
 				item.IndentCount = indent;
@@ -181,7 +190,7 @@ namespace System.Windows.Forms
 			}
 			finally
 			{
-				blMovingRows = false;
+				blQuiet = false;
 			}
 			if (item.IsExpanded)
 				index = ShowChildren(item, index);
