@@ -1520,6 +1520,8 @@ namespace JaltaTia.CommonLibrary.GUI.Components
             this.myOptionsToolBar.ShowToolTips = true;
             this.myOptionsToolBar.Size = new System.Drawing.Size(24, 24);
             this.myOptionsToolBar.TabIndex = 0;
+            // Mono would wrap the only button below the bar's client area, out of sight.
+            this.myOptionsToolBar.Wrappable = false;
             this.myOptionsToolBar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.myOptionsToolBar_ButtonClick);
             // 
             // tbtnSelectAll
