@@ -1,3 +1,5 @@
+// The TreeListView family beside SelectedTreeListViewItemCollection.cs: only the members that the
+// library's controls call, written from those callers.
 using System.Collections;
 using JaltaTia.CommonLibrary.GUI.Controls.ListViewXP;
 
