@@ -50,13 +50,13 @@ namespace JaltaTia.PPTCompLibrary
 
         /// <summary>
         /// Deletes leftover subfolders in the temp dir's parent whose names contain the temp
-        /// folder's name. Both paths are lower-cased first so the Replace matches.
+        /// folder's name. The name is cut from the path as written, so the parent keeps its case.
         /// </summary>
         public PPTCompManager(CompConfig engineConfig, bool blPerformCompressionLogging, string strTempDir, bool blAllowKillOfficeApps)
             : base (blPerformCompressionLogging, strTempDir, engineConfig, blAllowKillOfficeApps )
         {
             string strLowerTempDir = CommonUtil.GetFileOrFolderName(strTempDir).ToLower();
-            string strTempDirNew = strTempDir.ToLower().Replace(strLowerTempDir, "");
+            string strTempDirNew = strTempDir.Replace(CommonUtil.GetFileOrFolderName(strTempDir), "");
             CommonUtil.DeleteAllSubFoldersContainingIdent(strTempDirNew, strLowerTempDir);
         }
 

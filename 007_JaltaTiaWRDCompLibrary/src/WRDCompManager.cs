@@ -46,15 +46,15 @@ namespace JaltaTia.WRDCompLibrary
 
 		/// <summary>
 		/// The last path segment of the temp dir is used as an identifier, and sibling folders
-		/// containing it are deleted. The Replace call removes every occurrence of that name,
-		/// lower-cased, so a parent folder whose name contains the same text would also be cut out
-		/// of the path.
+		/// containing it are deleted. The Replace call removes every occurrence of that name, as
+		/// written, so a parent folder whose name contains the same text would also be cut out of
+		/// the path.
 		/// </summary>
 		public WRDCompManager(CompConfig engineConfig, bool blPerformCompressionLogging, string strTempDir, bool blAllowKillOfOfficeApps) : base(blPerformCompressionLogging, strTempDir, engineConfig, blAllowKillOfOfficeApps){
 
 			//Delete old Temp Dirs
 			string strOldFileName = CommonUtil.GetFileOrFolderName(strTempDir).ToLower();
-			string strNewFileDir = strTempDir.ToLower().Replace(strOldFileName, "");
+			string strNewFileDir = strTempDir.Replace(CommonUtil.GetFileOrFolderName(strTempDir), "");
 			CommonUtil.DeleteAllSubFoldersContainingIdent(strNewFileDir, strOldFileName);
 
 			WRDCompInterface.AllowKillOFWord = blAllowKillOfOfficeApps;

@@ -1,5 +1,6 @@
 // Stand-in for the DSOFile COM library: only the members the project calls. The summary
-// properties of a file are kept in the hidden side file "dir/.name:SummaryInformation".
+// properties of a file are kept in the side file "dir/.streams/name:SummaryInformation" (as
+// 002's FileStreams keeps a file's streams), which a listing of the file's folder leaves out.
 using System.IO;
 using System.Text;
 
@@ -22,7 +23,7 @@ namespace DSOFile
 			string strFull = Path.GetFullPath(sfilename);
 			if (!File.Exists(strFull))
 				throw new FileNotFoundException("File not found", sfilename);
-			strPropertiesPath = Path.Combine(Path.GetDirectoryName(strFull), "." + Path.GetFileName(strFull) + ":SummaryInformation");
+			strPropertiesPath = Path.Combine(Path.GetDirectoryName(strFull), ".streams", Path.GetFileName(strFull) + ":SummaryInformation");
 			blReadOnly = ReadOnly;
 			SummaryProperties = new SummaryProperties();
 			if (File.Exists(strPropertiesPath))
@@ -33,6 +34,7 @@ namespace DSOFile
 		{
 			if (blReadOnly)
 				throw new IOException("Document was opened read-only");
+			Directory.CreateDirectory(Path.GetDirectoryName(strPropertiesPath));
 			File.WriteAllText(strPropertiesPath, SummaryProperties.Comments ?? "", Encoding.UTF8);
 		}
 

@@ -6,7 +6,8 @@ namespace JaltaTia.CommonLibrary.WinAPI.NTFS
 {
 	/// <summary>
 	/// The named streams kept beside a file. Linux file systems have no alternate data streams, so
-	/// each stream "S" of "dir/name" is the hidden side file "dir/.name:S".
+	/// each stream "S" of "dir/name" is the side file "dir/.streams/name:S": a listing of the
+	/// file's folder leaves it out, as it leaves out a stream.
 	/// </summary>
 	public class FileStreams
 	{
@@ -16,9 +17,11 @@ namespace JaltaTia.CommonLibrary.WinAPI.NTFS
 		public FileStreams(string strFilePath)
 		{
 			this.strFilePath = Path.GetFullPath(strFilePath);
-			string strPrefix = "." + Path.GetFileName(this.strFilePath) + ":";
-			foreach (string strSide in Directory.GetFiles(Path.GetDirectoryName(this.strFilePath), strPrefix + "*"))
-				aryNames.Add(Path.GetFileName(strSide).Substring(strPrefix.Length));
+			string strPrefix = Path.GetFileName(this.strFilePath) + ":";
+			string strFolder = Path.Combine(Path.GetDirectoryName(this.strFilePath), ".streams");
+			if (Directory.Exists(strFolder))
+				foreach (string strSide in Directory.GetFiles(strFolder, strPrefix + "*"))
+					aryNames.Add(Path.GetFileName(strSide).Substring(strPrefix.Length));
 		}
 
 		public int Count
@@ -53,11 +56,12 @@ namespace JaltaTia.CommonLibrary.WinAPI.NTFS
 
 		internal StreamInfo(string strFilePath, string strName)
 		{
-			strSidePath = Path.Combine(Path.GetDirectoryName(strFilePath), "." + Path.GetFileName(strFilePath) + ":" + strName);
+			strSidePath = Path.Combine(Path.GetDirectoryName(strFilePath), ".streams", Path.GetFileName(strFilePath) + ":" + strName);
 		}
 
 		public FileStream Open(FileMode mode, FileAccess access)
 		{
+			Directory.CreateDirectory(Path.GetDirectoryName(strSidePath));
 			return new FileStream(strSidePath, mode, access);
 		}
 
