@@ -124,11 +124,11 @@ namespace JaltaTia.CML
                 object oCompressionLevel = 0;
                 switch (cType)
                 {
-                    case JaltaTia.CommonLibrary.CompressionTypeEnum.Image:
+                    case JaltaTia.CommonLibrary.CompressionTypeEnum.Images:
                         compFormatter = new CompFormatImage();
                         oCompressionLevel = myCMLInitArgs.ImageCompressionQuailty;
                         break;
-                    case JaltaTia.CommonLibrary.CompressionTypeEnum.Powerpoint:
+                    case JaltaTia.CommonLibrary.CompressionTypeEnum.PowerPoint:
                         compFormatter = new CompFormatPPT();
                         oCompressionLevel = myCMLInitArgs.PowerPointCompressionQuality;
                         break;
@@ -353,7 +353,7 @@ namespace JaltaTia.CML
         /// </summary>
         /// <param name="strInputObj">Full path to input object file</param>
         /// <returns>Appropriate format object</returns>
-        private ICompFormat GetCompFormatFromString(String strInputObj)
+        internal ICompFormat GetCompFormatFromString(String strInputObj)
         {
             // The extension is matched case-insensitively and without the dot; the first loaded
             // format that lists it wins, so load order settles any overlap.

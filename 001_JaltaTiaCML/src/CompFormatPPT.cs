@@ -25,7 +25,7 @@ namespace JaltaTia.CML
 
 		internal override CompressionTypeEnum CompressionType
 		{
-			get{return CompressionTypeEnum.Word;}
+			get{return CompressionTypeEnum.PowerPoint;}
 		}
 
 		internal override string[] Extensions
@@ -70,7 +70,7 @@ namespace JaltaTia.CML
 			enCompQuailty = (CompressionQuality) objCompQuality;
 
 			// Make sure PowerPoint is installed
-			if (Type.GetTypeFromProgID("PowerPoint.Application") == null)
+			if (CommonUtil.GetTypeFromProgID("PowerPoint.Application") == null)
 			{
 				// GetTypeFromProgID returns null when the PowerPoint ProgID is not registered, so
 				// this fails before any manager is built.
@@ -209,20 +209,20 @@ namespace JaltaTia.CML
 			{
 				case CompressionQuality.Low:
 				{
-					return (CompLevel.Low);
+					return (CompLevel.C_Normal);
 				}
 				case CompressionQuality.Medium:
 				{
-					return (CompLevel.Medium);
+					return (CompLevel.C_Medium);
 				}
 				case CompressionQuality.High:
 				{
-					return (CompLevel.High);
+					return (CompLevel.C_Optimum);
 				}
 			}
 
 			// Should never get here
-			return (CompLevel.Low);
+			return (CompLevel.C_Normal);
 		}
 
 		/// <summary>

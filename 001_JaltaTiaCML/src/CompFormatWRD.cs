@@ -70,7 +70,7 @@ namespace JaltaTia.CML
 			enCompQuailty = (CompressionQuality) objCompQuality;
 
 			// Make sure WORD is installed
-			if (Type.GetTypeFromProgID("Word.Application") == null)
+			if (CommonUtil.GetTypeFromProgID("Word.Application") == null)
 			{
 				// GetTypeFromProgID returns null when the Word ProgID is not registered, so this
 				// fails before any manager is built.
@@ -208,20 +208,20 @@ namespace JaltaTia.CML
 			{
 				case CompressionQuality.Low:
 				{
-					return (CompLevel.Low);
+					return (CompLevel.C_Normal);
 				}
 				case CompressionQuality.Medium:
 				{
-					return (CompLevel.Medium);
+					return (CompLevel.C_Medium);
 				}
 				case CompressionQuality.High:
 				{
-					return (CompLevel.High);
+					return (CompLevel.C_Optimum);
 				}
 			}
 
 			// Should never get here
-			return (CompLevel.Low);
+			return (CompLevel.C_Normal);
 		}
 
 		/// <summary>
