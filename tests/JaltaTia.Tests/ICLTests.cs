@@ -14,8 +14,7 @@ namespace JaltaTia.Tests
 		public ICLTests()
 		{
 			Directory.CreateDirectory(dir);
-			// Every format that has a library here; NEF's native library may be absent.
-			ICL.ICL.Initialise(ImageFormatEnum.Jpeg, ImageFormatEnum.Png, ImageFormatEnum.Bmp, ImageFormatEnum.Gif, ImageFormatEnum.Tiff);
+			ICL.ICL.Initialise();
 		}
 
 		public void Dispose()
