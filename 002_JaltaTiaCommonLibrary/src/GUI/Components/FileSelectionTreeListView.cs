@@ -623,11 +623,9 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         /// <param name="aryFiles"></param>
         private void AddFolderToView(string strFolderName, ArrayList aryFiles)
         {
-            try
-            {
-                lstFileView.BeginInvoke(new myStringDel(UpdateProgressLabel), new object[] { strFolderName });
-            }
-            catch (InvalidOperationException) { }
+            // Called directly, since this already runs on the UI thread: posted, it would land
+            // after UpdateComplete and cover "Search Complete".
+            UpdateProgressLabel(strFolderName);
 
             TreeListViewItem tlvFolder = new TreeListViewItem(strFolderName);
             TreeListViewItemTag myTLVTagFolder = new TreeListViewItemTag();
@@ -1436,7 +1434,7 @@ namespace JaltaTia.CommonLibrary.GUI.Components
             this.lblSearchInfo.FlatStyle = System.Windows.Forms.FlatStyle.System;
             this.lblSearchInfo.Location = new System.Drawing.Point(56, 24);
             this.lblSearchInfo.Name = "lblSearchInfo";
-            this.lblSearchInfo.Size = new System.Drawing.Size(432, 13);
+            this.lblSearchInfo.Size = new System.Drawing.Size(432, 18);
             this.lblSearchInfo.TabIndex = 0;
             // 
             // prbSearchProgress
@@ -1522,6 +1520,8 @@ namespace JaltaTia.CommonLibrary.GUI.Components
             this.myOptionsToolBar.ShowToolTips = true;
             this.myOptionsToolBar.Size = new System.Drawing.Size(24, 24);
             this.myOptionsToolBar.TabIndex = 0;
+            // Mono would wrap the only button below the bar's client area, out of sight.
+            this.myOptionsToolBar.Wrappable = false;
             this.myOptionsToolBar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.myOptionsToolBar_ButtonClick);
             // 
             // tbtnSelectAll
