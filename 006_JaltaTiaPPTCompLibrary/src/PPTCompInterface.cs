@@ -17,6 +17,7 @@ using JaltaTia.CommonLibrary.Compression;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 
 using JaltaTia.ICL; 
 
@@ -467,7 +468,7 @@ namespace JaltaTia.PPTCompLibrary
 				{
 					//To Keep this from getting shown on top of the PowerPoint popups
 				}
-				Marshal.ReleaseComObject(pptCurrentPres);
+				if (Marshal.IsComObject(pptCurrentPres)) Marshal.ReleaseComObject(pptCurrentPres);
 				pptCurrentPres = null;
 			}
 		}

@@ -10,6 +10,7 @@ using JaltaTia.CommonLibrary.CompEngineUtil;
 
 using System.Diagnostics;
 using System.Security.Permissions;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 
 namespace JaltaTia.PPTCompLibrary
 {

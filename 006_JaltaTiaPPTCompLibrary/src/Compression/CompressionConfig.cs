@@ -1,4 +1,5 @@
 using JaltaTia.CommonLibrary;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 
 namespace JaltaTia.PPTCompLibrary.Compression
 {

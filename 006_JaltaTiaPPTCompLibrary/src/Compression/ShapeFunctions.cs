@@ -101,7 +101,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
                     Helpers.CommonUtil.WriteCompressionMsg("\r\nBackground");
                     JaltaTia.ICL.ProcessArgs procArgs = new JaltaTia.ICL.ProcessArgs();
                     procArgs.CompressionQuality = CompressionConfig.CompressionQuailty;
-                    procArgs.ImageFormat = JaltaTia.ICL.ImageFormatEnum.JPGImageFormat;
+                    procArgs.ImageFormat = JaltaTia.ICL.ImageFormatEnum.Jpeg;
                     procArgs.IsLossless = false;
                     // Alpha and extra frames are dropped for backgrounds, unlike pictures, because
                     // the output is always JPEG.
@@ -179,7 +179,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
                 //Building new Output object
                 JaltaTia.ICL.ProcessArgs procArgs = new JaltaTia.ICL.ProcessArgs();
                 procArgs.CompressionQuality = CompressionConfig.CompressionQuailty;
-                procArgs.ImageFormat = JaltaTia.ICL.ImageFormatEnum.JPGImageFormat;
+                procArgs.ImageFormat = JaltaTia.ICL.ImageFormatEnum.Jpeg;
                 procArgs.IsLossless = false;
                 procArgs.PreserveAlphaChannel = true;
                 procArgs.PreserveMultiFrameImage = true;

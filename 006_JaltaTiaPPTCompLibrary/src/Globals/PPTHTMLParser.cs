@@ -1,7 +1,7 @@
 using System;
 using JaltaTia.PPTCompLibrary.Compression;
 using System.Text.RegularExpressions;
-using PowerPoint;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 using JaltaTia.CommonLibrary;
 using JaltaTia.CommonLibrary.CompEngineUtil;
 using System.Collections;

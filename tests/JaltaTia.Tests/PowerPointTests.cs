@@ -1,0 +1,100 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Xml.Linq;
+using JaltaTia.CommonLibrary;
+using JaltaTia.PPTCompLibrary;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace JaltaTia.Tests
+{
+	public class PowerPointTests
+	{
+		readonly ITestOutputHelper output;
+		public PowerPointTests(ITestOutputHelper output) { this.output = output; }
+
+		static readonly XNamespace P = "http://schemas.openxmlformats.org/presentationml/2006/main", A = "http://schemas.openxmlformats.org/drawingml/2006/main";
+		const string Ns = "xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\" xmlns:p=\"http://schemas.openxmlformats.org/presentationml/2006/main\"";
+		const string Rel = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/";
+		const string Tree = "<p:nvGrpSpPr><p:cNvPr id=\"1\" name=\"\"/><p:cNvGrpSpPr/><p:nvPr/></p:nvGrpSpPr><p:grpSpPr/>";
+
+		/// <summary>A photo-like JPEG: gradients and noise, saved at high quality.</summary>
+		static byte[] Photo(int seed)
+		{
+			using (Bitmap bmp = new Bitmap(1600, 1200, PixelFormat.Format24bppRgb))
+			{
+				using (Graphics g = Graphics.FromImage(bmp))
+				using (LinearGradientBrush b = new LinearGradientBrush(new Rectangle(0, 0, 1600, 1200), Color.FromArgb(seed * 40, 90, 200), Color.Orange, 35f))
+					g.FillRectangle(b, 0, 0, 1600, 1200);
+				BitmapData d = bmp.LockBits(new Rectangle(0, 0, 1600, 1200), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
+				byte[] px = new byte[d.Stride * 1200];
+				System.Runtime.InteropServices.Marshal.Copy(d.Scan0, px, 0, px.Length);
+				Random r = new Random(seed);
+				for (int i = 0; i < px.Length; i++) px[i] = (byte)Math.Max(0, Math.Min(255, px[i] + r.Next(-40, 40)));
+				System.Runtime.InteropServices.Marshal.Copy(px, 0, d.Scan0, px.Length);
+				bmp.UnlockBits(d);
+				EncoderParameters q = new EncoderParameters(1) { Param = { [0] = new EncoderParameter(Encoder.Quality, 95L) } };
+				MemoryStream ms = new MemoryStream();
+				bmp.Save(ms, ImageCodecInfo.GetImageEncoders().First(c => c.MimeType == "image/jpeg"), q);
+				return ms.ToArray();
+			}
+		}
+
+		static void Put(ZipArchive zip, string name, string text)
+		{
+			using (StreamWriter w = new StreamWriter(zip.CreateEntry(name).Open())) w.Write(text);
+		}
+
+		static string Rels(params string[] typeAndTarget)
+		{
+			string s = "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">";
+			for (int i = 0; i < typeAndTarget.Length; i += 2)
+				s += "<Relationship Id=\"rId" + (i / 2 + 1) + "\" Type=\"" + Rel + typeAndTarget[i] + "\" Target=\"" + typeAndTarget[i + 1] + "\"/>";
+			return s + "</Relationships>";
+		}
+
+		/// <summary>A .pptx of two slides, each showing one large photo at 1in,1in, 6in x 4.5in.</summary>
+		static void MakePresentation(string path)
+		{
+			using (ZipArchive zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
+			{
+				Put(zip, "[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/><Default Extension=\"jpeg\" ContentType=\"image/jpeg\"/>"
+					+ "<Override PartName=\"/ppt/presentation.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.presentationml.presentation.main+xml\"/><Override PartName=\"/ppt/slideMasters/slideMaster1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.presentationml.slideMaster+xml\"/><Override PartName=\"/ppt/slideLayouts/slideLayout1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.presentationml.slideLayout+xml\"/><Override PartName=\"/ppt/theme/theme1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.theme+xml\"/>"
+					+ "<Override PartName=\"/ppt/slides/slide1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.presentationml.slide+xml\"/><Override PartName=\"/ppt/slides/slide2.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.presentationml.slide+xml\"/></Types>");
+				Put(zip, "_rels/.rels", Rels("officeDocument", "ppt/presentation.xml"));
+				Put(zip, "ppt/presentation.xml", "<p:presentation " + Ns + "><p:sldMasterIdLst><p:sldMasterId id=\"2147483648\" r:id=\"rId1\"/></p:sldMasterIdLst><p:sldIdLst><p:sldId id=\"256\" r:id=\"rId2\"/><p:sldId id=\"257\" r:id=\"rId3\"/></p:sldIdLst><p:sldSz cx=\"9144000\" cy=\"6858000\"/><p:notesSz cx=\"6858000\" cy=\"9144000\"/></p:presentation>");
+				Put(zip, "ppt/_rels/presentation.xml.rels", Rels("slideMaster", "slideMasters/slideMaster1.xml", "slide", "slides/slide1.xml", "slide", "slides/slide2.xml", "theme", "theme/theme1.xml"));
+				Put(zip, "ppt/slideMasters/slideMaster1.xml", "<p:sldMaster " + Ns + "><p:cSld><p:spTree>" + Tree + "</p:spTree></p:cSld><p:clrMap bg1=\"lt1\" tx1=\"dk1\" bg2=\"lt2\" tx2=\"dk2\" accent1=\"accent1\" accent2=\"accent2\" accent3=\"accent3\" accent4=\"accent4\" accent5=\"accent5\" accent6=\"accent6\" hlink=\"hlink\" folHlink=\"folHlink\"/><p:sldLayoutIdLst><p:sldLayoutId id=\"2147483649\" r:id=\"rId1\"/></p:sldLayoutIdLst></p:sldMaster>");
+				Put(zip, "ppt/slideMasters/_rels/slideMaster1.xml.rels", Rels("slideLayout", "../slideLayouts/slideLayout1.xml", "theme", "../theme/theme1.xml"));
+				Put(zip, "ppt/slideLayouts/slideLayout1.xml", "<p:sldLayout " + Ns + " type=\"blank\"><p:cSld name=\"Blank\"><p:spTree>" + Tree + "</p:spTree></p:cSld></p:sldLayout>");
+				Put(zip, "ppt/slideLayouts/_rels/slideLayout1.xml.rels", Rels("slideMaster", "../slideMasters/slideMaster1.xml"));
+				Put(zip, "ppt/theme/theme1.xml", "<a:theme xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" name=\"Office Theme\"/>");
+				for (int i = 1; i <= 2; i++)
+				{
+					Put(zip, "ppt/slides/slide" + i + ".xml", "<p:sld " + Ns + "><p:cSld><p:spTree>" + Tree + "<p:pic><p:nvPicPr><p:cNvPr id=\"4\" name=\"Photo\" descr=\"photo " + i + "\"/><p:cNvPicPr><a:picLocks noChangeAspect=\"1\"/></p:cNvPicPr><p:nvPr/></p:nvPicPr>"
+						+ "<p:blipFill><a:blip r:embed=\"rId2\"/><a:stretch><a:fillRect/></a:stretch></p:blipFill><p:spPr><a:xfrm><a:off x=\"914400\" y=\"914400\"/><a:ext cx=\"5486400\" cy=\"4114800\"/></a:xfrm><a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom></p:spPr></p:pic></p:spTree></p:cSld></p:sld>");
+					Put(zip, "ppt/slides/_rels/slide" + i + ".xml.rels", Rels("slideLayout", "../slideLayouts/slideLayout1.xml", "image", "../media/image" + i + ".jpeg"));
+					using (Stream s = zip.CreateEntry("ppt/media/image" + i + ".jpeg").Open()) { byte[] b = Photo(i); s.Write(b, 0, b.Length); }
+				}
+			}
+		}
+
+		/// <summary>Each slide's picture: its frame, and the length of the image it shows.</summary>
+		static string[] Pictures(string path)
+		{
+			using (ZipArchive zip = ZipFile.OpenRead(path))
+				return Enumerable.Range(1, 2).Select(i =>
+				{
+					XElement pic = XDocument.Load(zip.GetEntry("ppt/slides/slide" + i + ".xml").Open()).Descendants(P + "pic").Single();
+					string rId = (string)pic.Descendants(A + "blip").Single().Attributes().Single(a => a.Name.LocalName == "embed");
+					string target = (string)XDocument.Load(zip.GetEntry("ppt/slides/_rels/slide" + i + ".xml.rels").Open()).Root.Elements().Single(r => (string)r.Attribute("Id") == rId).Attribute("Target");
+					return pic.Descendants(A + "xfrm").Single().ToString(SaveOptions.DisableFormatting) + " " + zip.GetEntry("ppt/" + target.Substring(3)).Length;
+				}).ToArray();
+		}
+	}
+}
