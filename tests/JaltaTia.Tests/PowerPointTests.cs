@@ -6,8 +6,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
-using JaltaTia.CommonLibrary;
-using JaltaTia.PPTCompLibrary;
 using Xunit;
 using Xunit.Abstractions;
 
