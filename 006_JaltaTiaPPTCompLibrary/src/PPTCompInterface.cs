@@ -144,7 +144,7 @@ namespace JaltaTia.PPTCompLibrary
 
 					CommonUtil.WriteCompressionMsg("\tFailed");
 					
-					PPTException refreshTempException = new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToRefreshTempFolder,
+					PPTException refreshTempException = new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToCreateTempDir,
 						exCreateTemp, CompressionConfig.TempFolder);
 					// If this does not throw, the code retries with "_" appended to the folder
 					// name. Success is recorded in blUsingNewTempDir.
@@ -169,7 +169,7 @@ namespace JaltaTia.PPTCompLibrary
 					}
 					catch (Exception exCreateTemp1)
 					{
-						throw new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToRefreshTempFolder,
+						throw new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToCreateTempDir,
 							exCreateTemp1, CompressionConfig.TempFolder);
 					}
 				}
@@ -211,7 +211,7 @@ namespace JaltaTia.PPTCompLibrary
 			catch (Exception ex)
 			{
                 ClosePresentation();
-				throw new PPTException(CompEngineUtil.CEngineFatalExpType.UnknownError, ex);
+				throw new PPTException(CompEngineUtil.CEngineFatalExpType.Unknown, ex);
 			}			
 		}
 		#endregion Constructors
@@ -308,7 +308,7 @@ namespace JaltaTia.PPTCompLibrary
 						catch(Exception exForSavingHTML)
 						{
 							throw new PPTException(
-								CompEngineUtil.CEngineFatalExpType.UnableToOpenPresentation , exForSavingHTML, strIndexHTMLPath);
+								CompEngineUtil.CEngineFatalExpType.FailedToSaveHTML , exForSavingHTML, strIndexHTMLPath);
 						}
 					}
 					finally
@@ -430,7 +430,7 @@ namespace JaltaTia.PPTCompLibrary
 					//In case we are unable to close the presentation
 				catch (Exception exForSav)
 				{
-					PPTException exPPTInputRestore = new PPTException (CompEngineUtil.CEngineFatalExpType.ErrorResettingInput,
+					PPTException exPPTInputRestore = new PPTException (CompEngineUtil.CEngineFatalExpType.FailedToResetInput,
 						exForSav);
                     exPPTInputRestore.ThrowAndLogIfRequired();
                 }
@@ -439,7 +439,7 @@ namespace JaltaTia.PPTCompLibrary
                 // exception is returned in the result rather than thrown.
                 if (!(ex is PPTException))
 				{
-                    ex = new PPTException(CompEngineUtil.CEngineFatalExpType.UnknownError, ex);
+                    ex = new PPTException(CompEngineUtil.CEngineFatalExpType.Unknown, ex);
 				}
 				
 				//Setting the Exception that was thrown
@@ -491,7 +491,7 @@ namespace JaltaTia.PPTCompLibrary
 			}
 			catch (Exception ex)
 			{
-				throw new PPTException (CompEngineUtil.CEngineFatalExpType.ErrorResettingInput, ex);
+				throw new PPTException (CompEngineUtil.CEngineFatalExpType.FailedToResetInput, ex);
 			}
 			return;
 		}
@@ -860,7 +860,7 @@ namespace JaltaTia.PPTCompLibrary
 			}
 			catch(Exception ex)
 			{
-				throw new PPTException(CompEngineUtil.CEngineFatalExpType.UnableToSavePresentation , ex, strOutputFileName);
+				throw new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToSaveOutput , ex, strOutputFileName);
 			}
 		}
 
