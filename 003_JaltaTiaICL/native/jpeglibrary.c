@@ -36,6 +36,17 @@ static void on_message(j_common_ptr cinfo)
 	(void)cinfo;
 }
 
+/* Callers name files the Windows way, with backslashes; here the separator is '/'. */
+static FILE *open_file(const char *path, const char *mode)
+{
+	char name[4096];
+	size_t i;
+	for (i = 0; path[i] != 0 && i < sizeof(name) - 1; i++)
+		name[i] = path[i] == '\\' ? '/' : path[i];
+	name[i] = 0;
+	return fopen(name, mode);
+}
+
 int JPEG_Save(unsigned char *inputData, int inputDataSize, int width, int height, int stride,
 	const char *outputJpeg, int quality, int imageDPI, int writeHeaderInfo, const char *key)
 {
@@ -48,7 +59,7 @@ int JPEG_Save(unsigned char *inputData, int inputDataSize, int width, int height
 
 	if (inputData == NULL || width <= 0 || height <= 0 || stride < width * 3 || inputDataSize < stride * height)
 		return JPEGERROR_COULDNOTREADRGB;
-	out = fopen(outputJpeg, "wb");
+	out = open_file(outputJpeg, "wb");
 	if (out == NULL)
 		return JPEGERROR_COULDNOTWRITE;
 	row = malloc((size_t)width * 3);
@@ -141,7 +152,7 @@ int GetJpegQuality(const char *filename, int *quality)
 
 	stopRead = 0;
 	*quality = -1;
-	in = fopen(filename, "rb");
+	in = open_file(filename, "rb");
 	if (in == NULL)
 		return JPEGERROR_INVALIDFORMAT;
 	cinfo.err = jpeg_std_error(&jerr.pub);

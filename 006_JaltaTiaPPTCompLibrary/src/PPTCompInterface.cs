@@ -18,6 +18,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+using CompEngineUtil = JaltaTia.CommonLibrary.CompEngineUtil;
 
 using JaltaTia.ICL; 
 

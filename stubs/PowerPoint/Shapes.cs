@@ -160,7 +160,14 @@ namespace Microsoft.Office.Interop.PowerPoint
 
 		XNamespace p { get { return Package.P; } }
 		XNamespace a { get { return Package.A; } }
-		XElement Nv { get { return E.Elements().First(); } }
+		XElement Nv
+		{
+			get
+			{
+				if (E.Document == null) throw new InvalidOperationException("The shape has been deleted.");
+				return E.Elements().First();
+			}
+		}
 		internal XElement CNvPr { get { return Nv.Element(p + "cNvPr"); } }
 		internal XElement NvPr { get { return Nv.Element(p + "nvPr"); } }
 		internal XElement SpPr(bool create) { return E.Element(p + "spPr") ?? E.Element(p + "grpSpPr"); }

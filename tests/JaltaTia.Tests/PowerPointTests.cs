@@ -6,6 +6,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
+using JaltaTia.CommonLibrary;
+using JaltaTia.PPTCompLibrary;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -13,13 +15,67 @@ namespace JaltaTia.Tests
 {
 	public class PowerPointTests
 	{
-		readonly ITestOutputHelper output;
-		public PowerPointTests(ITestOutputHelper output) { this.output = output; }
+		readonly ITestOutputHelper log;
+		public PowerPointTests(ITestOutputHelper log) { this.log = log; }
 
 		static readonly XNamespace P = "http://schemas.openxmlformats.org/presentationml/2006/main", A = "http://schemas.openxmlformats.org/drawingml/2006/main";
 		const string Ns = "xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\" xmlns:p=\"http://schemas.openxmlformats.org/presentationml/2006/main\"";
 		const string Rel = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/";
 		const string Tree = "<p:nvGrpSpPr><p:cNvPr id=\"1\" name=\"\"/><p:cNvGrpSpPr/><p:nvPr/></p:nvGrpSpPr><p:grpSpPr/>";
+
+		static string NewFolder()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "ppt" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		/// <summary>Compresses as the CML does, in a "PPTCompLib" temp folder named the Windows way.</summary>
+		static PPTCompLibraryResultArgs Compress(string dir, string input, string output)
+		{
+			CompConfig config = new CompConfig { CompressionQuailty = 60, CompressionLevel = CompLevel.C_Normal, IsTrialVersion = false };
+			return new PPTCompManager(config, false, dir + "\\PPTCompLib", false).CompressPresentation(input, output);
+		}
+
+		[Fact]
+		public void CompressPresentationRecompressesThePicturesInPlace()
+		{
+			string dir = NewFolder();
+			string input = Path.Combine(dir, "photos.pptx"), output = Path.Combine(dir, "photos_out.pptx");
+			MakePresentation(input);
+
+			PPTCompLibraryResultArgs result = Compress(dir, input, output);
+
+			log.WriteLine("photos.pptx: " + result.OldFileLength + " bytes -> " + result.NewFileLength + " bytes (" + result.Reduction + "%)");
+			Assert.Null(result.FatalException);
+			Assert.False(result.IsOriginal);
+			Assert.Equal(new FileInfo(input).Length, result.OldFileLength);
+			Assert.Equal(new FileInfo(output).Length, result.NewFileLength);
+			Assert.True(result.NewFileLength < result.OldFileLength / 2);
+			string[] before = Pictures(input), after = Pictures(output);
+			for (int i = 0; i < 2; i++)
+			{
+				Assert.Equal(before[i].Split('|')[0], after[i].Split('|')[0]);
+				Assert.True(long.Parse(after[i].Split('|')[1]) < long.Parse(before[i].Split('|')[1]) / 2);
+			}
+		}
+
+		/// <summary>A file that isn't a presentation comes back as it was, with the error.</summary>
+		[Fact]
+		public void CompressPresentationHandsBackAFileItCannotOpen()
+		{
+			string dir = NewFolder();
+			string input = Path.Combine(dir, "notes.pptx"), output = Path.Combine(dir, "notes_out.pptx");
+			File.WriteAllText(input, "not a presentation");
+
+			PPTCompLibraryResultArgs result = Compress(dir, input, output);
+
+			Assert.NotNull(result.FatalException);
+			Assert.True(result.IsOriginal);
+			Assert.Equal(input, result.OutputFileName);
+			Assert.Equal(result.OldFileLength, result.NewFileLength);
+			Assert.False(File.Exists(output));
+		}
 
 		/// <summary>A photo-like JPEG: gradients and noise, saved at high quality.</summary>
 		static byte[] Photo(int seed)
@@ -39,7 +95,10 @@ namespace JaltaTia.Tests
 				EncoderParameters q = new EncoderParameters(1) { Param = { [0] = new EncoderParameter(Encoder.Quality, 95L) } };
 				MemoryStream ms = new MemoryStream();
 				bmp.Save(ms, ImageCodecInfo.GetImageEncoders().First(c => c.MimeType == "image/jpeg"), q);
-				return ms.ToArray();
+				byte[] jpeg = ms.ToArray();
+				// 96 dpi in the JFIF header, as a photo has (this encoder leaves the density unset).
+				jpeg[13] = 1; jpeg[15] = jpeg[17] = 96; jpeg[14] = jpeg[16] = 0;
+				return jpeg;
 			}
 		}
 
@@ -91,7 +150,7 @@ namespace JaltaTia.Tests
 					XElement pic = XDocument.Load(zip.GetEntry("ppt/slides/slide" + i + ".xml").Open()).Descendants(P + "pic").Single();
 					string rId = (string)pic.Descendants(A + "blip").Single().Attributes().Single(a => a.Name.LocalName == "embed");
 					string target = (string)XDocument.Load(zip.GetEntry("ppt/slides/_rels/slide" + i + ".xml.rels").Open()).Root.Elements().Single(r => (string)r.Attribute("Id") == rId).Attribute("Target");
-					return pic.Descendants(A + "xfrm").Single().ToString(SaveOptions.DisableFormatting) + " " + zip.GetEntry("ppt/" + target.Substring(3)).Length;
+					return pic.Descendants(A + "xfrm").Single().ToString(SaveOptions.DisableFormatting) + "|" + zip.GetEntry("ppt/" + target.Substring(3)).Length;
 				}).ToArray();
 		}
 	}

@@ -14,6 +14,7 @@ using JaltaTia.CommonLibrary;
 using JaltaTia.ICL;
 
 using Helpers = JaltaTia.CommonLibrary;
+using CompEngineUtil = JaltaTia.CommonLibrary.CompEngineUtil;
 
 namespace JaltaTia.PPTCompLibrary.Compression
 {

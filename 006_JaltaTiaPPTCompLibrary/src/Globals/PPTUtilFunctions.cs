@@ -78,7 +78,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             try
             {
                 CommonUtil.WriteCompressionMsg("\tDoCopy");
-                newFileName = CompressionConfig.TempFolder + "\\" + CommonUtil.GetFileOrFolderName(strInputFileName);
+                newFileName = CompressionConfig.TempFolder + "\\" + CommonUtil.GetFileNameFromPath(strInputFileName);
                 // Overwrites any earlier copy of the same name left in the temp folder.
                 File.Copy(strInputFileName, newFileName, true);
                 strInputFileName = newFileName;
