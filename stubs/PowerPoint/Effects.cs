@@ -250,13 +250,12 @@ namespace Microsoft.Office.Interop.PowerPoint
 		public Effect Item(int Index) { return Effects[Index - 1]; }
 		public IEnumerator GetEnumerator() { return Effects.GetEnumerator(); }
 
-		/// <summary>A copy of the effect, with new time node ids, played with the effect it copies.</summary>
+		/// <summary>A copy of the effect, with new time node ids, beside the effect it copies.</summary>
 		public Effect Clone(Effect Effect, int Index)
 		{
 			XElement copy = new XElement(Effect.Par);
 			int id = seq.Ancestors(Package.P + "timing").Single().Descendants(Package.P + "cTn").Max(c => (int)c.Attribute("id"));
 			foreach (XElement c in copy.DescendantsAndSelf(Package.P + "cTn")) c.SetAttributeValue("id", ++id);
-			copy.Element(Package.P + "cTn").SetAttributeValue("nodeType", "withEffect");
 			Effect.Par.AddAfterSelf(copy);
 			return new Effect(sheet, copy, seq);
 		}
