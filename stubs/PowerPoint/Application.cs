@@ -40,6 +40,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 
 	public class DefaultWebOptions
 	{
+		internal DefaultWebOptions() { }
 		public MsoTriState ResizeGraphics { get; set; }
 		public MsoTriState ShowSlideAnimation { get; set; }
 		public MsoTriState IncludeNavigation { get; set; }
@@ -59,6 +60,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 	public class Presentations
 	{
 		internal List<Presentation> Open_ = new List<Presentation>();
+		internal Presentations() { }
 
 		public Presentation Open(string FileName, MsoTriState ReadOnly, MsoTriState Untitled, MsoTriState WithWindow)
 		{
@@ -165,11 +167,13 @@ namespace Microsoft.Office.Interop.PowerPoint
 
 	public class Font
 	{
+		internal Font() { }
 		public MsoTriState Embedded { get { return MsoTriState.msoTrue; } }
 	}
 
 	public class PageSetup
 	{
+		internal PageSetup() { }
 		public float SlideWidth { get; internal set; }
 		public float SlideHeight { get; internal set; }
 	}

@@ -320,6 +320,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 	{
 		readonly ColorFormat dim = new ColorFormat(null);
 		readonly PlaySettings play = new PlaySettings();
+		internal AnimationSettings() { }
 		public PpAdvanceMode AdvanceMode { get; set; }
 		public float AdvanceTime { get; set; }
 		public PpAfterEffect AfterEffect { get; set; }
@@ -337,6 +338,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 
 	public class PlaySettings
 	{
+		internal PlaySettings() { }
 		public string ActionVerb { get; set; }
 		public MsoTriState HideWhileNotPlaying { get; set; }
 		public MsoTriState LoopUntilStopped { get; set; }

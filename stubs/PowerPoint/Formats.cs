@@ -357,6 +357,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 
 	public class Diagram
 	{
+		internal Diagram() { }
 		public object Nodes { get { return null; } }
 	}
 

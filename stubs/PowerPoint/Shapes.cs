@@ -26,7 +26,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 
 		List<Shape> List { get { return Elements(container).Select(Sheet.Wrap).ToList(); } }
 
-		public int Count { get { return List.Count; } }
 		public object Parent { get { return Sheet.Owner; } }
 		public IEnumerator GetEnumerator() { return List.GetEnumerator(); }
 
