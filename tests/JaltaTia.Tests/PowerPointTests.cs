@@ -18,9 +18,9 @@ namespace JaltaTia.Tests
 		readonly ITestOutputHelper log;
 		public PowerPointTests(ITestOutputHelper log) { this.log = log; }
 
-		static readonly XNamespace P = "http://schemas.openxmlformats.org/presentationml/2006/main", A = "http://schemas.openxmlformats.org/drawingml/2006/main";
-		const string Ns = "xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\" xmlns:p=\"http://schemas.openxmlformats.org/presentationml/2006/main\"";
-		const string Rel = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/";
+		const string O = "http://schemas.openxmlformats.org/";
+		static readonly XNamespace P = O + "presentationml/2006/main", A = O + "drawingml/2006/main";
+		const string Ns = "xmlns:a=\"" + O + "drawingml/2006/main\" xmlns:r=\"" + O + "officeDocument/2006/relationships\" xmlns:p=\"" + O + "presentationml/2006/main\"";
 		const string Tree = "<p:nvGrpSpPr><p:cNvPr id=\"1\" name=\"\"/><p:cNvGrpSpPr/><p:nvPr/></p:nvGrpSpPr><p:grpSpPr/>";
 
 		static string NewFolder()
@@ -109,9 +109,9 @@ namespace JaltaTia.Tests
 
 		static string Rels(params string[] typeAndTarget)
 		{
-			string s = "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">";
+			string s = "<Relationships xmlns=\"" + O + "package/2006/relationships\">";
 			for (int i = 0; i < typeAndTarget.Length; i += 2)
-				s += "<Relationship Id=\"rId" + (i / 2 + 1) + "\" Type=\"" + Rel + typeAndTarget[i] + "\" Target=\"" + typeAndTarget[i + 1] + "\"/>";
+				s += "<Relationship Id=\"rId" + (i / 2 + 1) + "\" Type=\"" + O + "officeDocument/2006/relationships/" + typeAndTarget[i] + "\" Target=\"" + typeAndTarget[i + 1] + "\"/>";
 			return s + "</Relationships>";
 		}
 
@@ -120,9 +120,11 @@ namespace JaltaTia.Tests
 		{
 			using (ZipArchive zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
 			{
-				Put(zip, "[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/><Default Extension=\"jpeg\" ContentType=\"image/jpeg\"/>"
-					+ "<Override PartName=\"/ppt/presentation.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.presentationml.presentation.main+xml\"/><Override PartName=\"/ppt/slideMasters/slideMaster1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.presentationml.slideMaster+xml\"/><Override PartName=\"/ppt/slideLayouts/slideLayout1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.presentationml.slideLayout+xml\"/><Override PartName=\"/ppt/theme/theme1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.theme+xml\"/>"
-					+ "<Override PartName=\"/ppt/slides/slide1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.presentationml.slide+xml\"/><Override PartName=\"/ppt/slides/slide2.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.presentationml.slide+xml\"/></Types>");
+				string types = "<Types xmlns=\"" + O + "package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/><Default Extension=\"jpeg\" ContentType=\"image/jpeg\"/>";
+				foreach (string[] o in new[] { new[] { "presentation", "presentationml.presentation.main" }, new[] { "slideMasters/slideMaster1", "presentationml.slideMaster" },
+					new[] { "slideLayouts/slideLayout1", "presentationml.slideLayout" }, new[] { "theme/theme1", "theme" }, new[] { "slides/slide1", "presentationml.slide" }, new[] { "slides/slide2", "presentationml.slide" } })
+					types += "<Override PartName=\"/ppt/" + o[0] + ".xml\" ContentType=\"application/vnd.openxmlformats-officedocument." + o[1] + "+xml\"/>";
+				Put(zip, "[Content_Types].xml", types + "</Types>");
 				Put(zip, "_rels/.rels", Rels("officeDocument", "ppt/presentation.xml"));
 				Put(zip, "ppt/presentation.xml", "<p:presentation " + Ns + "><p:sldMasterIdLst><p:sldMasterId id=\"2147483648\" r:id=\"rId1\"/></p:sldMasterIdLst><p:sldIdLst><p:sldId id=\"256\" r:id=\"rId2\"/><p:sldId id=\"257\" r:id=\"rId3\"/></p:sldIdLst><p:sldSz cx=\"9144000\" cy=\"6858000\"/><p:notesSz cx=\"6858000\" cy=\"9144000\"/></p:presentation>");
 				Put(zip, "ppt/_rels/presentation.xml.rels", Rels("slideMaster", "slideMasters/slideMaster1.xml", "slide", "slides/slide1.xml", "slide", "slides/slide2.xml", "theme", "theme/theme1.xml"));
@@ -130,7 +132,7 @@ namespace JaltaTia.Tests
 				Put(zip, "ppt/slideMasters/_rels/slideMaster1.xml.rels", Rels("slideLayout", "../slideLayouts/slideLayout1.xml", "theme", "../theme/theme1.xml"));
 				Put(zip, "ppt/slideLayouts/slideLayout1.xml", "<p:sldLayout " + Ns + " type=\"blank\"><p:cSld name=\"Blank\"><p:spTree>" + Tree + "</p:spTree></p:cSld></p:sldLayout>");
 				Put(zip, "ppt/slideLayouts/_rels/slideLayout1.xml.rels", Rels("slideMaster", "../slideMasters/slideMaster1.xml"));
-				Put(zip, "ppt/theme/theme1.xml", "<a:theme xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" name=\"Office Theme\"/>");
+				Put(zip, "ppt/theme/theme1.xml", "<a:theme xmlns:a=\"" + O + "drawingml/2006/main\" name=\"Office Theme\"/>");
 				for (int i = 1; i <= 2; i++)
 				{
 					Put(zip, "ppt/slides/slide" + i + ".xml", "<p:sld " + Ns + "><p:cSld><p:spTree>" + Tree + "<p:pic><p:nvPicPr><p:cNvPr id=\"4\" name=\"Photo\" descr=\"photo " + i + "\"/><p:cNvPicPr><a:picLocks noChangeAspect=\"1\"/></p:cNvPicPr><p:nvPr/></p:nvPicPr>"
