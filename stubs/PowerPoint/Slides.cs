@@ -143,6 +143,8 @@ namespace Microsoft.Office.Interop.PowerPoint
 
 		public void Delete()
 		{
+			Presentation pres = Sheet.Pres;
+			pres.Pkg.RelList(pres.Part).Where(r => (string)r.Attribute("Id") == (string)IdElement.Attribute(Package.R + "id")).Remove();
 			IdElement.Remove();
 			Sheet.Pres.slides.Remove(this);
 		}
