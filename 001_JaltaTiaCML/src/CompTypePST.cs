@@ -65,18 +65,19 @@ namespace JaltaTia.CML
 
 		/// <summary>
 		/// objCompQuality must hold the whole CMLInitArgs. The attachments' CML loads every format
-		/// asked for but PST, in a subfolder of the temp directory.
+		/// asked for but PST, in a subfolder of the temp directory. The folders are named in lower
+		/// case, since the Word and PowerPoint managers look for their temp folder's parent so.
 		/// </summary>
 		internal override void OneTimeInit(object objCompQuality, bool blWriteCompressionLogs, string strTempDirectory, bool blAllowKillOfOfficeApp)
 		{
 			myCMLInitArgs			= (CMLInitArgs) objCompQuality;
-			this.strTempDirectory	= Path.Combine(strTempDirectory, "PSTCompLib");
+			this.strTempDirectory	= Path.Combine(strTempDirectory, "pstcomplib");
 
 			CMLInitArgs myAttachmentInitArgs = myCMLInitArgs;
 			ArrayList aryFormats = new ArrayList(myCMLInitArgs.CompressionFormats);
 			aryFormats.Remove(CompressionTypeEnum.PST);
 			myAttachmentInitArgs.CompressionFormats = (CompressionTypeEnum[]) aryFormats.ToArray(typeof(CompressionTypeEnum));
-			myAttachmentInitArgs.TempDirectory = Path.Combine(this.strTempDirectory, "Formats");
+			myAttachmentInitArgs.TempDirectory = Path.Combine(this.strTempDirectory, "formats");
 
 			attachmentCML = new CML();
 			attachmentCML.Initialise(myAttachmentInitArgs);

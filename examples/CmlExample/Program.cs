@@ -21,7 +21,7 @@ namespace CmlExample
 			}
 
 			CMLInitArgs init = new CMLInitArgs();
-			init.TempDirectory = Path.Combine(Path.GetTempPath(), "CmlExample");
+			init.TempDirectory = Path.Combine(Path.GetTempPath(), "cmlexample");
 			init.ImageCompressionQuailty = 85;
 			init.WordCompressionQuality = CompressionQuality.Medium;
 			init.PowerPointCompressionQuality = CompressionQuality.Medium;
