@@ -113,7 +113,7 @@ namespace JaltaTia.ICL {
 					    // The buffer size passed is stride times height, padding included. Any
 					    // exception here becomes an error code, so UnlockBits below still runs.
 					    err = (JpegError)JPEG_Save((Byte*)bmpData.Scan0, bmpData.Stride * bmpData.Height,
-						    bmpData.Width, bmpData.Height, bmpData.Stride, outputFilename, quality, dpi,
+						    bmpData.Width, bmpData.Height, bmpData.Stride, outputFilename.Replace('\\', System.IO.Path.DirectorySeparatorChar), quality, dpi,
 						    writeHeaderInfo, lLen.ToString());
 				    } catch (OutOfMemoryException) {
 					    err = JpegError.JPEGERROR_OUTOFMEMORY;
@@ -156,7 +156,7 @@ namespace JaltaTia.ICL {
                     th1.Start();
                     // This blocks until the read finishes or the watchdog calls
                     // StopReadJPEGQuality.
-                    GetJpegQuality(filename, out previousQuality);
+                    GetJpegQuality(filename.Replace('\\', System.IO.Path.DirectorySeparatorChar), out previousQuality);
                     // Only the watchdog sets this, after it has stopped the read.
                     if (blJpegLoadFailed)
                         throw new Exception("Failed to process image within 30 Minutes");

@@ -11,7 +11,9 @@ using System.Security.Permissions;
 using JaltaTia.CommonLibrary;
 using JaltaTia.WRDCompLibrary.Globals;
 using JaltaTia.WRDCompLibrary.Compression;
-using Word;
+using Microsoft.Office.Interop.Word;
+using Word = Microsoft.Office.Interop.Word;
+using CompEngineUtil = JaltaTia.CommonLibrary.CompEngineUtil;
 #endregion
 
 namespace JaltaTia.WRDCompLibrary
@@ -57,6 +59,7 @@ namespace JaltaTia.WRDCompLibrary
             }
         }
 
+        internal const float WORD_2007_VERSION = 12;
         internal static bool blAllowKillOfWord = false;
         internal static bool AllowKillOFWord
         {
@@ -475,7 +478,7 @@ namespace JaltaTia.WRDCompLibrary
                     }
 
                     wrdCurrentDoc.Close(ref objOption, ref objOriginalFormat, ref objRouteDocument);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(wrdCurrentDoc);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(wrdCurrentDoc)) System.Runtime.InteropServices.Marshal.ReleaseComObject(wrdCurrentDoc);
                     wrdCurrentDoc = null;
                 }
             }

@@ -8,6 +8,7 @@ using System.Security.Permissions;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace JaltaTia.WRDCompLibrary
 {
@@ -133,7 +134,7 @@ namespace JaltaTia.WRDCompLibrary
 					// collect-and-finalize passes clear the runtime wrappers so the Word process
 					// can exit on its own.
 					if(!AllowKillOfOfficeApp) {
-						Marshal.ReleaseComObject(wrdApp);
+						if (Marshal.IsComObject(wrdApp)) Marshal.ReleaseComObject(wrdApp);
 						GC.Collect();
 						GC.WaitForPendingFinalizers();
 						GC.Collect();

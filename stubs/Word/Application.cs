@@ -102,7 +102,7 @@ namespace Microsoft.Office.Interop.Word
 			ref object WritePasswordTemplate, ref object Format, ref object Encoding, ref object Visible, ref object OpenAndRepair,
 			ref object DocumentDirection, ref object NoEncodingDialog)
 		{
-			string path = Path.GetFullPath((string)FileName);
+			string path = Ns.Path((string)FileName);
 			Package pkg;
 			try
 			{
@@ -287,7 +287,7 @@ namespace Microsoft.Office.Interop.Word
 			ref object SaveNativePictureFormat, ref object SaveFormsData, ref object SaveAsAOCELetter, ref object Encoding,
 			ref object InsertLineBreaks, ref object AllowSubstitutions, ref object LineEnding, ref object AddBiDiMarks)
 		{
-			string path = Path.GetFullPath((string)FileName);
+			string path = Ns.Path((string)FileName);
 			if (FileFormat is WdSaveFormat && (WdSaveFormat)FileFormat == WdSaveFormat.wdFormatHTML)
 			{
 				HtmlWriter.Write(this, path);
@@ -331,6 +331,9 @@ namespace Microsoft.Office.Interop.Word
 				}
 				HashSet<string> used = new HashSet<string>(story.Xml.Descendants().SelectMany(e => e.Attributes()).Where(a => a.Name.Namespace == Ns.R).Select(a => a.Value));
 				foreach (XElement rel in rels.Root.Elements().Where(x => (string)x.Attribute("Type") == Ns.ImageRel && !used.Contains((string)x.Attribute("Id"))).ToList()) rel.Remove();
+				foreach (XNamespace ns in new[] { Ns.WP, Ns.A, Ns.PIC, Ns.R })
+					if (!story.Xml.Root.Attributes().Any(a => a.IsNamespaceDeclaration && a.Value == ns.NamespaceName))
+						story.Xml.Root.Add(new XAttribute(XNamespace.Xmlns + (ns == Ns.WP ? "wp" : ns == Ns.A ? "a" : ns == Ns.PIC ? "pic" : "r"), ns.NamespaceName));
 				Pkg.Put(story.PartName, story.Xml);
 				Pkg.Put(Package.RelsOf(story.PartName), rels);
 			}

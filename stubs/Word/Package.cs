@@ -29,6 +29,8 @@ namespace Microsoft.Office.Interop.Word
 		internal const string CustomRel = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/custom-properties";
 		internal const string PicUri = "http://schemas.openxmlformats.org/drawingml/2006/picture";
 		internal const float Emu = 12700f;
+		/// <summary>Word takes either separator in a file name.</summary>
+		internal static string Path(string p) { return System.IO.Path.GetFullPath(p.Replace('\\', System.IO.Path.DirectorySeparatorChar)); }
 		internal static string F(float v) { return v.ToString("0.##", CultureInfo.InvariantCulture); }
 		internal static long E(float pt) { return (long)Math.Round(pt * Emu); }
 		internal static float P(string emu) { long v; return long.TryParse(emu, out v) ? v / Emu : 0f; }
@@ -209,7 +211,7 @@ namespace Microsoft.Office.Interop.Word
 		{
 			using (MemoryStream ms = new MemoryStream())
 			{
-				x.Save(ms, SaveOptions.DisableFormatting);
+				using (System.Xml.XmlWriter w = System.Xml.XmlWriter.Create(ms, new System.Xml.XmlWriterSettings { Encoding = new System.Text.UTF8Encoding(false) })) x.Save(w);
 				Parts[part] = ms.ToArray();
 			}
 		}

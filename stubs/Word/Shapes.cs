@@ -36,7 +36,7 @@ namespace Microsoft.Office.Interop.Word
 			end += Text.Length;
 		}
 
-		public void Paste() { Story.Doc.App.Selection.Set(Story.Doc, PasteAt()); }
+		public void Paste() { PasteAt(); }
 
 		internal object PasteAt()
 		{
@@ -124,7 +124,7 @@ namespace Microsoft.Office.Interop.Word
 		public Shape AddPicture(string FileName, ref object LinkToFile, ref object SaveWithDocument, ref object Left, ref object Top, ref object Width, ref object Height, ref object Anchor)
 		{
 			Pic p = new Pic { Inline = false, IsPicture = true, Wrap = WdWrapType.wdWrapNone };
-			p.SetImage(File.ReadAllBytes(FileName), Path.GetExtension(FileName));
+			p.SetImage(File.ReadAllBytes(Ns.Path(FileName)), Path.GetExtension(FileName));
 			p.W = Width is float ? (float)Width : p.NativeW;
 			p.H = Height is float ? (float)Height : p.NativeH;
 			p.Left = Left is float ? (float)Left : 0f;
@@ -376,7 +376,7 @@ namespace Microsoft.Office.Interop.Word
 		public InlineShape AddPicture(string FileName, ref object LinkToFile, ref object SaveWithDocument, ref object Range)
 		{
 			Pic p = new Pic { Inline = true, IsPicture = true };
-			p.SetImage(File.ReadAllBytes(FileName), Path.GetExtension(FileName));
+			p.SetImage(File.ReadAllBytes(Ns.Path(FileName)), Path.GetExtension(FileName));
 			p.W = p.NativeW;
 			p.H = p.NativeH;
 			Range r = Range as Range;
@@ -463,7 +463,7 @@ namespace Microsoft.Office.Interop.Word
 		public ColorFormat BackColor { get; private set; } = new ColorFormat { RGB = 0xFFFFFF };
 		public ColorFormat ForeColor { get; private set; } = new ColorFormat { RGB = 0xFFFFFF };
 		public void Solid() { Type = MsoFillType.msoFillSolid; Picture = null; Visible = MsoTriState.msoTrue; }
-		public void UserPicture(string PictureFile) { Picture = File.ReadAllBytes(PictureFile); Type = MsoFillType.msoFillPicture; Visible = MsoTriState.msoTrue; }
+		public void UserPicture(string PictureFile) { Picture = File.ReadAllBytes(Ns.Path(PictureFile)); Type = MsoFillType.msoFillPicture; Visible = MsoTriState.msoTrue; }
 		internal FillFormat Clone()
 		{
 			FillFormat f = (FillFormat)MemberwiseClone();

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Office.Core;
 using JaltaTia.CommonLibrary;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace JaltaTia.WRDCompLibrary.Compression
 {

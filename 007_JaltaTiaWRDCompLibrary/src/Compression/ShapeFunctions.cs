@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Collections.Specialized;
 using Microsoft.Office;
 using Microsoft.Office.Core;
+using Word = Microsoft.Office.Interop.Word;
 using System.Windows.Forms;
 
 using JaltaTia.CommonLibrary;
@@ -121,7 +122,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
                     // create settings
                     ProcessArgs p = new ProcessArgs();
                     p.CompressionQuality = CompressionConfig.CompressionQuailty;
-                    p.ImageFormat = ImageFormatEnum.JPEG;
+                    p.ImageFormat = ImageFormatEnum.Jpeg;
                     p.IsLossless = false;
                     p.PreserveAlphaChannel = false;
                     p.PreserveMultiFrameImage = false;
@@ -192,7 +193,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 // create settings
                 p = new ProcessArgs();
                 p.CompressionQuality = CompressionConfig.CompressionQuailty;
-                p.ImageFormat = ImageFormatEnum.JPEG;
+                p.ImageFormat = ImageFormatEnum.Jpeg;
                 p.IsLossless = false;
                 p.PreserveAlphaChannel = true;
                 p.PreserveMultiFrameImage = false;
@@ -1189,13 +1190,13 @@ namespace JaltaTia.WRDCompLibrary.Compression
             float scalingThreshold = 0f;
             switch (cmpLevel)
             {
-                case CompLevel.Standard:
+                case CompLevel.C_Normal:
                     scalingThreshold = .60f;
                     break;
-                case CompLevel.High:
+                case CompLevel.C_Medium:
                     scalingThreshold = .75f;
                     break;
-                case CompLevel.Extreme:
+                case CompLevel.C_Optimum:
                     scalingThreshold = 1f;
                     break;
             }

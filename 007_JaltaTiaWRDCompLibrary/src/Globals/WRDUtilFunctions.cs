@@ -9,6 +9,7 @@ using System.Collections.Specialized;
 
 using Microsoft.Office.Core;
 using Word = Microsoft.Office.Interop.Word;
+using CompEngineUtil = JaltaTia.CommonLibrary.CompEngineUtil;
 
 using JaltaTia.CommonLibrary;
 using JaltaTia.CommonLibrary.Compression;
@@ -48,7 +49,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
             try
             {
                 CommonUtil.WriteCompressionMsg("\tDoCopy");
-                strCopiedPath = strTempDir + @"\" + CommonUtil.GetFileOrFolderName(strInputFileName);
+                strCopiedPath = strTempDir + @"\" + CommonUtil.GetFileNameFromPath(strInputFileName);
                 // The input is copied into the temp folder, overwriting any earlier copy with the
                 // same name. The caller's path is then redirected to the copy, so the source file
                 // is never edited.
@@ -673,12 +674,12 @@ namespace JaltaTia.WRDCompLibrary.Globals
                             Word.Dialog myDialog = CompressionConfig.wrdActiveDocument.Application.Dialogs[Word.WdWordDialog.wdDialogFormatDrawingObject];
 
                             myDialog.Update();
-                            ShapeFunctions.SetPropertyFromDialog(myDialog, "TopDistanceFromText", myTFISWrap.DistanceTop);
-                            ShapeFunctions.SetPropertyFromDialog(myDialog, "BottomDistanceFromText", myTFISWrap.DistanceBottom);
-                            ShapeFunctions.SetPropertyFromDialog(myDialog, "LeftDistanceFromText", myTFISWrap.DistanceLeft);
-                            ShapeFunctions.SetPropertyFromDialog(myDialog, "RightDistanceFromText", myTFISWrap.DistanceRight);
-                            ShapeFunctions.SetPropertyFromDialog(myDialog, "WrapSide", myTFISWrap.Side);
-                            ShapeFunctions.SetPropertyFromDialog(myDialog, "Wrap", myTFISWrap.Type);
+                            ShapeFunctions.SetPropertyFromDialog(myDialog, "TopDistanceFromText", new object[] { myTFISWrap.DistanceTop });
+                            ShapeFunctions.SetPropertyFromDialog(myDialog, "BottomDistanceFromText", new object[] { myTFISWrap.DistanceBottom });
+                            ShapeFunctions.SetPropertyFromDialog(myDialog, "LeftDistanceFromText", new object[] { myTFISWrap.DistanceLeft });
+                            ShapeFunctions.SetPropertyFromDialog(myDialog, "RightDistanceFromText", new object[] { myTFISWrap.DistanceRight });
+                            ShapeFunctions.SetPropertyFromDialog(myDialog, "WrapSide", new object[] { myTFISWrap.Side });
+                            ShapeFunctions.SetPropertyFromDialog(myDialog, "Wrap", new object[] { myTFISWrap.Type });
                             myDialog.Execute();
                         }
                     }
