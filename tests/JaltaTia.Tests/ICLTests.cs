@@ -7,6 +7,7 @@ using Xunit;
 
 namespace JaltaTia.Tests
 {
+	[Collection("ICL")]
 	public class ICLTests : IDisposable
 	{
 		private readonly string dir = Path.Combine(Path.GetTempPath(), "icl-" + Guid.NewGuid().ToString("N"));

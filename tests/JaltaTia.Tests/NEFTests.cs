@@ -7,6 +7,7 @@ using Xunit;
 
 namespace JaltaTia.Tests
 {
+	[Collection("ICL")]
 	public class NEFTests
 	{
 		// The smallest TIFF that libraw decodes as a Nikon NEF: make, model, orientation and one
