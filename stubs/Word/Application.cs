@@ -92,7 +92,7 @@ namespace Microsoft.Office.Interop.Word
 		public bool UseLongFileNames { get; set; }
 	}
 
-	public class Documents : IEnumerable
+	public class Documents
 	{
 		Application app;
 		internal Documents(Application app) { this.app = app; }
@@ -126,8 +126,6 @@ namespace Microsoft.Office.Interop.Word
 			return doc;
 		}
 
-		public int Count { get { return app.Open.Count; } }
-		public IEnumerator GetEnumerator() { return app.Open.ToList().GetEnumerator(); }
 	}
 
 	public class Document
@@ -579,7 +577,7 @@ namespace Microsoft.Office.Interop.Word
 
 	/// <summary>The custom document properties, read late-bound: Item(name) throws for a name
 	/// that isn't there.</summary>
-	public class DocumentProperties : IEnumerable
+	public class DocumentProperties
 	{
 		List<DocumentProperty> list = new List<DocumentProperty>();
 
@@ -596,7 +594,7 @@ namespace Microsoft.Office.Interop.Word
 			}
 		}
 
-		public int Count { get { return list.Count; } }
+		internal int Count { get { return list.Count; } }
 
 		[IndexerName("Item")]
 		public DocumentProperty this[object Index]
@@ -617,8 +615,6 @@ namespace Microsoft.Office.Interop.Word
 			return p;
 		}
 
-		public IEnumerator GetEnumerator() { return list.GetEnumerator(); }
-
 		internal XDocument ToXml()
 		{
 			XElement root = new XElement(Ns.CP + "Properties", new XAttribute(XNamespace.Xmlns + "vt", Ns.VT.NamespaceName));
@@ -635,8 +631,8 @@ namespace Microsoft.Office.Interop.Word
 
 	public class DocumentProperty
 	{
-		public string Name { get; set; }
-		public MsoDocProperties Type { get; set; }
+		internal string Name;
+		internal MsoDocProperties Type;
 		public object Value { get; set; }
 	}
 }

@@ -327,13 +327,22 @@ namespace Microsoft.Office.Interop.Word
 		{
 			Image = data;
 			Ext = ext.TrimStart('.').ToLowerInvariant();
-			using (MemoryStream ms = new MemoryStream(data))
-			using (System.Drawing.Image img = System.Drawing.Image.FromStream(ms))
+			try
 			{
-				float dx = img.HorizontalResolution > 1 ? img.HorizontalResolution : 96f;
-				float dy = img.VerticalResolution > 1 ? img.VerticalResolution : 96f;
-				NativeW = img.Width * 72f / dx;
-				NativeH = img.Height * 72f / dy;
+				using (MemoryStream ms = new MemoryStream(data))
+				using (System.Drawing.Image img = System.Drawing.Image.FromStream(ms))
+				{
+					float dx = img.HorizontalResolution > 1 ? img.HorizontalResolution : 96f;
+					float dy = img.VerticalResolution > 1 ? img.VerticalResolution : 96f;
+					NativeW = img.Width * 72f / dx;
+					NativeH = img.Height * 72f / dy;
+				}
+			}
+			catch (ArgumentException)
+			{
+				// A picture format this machine can't decode keeps the size it is shown at.
+				NativeW = W;
+				NativeH = H;
 			}
 		}
 
@@ -365,16 +374,16 @@ namespace Microsoft.Office.Interop.Word
 			DistL = Ns.P((string)box.Attribute("distL")); DistR = Ns.P((string)box.Attribute("distR"));
 			XElement gd = box.Descendants(Ns.A + "graphicData").FirstOrDefault();
 			XElement blip = box.Descendants(Ns.A + "blip").FirstOrDefault();
-			IsPicture = gd != null && (string)gd.Attribute("uri") == Ns.PicUri && blip != null;
+			string rid = (string)blip?.Attribute(Ns.R + "embed");
+			XElement rel = rid == null ? null : pkg.Rels(part).Root.Elements().FirstOrDefault(x => (string)x.Attribute("Id") == rid && (string)x.Attribute("TargetMode") != "External");
+			string target = rel == null ? null : Package.Resolve(part, (string)rel.Attribute("Target"));
+			IsPicture = gd != null && (string)gd.Attribute("uri") == Ns.PicUri && target != null && pkg.Parts.ContainsKey(target);
 			XElement xfrm = box.Descendants(Ns.A + "xfrm").FirstOrDefault();
 			if (xfrm != null && xfrm.Attribute("rot") != null) Rotation = long.Parse((string)xfrm.Attribute("rot")) / 60000f;
 			XElement locks = box.Descendants(Ns.A + "graphicFrameLocks").FirstOrDefault() ?? box.Descendants(Ns.A + "picLocks").FirstOrDefault();
 			Lock = locks != null && (string)locks.Attribute("noChangeAspect") == "1" ? MsoTriState.msoTrue : MsoTriState.msoFalse;
 			if (IsPicture)
 			{
-				string rid = (string)blip.Attribute(Ns.R + "embed");
-				XElement rel = pkg.Rels(part).Root.Elements().FirstOrDefault(x => (string)x.Attribute("Id") == rid);
-				string target = Package.Resolve(part, (string)rel.Attribute("Target"));
 				SetImage(pkg.Parts[target], Path.GetExtension(target));
 				XElement src = box.Descendants(Ns.A + "srcRect").FirstOrDefault();
 				if (src != null)

@@ -56,11 +56,10 @@ namespace Microsoft.Office.Interop.Word
 		public Range Last { get { int n = story.Length; return new Range(story, Math.Max(0, n - 1), n); } }
 	}
 
-	public class Sections : IEnumerable
+	public class Sections
 	{
 		Document doc;
 		internal Sections(Document doc) { this.doc = doc; }
-		public int Count { get { return 1; } }
 		public Section Item(int Index)
 		{
 			if (Index != 1) throw new COMException("The requested member of the collection does not exist.");
@@ -68,7 +67,6 @@ namespace Microsoft.Office.Interop.Word
 		}
 		[System.Runtime.CompilerServices.IndexerName("_Default")]
 		public Section this[int Index] { get { return Item(Index); } }
-		public IEnumerator GetEnumerator() { yield return new Section(doc); }
 	}
 
 	public class Section
