@@ -492,7 +492,13 @@ namespace Microsoft.Office.Interop.Word
 	{
 		Application app;
 		internal Dialogs(Application app) { this.app = app; }
-		public Dialog Item(WdWordDialog Index) { return new Dialog(app, Index); }
+		/// <summary>The dialog comes with its fields read from the selected picture, as Word opens it.</summary>
+		public Dialog Item(WdWordDialog Index)
+		{
+			Dialog d = new Dialog(app, Index);
+			if (app.Selection.Item is Shape || app.Selection.Item is InlineShape) d.Update();
+			return d;
+		}
 		[IndexerName("_Default")]
 		public Dialog this[WdWordDialog Index] { get { return Item(Index); } }
 	}
