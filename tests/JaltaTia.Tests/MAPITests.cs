@@ -9,8 +9,8 @@ namespace JaltaTia.Tests
 	public class MAPITests
 	{
 		// The MAPI32 stand-in's calls that make a message and attachments, as Outlook's would be.
-		[DllImport("mapi32")] static extern IntPtr MapiStub_CreateMessage(string storePath);
-		[DllImport("mapi32")] static extern IntPtr MapiStub_AddAttachment(IntPtr message, string fileName, byte[] data, uint cb, uint attachFlags);
+		[DllImport("mapi32")] internal static extern IntPtr MapiStub_CreateMessage(string storePath);
+		[DllImport("mapi32")] internal static extern IntPtr MapiStub_AddAttachment(IntPtr message, string fileName, byte[] data, uint cb, uint attachFlags);
 
 		// The add-in's "already compressed" mark (004 Compression.cs).
 		static readonly Guid CompressedGuid = new Guid(5, 6, 7, 8, 9, 1, 2, 3, 4, 5, 3);

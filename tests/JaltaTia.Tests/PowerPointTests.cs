@@ -116,7 +116,7 @@ namespace JaltaTia.Tests
 		}
 
 		/// <summary>A .pptx of two slides, each showing one large photo at 1in,1in, 6in x 4.5in.</summary>
-		static void MakePresentation(string path)
+		internal static void MakePresentation(string path)
 		{
 			using (ZipArchive zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
 			{

@@ -36,7 +36,7 @@ namespace JaltaTia.Tests
 
 		/// <summary>A document with a 1600x1200 photo inline (300x225 pt) and one floating (240x180 pt
 		/// at 100,50 pt, square wrap).</summary>
-		static void MakeDocument(string path)
+		internal static void MakeDocument(string path)
 		{
 			string body = "<w:p><w:r><w:t>Inline: </w:t></w:r><w:r><w:drawing><wp:inline>" + Picture("rId1", "cx=\"3810000\" cy=\"2857500\"") + "</wp:inline></w:drawing></w:r></w:p>"
 				+ "<w:p><w:r><w:drawing><wp:anchor simplePos=\"0\" relativeHeight=\"2\" behindDoc=\"0\" locked=\"0\" layoutInCell=\"1\" allowOverlap=\"1\"><wp:simplePos x=\"0\" y=\"0\"/>"
