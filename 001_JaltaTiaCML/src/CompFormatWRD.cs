@@ -70,7 +70,7 @@ namespace JaltaTia.CML
 			enCompQuailty = (CompressionQuality) objCompQuality;
 
 			// Make sure WORD is installed
-			if (Type.GetTypeFromProgID("Word.Application") == null)
+			if (CommonUtil.GetTypeFromProgID("Word.Application") == null)
 			{
 				// GetTypeFromProgID returns null when the Word ProgID is not registered, so this
 				// fails before any manager is built.
