@@ -7,15 +7,13 @@ namespace Extensibility
 	/// <summary>How the host loads an add-in.</summary>
 	public enum ext_ConnectMode
 	{
-		ext_cm_AfterStartup = 0,
 		ext_cm_Startup = 1
 	}
 
 	/// <summary>Why the host unloads an add-in.</summary>
 	public enum ext_DisconnectMode
 	{
-		ext_dm_HostShutdown = 0,
-		ext_dm_UserClosed = 1
+		ext_dm_HostShutdown = 0
 	}
 
 	/// <summary>The calls a host makes on an add-in through its life.</summary>

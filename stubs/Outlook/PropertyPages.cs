@@ -27,10 +27,5 @@ namespace Microsoft.Office.Interop.Outlook
 			entry.Title = Title;
 			Entries.Add(entry);
 		}
-
-		public int Count
-		{
-			get { return Entries.Count; }
-		}
 	}
 }
