@@ -29,6 +29,9 @@ namespace JaltaTia.CML
         /// <param name="stateSaver">A dictionary of values</param>
         public override void Install(IDictionary stateSaver)
         {
+            // Mono's installutil hands on no InstallContext; the assembly path is then this assembly's own, as
+            // the .NET installer gives it.
+            if (Context == null) Context = new InstallContext(null, new string[] { "assemblypath=" + GetType().Assembly.Location });
             //get the path to the DLL to be registered
             String strAssemblyPath = Context.Parameters["assemblypath"];            
 

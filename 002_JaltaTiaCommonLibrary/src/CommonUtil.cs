@@ -2013,7 +2013,7 @@ namespace JaltaTia.CommonLibrary
             {
                 // Each entry produces a ProgID such as "PowerPoint.Application.12". The first
                 // registered one returns true, and an empty array returns false.
-                Type typePPT = System.Type.GetTypeFromProgID("PowerPoint.Application." + version);
+                Type typePPT = GetTypeFromProgID("PowerPoint.Application." + version);
                 if (typePPT != null)
                     return true;
             }
@@ -2023,7 +2023,7 @@ namespace JaltaTia.CommonLibrary
         public static bool IsPowerPoint2007Installed()
         {
             // This checks only for the "PowerPoint.Application.12" ProgID.
-            Type typePPT = System.Type.GetTypeFromProgID("PowerPoint.Application.12");
+            Type typePPT = GetTypeFromProgID("PowerPoint.Application.12");
             return (typePPT != null);
         }
 
@@ -2033,7 +2033,7 @@ namespace JaltaTia.CommonLibrary
             {
                 // This is the same ProgID probe as for PowerPoint, using "Word.Application." plus
                 // each version.
-                Type typeWord = System.Type.GetTypeFromProgID("Word.Application." + version);
+                Type typeWord = GetTypeFromProgID("Word.Application." + version);
                 if (typeWord != null)
                     return true;
             }
@@ -2042,13 +2042,13 @@ namespace JaltaTia.CommonLibrary
 
         public static bool IsWord2007Installed()
         {
-            Type typeWord = System.Type.GetTypeFromProgID("Word.Application.12");
+            Type typeWord = GetTypeFromProgID("Word.Application.12");
             return (typeWord != null);
         }
 
         public static bool CheckOutlookIsInstalled(int version)
         {
-            Type Type = System.Type.GetTypeFromProgID("Outlook.Application." + version);
+            Type Type = GetTypeFromProgID("Outlook.Application." + version);
             return (Type != null);
            
         }

@@ -33,6 +33,9 @@ namespace JaltaTia.MailPackITMO
         // Override the 'Install' method.
         public override void Install(System.Collections.IDictionary stateSaver)
         {
+            // Mono's installutil hands on no InstallContext; the assembly path is then this assembly's own, as
+            // the .NET installer gives it.
+            if (Context == null) Context = new InstallContext(null, new string[] { "assemblypath=" + GetType().Assembly.Location });
             // The log folder is built from this path, so errors land in "Log" beside the installed
             // assembly.
             string applicationPath = this.Context.Parameters["assemblypath"];
