@@ -30,8 +30,8 @@ namespace JaltaTia.CML
         public override void Install(IDictionary stateSaver)
         {
             // Mono's installutil hands on no InstallContext; the assembly path is then this assembly's own, as
-            // the .NET installer gives it.
-            if (Context == null) Context = new InstallContext(null, new string[] { "assemblypath=" + GetType().Assembly.Location });
+            // the .NET installer gives it (set as is: Mono's command line parser lower-cases values).
+            if (Context == null) { Context = new InstallContext(); Context.Parameters["assemblypath"] = GetType().Assembly.Location; }
             //get the path to the DLL to be registered
             String strAssemblyPath = Context.Parameters["assemblypath"];            
 

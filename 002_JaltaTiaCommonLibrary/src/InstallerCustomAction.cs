@@ -18,8 +18,8 @@ namespace JaltaTia.CommonLibrary
         public override void Install(IDictionary stateSaver)
         {
             // Mono's installutil hands on no InstallContext; the assembly path is then this assembly's own, as
-            // the .NET installer gives it.
-            if (Context == null) Context = new InstallContext(null, new string[] { "assemblypath=" + GetType().Assembly.Location });
+            // the .NET installer gives it (set as is: Mono's command line parser lower-cases values).
+            if (Context == null) { Context = new InstallContext(); Context.Parameters["assemblypath"] = GetType().Assembly.Location; }
             string strMsiPath = Context.Parameters["msi"];
             // "assemblypath" is a file path, so the log folder is built from its directory.
             string strInstallDir = Context.Parameters["assemblypath"];

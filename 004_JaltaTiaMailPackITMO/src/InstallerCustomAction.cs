@@ -34,8 +34,8 @@ namespace JaltaTia.MailPackITMO
         public override void Install(System.Collections.IDictionary stateSaver)
         {
             // Mono's installutil hands on no InstallContext; the assembly path is then this assembly's own, as
-            // the .NET installer gives it.
-            if (Context == null) Context = new InstallContext(null, new string[] { "assemblypath=" + GetType().Assembly.Location });
+            // the .NET installer gives it (set as is: Mono's command line parser lower-cases values).
+            if (Context == null) { Context = new InstallContext(); Context.Parameters["assemblypath"] = GetType().Assembly.Location; }
             // The log folder is built from this path, so errors land in "Log" beside the installed
             // assembly.
             string applicationPath = this.Context.Parameters["assemblypath"];

@@ -8,7 +8,7 @@ namespace JaltaTia.Tests
 {
 	public class InstallerTests : IDisposable
 	{
-		private readonly string dir = Path.Combine(Path.GetTempPath(), "setup-" + Guid.NewGuid().ToString("N"));
+		private readonly string dir = Path.Combine(Path.GetTempPath(), "Setup-" + Guid.NewGuid().ToString("N"));
 
 		public InstallerTests()
 		{
@@ -21,9 +21,11 @@ namespace JaltaTia.Tests
 		}
 
 		// As the setup runs a custom action: its parameters in an InstallContext, then Install.
-		private static void Install(Installer installer, params string[] parameters)
+		private static void Install(Installer installer, string msi, string assemblyPath)
 		{
-			installer.Context = new InstallContext(null, parameters);
+			installer.Context = new InstallContext();
+			installer.Context.Parameters["msi"] = msi;
+			installer.Context.Parameters["assemblypath"] = assemblyPath;
 			installer.Install(new Hashtable());
 		}
 
@@ -34,7 +36,7 @@ namespace JaltaTia.Tests
 			string app = Directory.CreateDirectory(Path.Combine(dir, "app")).FullName;
 			File.WriteAllText(Path.Combine(setup, "customer.lic"), "signed licence");
 
-			Install(new CommonLibrary.InstallerCustomAction(), "msi=" + Path.Combine(setup, "setup.msi"), "assemblypath=" + Path.Combine(app, "JaltaTia.CommonLibrary.dll"));
+			Install(new CommonLibrary.InstallerCustomAction(), Path.Combine(setup, "setup.msi"), Path.Combine(app, "JaltaTia.CommonLibrary.dll"));
 
 			Assert.Equal("signed licence", File.ReadAllText(Path.Combine(app, "license.lic")));
 		}
@@ -42,7 +44,7 @@ namespace JaltaTia.Tests
 		[Fact]
 		public void OfficeChecksPassWithTheStandInsPresent()
 		{
-			Install(new CML.InstallerCustomAction(), "assemblypath=" + Path.Combine(dir, "JaltaTia.CML.dll"));
+			Install(new CML.InstallerCustomAction(), null, Path.Combine(dir, "JaltaTia.CML.dll"));
 
 			Assert.False(Directory.Exists(Path.Combine(dir, "Log")));
 		}
