@@ -45,6 +45,7 @@ namespace JaltaTia.Tests
 		public void OfficeChecksPassWithTheStandInsPresent()
 		{
 			Install(new CML.InstallerCustomAction(), null, Path.Combine(dir, "JaltaTia.CML.dll"));
+			Install(new MailPackITMO.InstallerCustomAction(), null, Path.Combine(dir, "JaltaTia.MailPackITMO.dll"));
 
 			Assert.False(Directory.Exists(Path.Combine(dir, "Log")));
 		}
