@@ -53,18 +53,6 @@ namespace JaltaTia.Tests
 			return fsv;
 		}
 
-		[Fact]
-		public void SearchFindsTheProductsTypesAndCountsThem()
-		{
-			FileSelectionTreeListView fsv = Search();
-			Assert.Equal("Images Found : 3 (4 MB)", Text(fsv, "lblPresFound"));
-			TreeListViewItem sub = Folder(fsv, "sub");
-			string[] names = { sub.Items[0].Text, sub.Items[1].Text };
-			Array.Sort(names);
-			Assert.Equal(new[] { "b.png", "c.jpeg" }, names);
-			Assert.Equal("3 MB", sub.SubItems[1].Text);
-		}
-
 		private static TreeListViewItem Folder(FileSelectionTreeListView fsv, string name)
 		{
 			foreach (TreeListViewItem item in fsv.GetItems())
@@ -73,11 +61,19 @@ namespace JaltaTia.Tests
 			return null;
 		}
 
+		// One search in the run: a second control searching in the same process has been seen to
+		// miss its "Search Complete" under Mono now and then.
 		[Fact]
-		public void CheckingAFolderChecksItsFiles()
+		public void SearchFindsAndCountsTheProductsTypesAndCheckingAFolderChecksItsFiles()
 		{
 			FileSelectionTreeListView fsv = Search();
+			Assert.Equal("Images Found : 3 (4 MB)", Text(fsv, "lblPresFound"));
 			TreeListViewItem sub = Folder(fsv, "sub");
+			string[] names = { sub.Items[0].Text, sub.Items[1].Text };
+			Array.Sort(names);
+			Assert.Equal(new[] { "b.png", "c.jpeg" }, names);
+			Assert.Equal("3 MB", sub.SubItems[1].Text);
+
 			sub.Checked = true;
 			Assert.True(sub.Items[0].Checked && sub.Items[1].Checked);
 			Assert.Equal(2, fsv.SelectedFileCount);
