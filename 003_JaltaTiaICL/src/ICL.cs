@@ -909,6 +909,10 @@ namespace JaltaTia.ICL
 			if(image!=null)
 			{
 				image.Tag=temp;
+				// libgdiplus reports 0 DPI where the file gives no resolution, and for every BMP;
+				// GDI+ reports its default of 96 DPI there.
+				if(image.HorizontalResolution==0 || image.VerticalResolution==0)
+					image.SetResolution(96, 96);
 				// Resolutions of 1 DPI or less, above 10000 DPI, or sizes under 25 pixels make the
 				// image unusable, and null is returned.
 				if(image.HorizontalResolution<=DPILowerLimit || image.VerticalResolution<=DPILowerLimit)

@@ -136,9 +136,6 @@ namespace JaltaTia.ICL
                 // lock rectangle use the same cast values, so the buffer matches what GetImageInfo
                 // reported.
                 Bitmap b = new Bitmap((int)width, (int)height, PixelFormat.Format24bppRgb);
-                // GDI+ gives a new bitmap the screen's 96 DPI; libgdiplus gives 0, which
-                // LoadImageFromFile refuses.
-                b.SetResolution(96, 96);
                 // The bitmap is locked as 24bpp RGB to match the layout the decoder writes. GDI+
                 // stores these pixels in memory as B, G, R per pixel.
                 BitmapData data = b.LockBits(new Rectangle(0, 0, (int)width, (int)height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);

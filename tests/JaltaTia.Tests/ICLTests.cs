@@ -81,6 +81,22 @@ namespace JaltaTia.Tests
 		}
 
 		[Fact]
+		public void PicturesWithoutResolutionAreCompressed()
+		{
+			// libgdiplus writes no density unit in a JPEG, and reads 0 DPI from it and from every BMP.
+			foreach (ImageFormat format in new[] { ImageFormat.Jpeg, ImageFormat.Bmp })
+			{
+				string input = Path.Combine(dir, "nodpi." + format.ToString().ToLower());
+				MakePhoto(800, 600).Save(input, format);
+				ResultArgs r = Process(input, new ProcessArgs { CompressionQuality = 60 });
+
+				Assert.False(r.IsOriginal);
+				Assert.Equal(ImageFormatEnum.Jpeg, r.OutputFormat);
+				Assert.True(r.NewFileLength < r.OldFileLength);
+			}
+		}
+
+		[Fact]
 		public void ImageWithRealAlphaIsKeptAsPng()
 		{
 			string input = Path.Combine(dir, "alpha.png");
