@@ -22,10 +22,12 @@ namespace JaltaTia.MailPackITMO
 				return;
 
 			// Named mutexes are not shared between processes on Mono: the lock on a file of the
-			// same name in the temp folder is what Connect sees there.
+			// same name in the temp folder is what Connect sees there. While an earlier instance
+			// holds it, this one waits for it, so it is still running when Connect ends it.
 			FileStream lockFile = new FileStream(Path.Combine(Path.GetTempPath(), ourmutexname), FileMode.OpenOrCreate);
-			try { lockFile.Lock(0, 1); }
-			catch (IOException) { return; }
+			while (true)
+				try { lockFile.Lock(0, 1); break; }
+				catch (IOException) { Thread.Sleep(100); }
 
 			Thread.Sleep(Timeout.Infinite);
 

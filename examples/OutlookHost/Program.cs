@@ -37,13 +37,19 @@ static class Program
 
 		// The add-in connects from its own timer, once its resource process holds the mutex, and
 		// then ends that process: the user's part starts when it is gone. Mono names the process
-		// after the runtime, so it is found by its command line.
+		// after the runtime, so it is found by its command line, among this host's children.
+		string parent = "\nPPid:\t" + Process.GetCurrentProcess().Id + "\n";
 		Timer wait = new Timer();
 		wait.Interval = 200;
 		wait.Tick += delegate
 		{
 			foreach (Process process in Process.GetProcesses())
-				try { if (File.ReadAllText("/proc/" + process.Id + "/cmdline").Contains("MailPackIT_Resources.exe")) return; }
+				try
+				{
+					if (File.ReadAllText("/proc/" + process.Id + "/status").Contains(parent)
+						&& File.ReadAllText("/proc/" + process.Id + "/cmdline").Contains("MailPackIT_Resources.exe"))
+						return;
+				}
 				catch (IOException) { }
 			wait.Stop();
 			UserPart();
