@@ -35,9 +35,8 @@ namespace JaltaTia.CML
             }
             set
             {
-                // Setting the flag has a side effect: formats that are not active are shut down
-                // through OneTimeDispose instead of being told to stop, so they cannot be reused
-                // afterwards without a new Initialise.
+                // Every loaded format is told, active or idle, so a later false resets them all
+                // and they stay usable.
                 foreach (ICompFormat compType in aryCFormats)
                 {
                     if (compType != null)
@@ -46,18 +45,11 @@ namespace JaltaTia.CML
                         // receive the stop request.
                         try
                         {
-                            if (compType.IsActive)
-                            {
-                                compType.StopCompression = value;
-                            }
-                            else
-                            {
-                                compType.OneTimeDispose();
-                            }
+                            compType.StopCompression = value;
                         }
                         catch (Exception ex)
                         {
-                            JaltaTia.CommonLibrary.CommonUtil.LogError(ex, "Failed to dispose CML library: " + compType.ToString());
+                            JaltaTia.CommonLibrary.CommonUtil.LogError(ex, "Failed to stop CML library: " + compType.ToString());
                         }
                     }
                 }

@@ -141,5 +141,16 @@ namespace JaltaTia.Tests
 			Assert.True(r.IsCanceled);
 			Assert.Equal(1, compressed);
 		}
+
+		[Fact]
+		public void StopCompressionFalseLeavesTheIdleFormatsWorking()
+		{
+			Initialise(false);
+			cml.StopCompression = false;
+
+			CMLResultArgs r = cml.Process(Pst(Photo("photo.jpg")), Path.Combine(dir, "out.pst"));
+
+			Assert.False(r.IsOriginal);
+		}
 	}
 }
