@@ -188,88 +188,91 @@ namespace JaltaTia.CML
         {                        
             //fire up new appdomain incase of threaded compression
             AppDomain myNewDomain = AppDomain.CreateDomain("CML_Thread");
-
-            //Get the comp formatter from the input path
-            ICompFormat compTypeFormatter = GetCompFormatFromString(strInputObjectPath);
-            // The log is written next to the input, e.g. input folder plus file name plus
-            // "_complog.txt"; mail archives are excluded from this debug log.
-            String strCompressionLogFilePath = JaltaTia.CommonLibrary.CommonUtil.GetFolderFromFilePath(strInputObjectPath) + JaltaTia.CommonLibrary.CommonUtil.GetFileNameFromPath(strInputObjectPath) + "_complog.txt";
-            // GetCompFormatFromString throws for an unknown extension before any debug log is
-            // opened, so there is nothing to close on that path.
-            if (compTypeFormatter.CompressionType != JaltaTia.CommonLibrary.CompressionTypeEnum.PST)
+            ICompFormat compTypeFormatter = null;
+            try
             {
-                JaltaTia.CommonLibrary.CommonUtil.StartCompressionDebugging(strCompressionLogFilePath);
-            }
-
-            JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("JaltaTia CML - Performing Compression....");
-
-            System.TimeSpan tsStarted = StartProcessStopWatch();
-            CMLResultArgs myCMLResultArgs = new CMLResultArgs();
-            JaltaTia.CommonLibrary.FileCompStat myFCS = new JaltaTia.CommonLibrary.FileCompStat();
-
-            //already compressed and recompression not allowed - pass the file through untouched
-            if (blEmbedStatsInFileStreams && JaltaTia.CommonLibrary.CommonUtil.StopOptimisation(strInputObjectPath, ref myFCS, compTypeFormatter.LibraryVersion) && !blAllowRecompression)
-            {
-                JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("\r\nCopying to Output");
-                // For in-place processing the copy is skipped because input and output are the
-                // same file.
-                if (strInputObjectPath != strOutputObjectPath)
+                //Get the comp formatter from the input path
+                compTypeFormatter = GetCompFormatFromString(strInputObjectPath);
+                // The log is written next to the input, e.g. input folder plus file name plus
+                // "_complog.txt"; mail archives are excluded from this debug log.
+                String strCompressionLogFilePath = JaltaTia.CommonLibrary.CommonUtil.GetFolderFromFilePath(strInputObjectPath) + JaltaTia.CommonLibrary.CommonUtil.GetFileNameFromPath(strInputObjectPath) + "_complog.txt";
+                // GetCompFormatFromString throws for an unknown extension before any debug log is
+                // opened, so there is nothing to close on that path.
+                if (compTypeFormatter.CompressionType != JaltaTia.CommonLibrary.CompressionTypeEnum.PST)
                 {
-                    System.IO.File.Copy(strInputObjectPath, strOutputObjectPath, true);
+                    JaltaTia.CommonLibrary.CommonUtil.StartCompressionDebugging(strCompressionLogFilePath);
                 }
-                myCMLResultArgs.Reduction = 0f;
-                System.IO.FileInfo myFileInfo = new System.IO.FileInfo(strInputObjectPath);
-                myCMLResultArgs.NewFileLength = myFileInfo.Length;
-                myCMLResultArgs.OldFileLength = myFileInfo.Length;
-                myCMLResultArgs.IsOriginal = true;
-                myCMLResultArgs.OutputFileName = strOutputObjectPath;
-                // Both progress events are raised at 100 so that listeners still reach completion
-                // on the pass-through path.
-                if (OnSectionCounted != null)
+
+                JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("JaltaTia CML - Performing Compression....");
+
+                System.TimeSpan tsStarted = StartProcessStopWatch();
+                CMLResultArgs myCMLResultArgs = new CMLResultArgs();
+                JaltaTia.CommonLibrary.FileCompStat myFCS = new JaltaTia.CommonLibrary.FileCompStat();
+
+                //already compressed and recompression not allowed - pass the file through untouched
+                if (blEmbedStatsInFileStreams && JaltaTia.CommonLibrary.CommonUtil.StopOptimisation(strInputObjectPath, ref myFCS, compTypeFormatter.LibraryVersion) && !blAllowRecompression)
                 {
-                    OnSectionCounted(100);
+                    JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("\r\nCopying to Output");
+                    // For in-place processing the copy is skipped because input and output are the
+                    // same file.
+                    if (strInputObjectPath != strOutputObjectPath)
+                    {
+                        System.IO.File.Copy(strInputObjectPath, strOutputObjectPath, true);
+                    }
+                    myCMLResultArgs.Reduction = 0f;
+                    System.IO.FileInfo myFileInfo = new System.IO.FileInfo(strInputObjectPath);
+                    myCMLResultArgs.NewFileLength = myFileInfo.Length;
+                    myCMLResultArgs.OldFileLength = myFileInfo.Length;
+                    myCMLResultArgs.IsOriginal = true;
+                    myCMLResultArgs.OutputFileName = strOutputObjectPath;
+                    // Both progress events are raised at 100 so that listeners still reach completion
+                    // on the pass-through path.
+                    if (OnSectionCounted != null)
+                    {
+                        OnSectionCounted(100);
+                    }
+                    if (OnSectionCompressed != null)
+                    {
+                        OnSectionCompressed(100);
+                    }
                 }
-                if (OnSectionCompressed != null)
+                else
                 {
-                    OnSectionCompressed(100);
+                    JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("\r\n\r\nOPTIMISING...");
+                    myCMLResultArgs = PerformCompression(strInputObjectPath, strOutputObjectPath, compTypeFormatter);
+                    JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("\r\n\r\nOPTIMISATION COMPLETE");
+
+                    JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("\r\n\r\nSetting Comments (DSOFile)");
+                    // This uses the output name returned by the format, which may differ from the
+                    // requested output path.
+                    JaltaTia.CommonLibrary.CommonUtil.SetCommentsAndFileTimeStampInfo(myCMLResultArgs.OutputFileName);
                 }
+
+                if (myFCS.Populated)
+                {
+                    myCMLResultArgs.PreviouslyCompressed = true;
+                    myCMLResultArgs.PreviouslyCompressedInfo = myFCS;
+                }
+
+                myCMLResultArgs.ProcessingTime = StopProcessStopWatch(tsStarted);
+
+                //call garbage collector
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("\r\n\r\nFINISHED");
+
+                //send back the result structure
+                return myCMLResultArgs;
             }
-            else
+            finally
             {
-                JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("\r\n\r\nOPTIMISING...");
-                myCMLResultArgs = PerformCompression(strInputObjectPath, strOutputObjectPath, compTypeFormatter);
-                JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("\r\n\r\nOPTIMISATION COMPLETE");
-
-                JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("\r\n\r\nSetting Comments (DSOFile)");
-                // This uses the output name returned by the format, which may differ from the
-                // requested output path.
-                JaltaTia.CommonLibrary.CommonUtil.SetCommentsAndFileTimeStampInfo(myCMLResultArgs.OutputFileName);
+                // Also on an exception, so neither the debug log nor the domain is left open.
+                if (compTypeFormatter != null && compTypeFormatter.CompressionType != JaltaTia.CommonLibrary.CompressionTypeEnum.PST)
+                {
+                    JaltaTia.CommonLibrary.CommonUtil.EndCompressionDebugging();
+                }
+                AppDomain.Unload(myNewDomain);
             }
-
-            if (myFCS.Populated)
-            {
-                myCMLResultArgs.PreviouslyCompressed = true;
-                myCMLResultArgs.PreviouslyCompressedInfo = myFCS;
-            }
-
-            myCMLResultArgs.ProcessingTime = StopProcessStopWatch(tsStarted);
-
-            //call garbage collector
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("\r\n\r\nFINISHED");
-
-            if (compTypeFormatter.CompressionType != JaltaTia.CommonLibrary.CompressionTypeEnum.PST)
-            {
-                JaltaTia.CommonLibrary.CommonUtil.EndCompressionDebugging();
-            }
-
-            // The domain is unloaded only on success; an exception from compression leaves it
-            // loaded and the debug log still open.
-            AppDomain.Unload(myNewDomain);
-
-            //send back the result structure
-            return myCMLResultArgs;
         }
 
 
