@@ -302,9 +302,9 @@ namespace JaltaTia.CML
 
                 //set the time stamp info on the output file to be the same as the input file
                 JaltaTia.CommonLibrary.CommonUtil.WriteCompressionMsg("\r\n\r\nSetting TimeStamp Info");
-                // The timestamps go onto the requested output path, while the stats stream goes
-                // onto the returned OutputFileName.
-                JaltaTia.CommonLibrary.CommonUtil.SetFileTimeStampInfo(strOutputObjectPath, myInpTSInfo);
+                // Like the stats stream, the timestamps go onto the returned OutputFileName, which
+                // may differ from the requested output path.
+                JaltaTia.CommonLibrary.CommonUtil.SetFileTimeStampInfo(myCMLResultArgs.OutputFileName, myInpTSInfo);
             }
 
             //return
