@@ -93,10 +93,11 @@ namespace JaltaTia.MAPI
 
         /// <summary>
         /// Opens with append false, so an existing file of this name is overwritten. Calling this
-        /// again replaces the static writer without disposing the previous one.
+        /// again closes the previous writer first.
         /// </summary>
         public static void EnableLogging(string filename)
         {
+            DisableLogging();
             // This is not safe. Just for debugging purposes.
             logWriter = new StreamWriter(filename, false);
         }
