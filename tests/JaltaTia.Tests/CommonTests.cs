@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using JaltaTia.CommonLibrary;
+using JaltaTia.CommonLibrary.CompEngineUtil;
+using JaltaTia.CommonLibrary.Compression;
 using JaltaTia.CommonLibrary.GUI.Forms;
 using JaltaTia.CommonLibrary.GUI.Util;
 using JaltaTia.CommonLibrary.Security;
@@ -122,6 +126,56 @@ namespace JaltaTia.Tests
 				Assert.Equal(575, read.CompressedSize);
 				Assert.False(CommonUtil.StopOptimisation(output, ref read, "1.3.0.0"));
 				Assert.False(CommonUtil.StopOptimisation(input, ref read, ""));
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		private class VersionCheck : OfficeCompEngineManager
+		{
+			public VersionCheck() : base(false, "", null, false) { }
+			public bool Valid(string version) { return IsOfficeVersionValid(version); }
+		}
+
+		[Fact]
+		public void OfficeVersionIsReadWithADotInACommaDecimalCulture()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			// Office 2000's "9.0" is refused with a message box, closed here.
+			EventHandler close = delegate
+			{
+				List<Form> open = new List<Form>();
+				foreach (Form f in Application.OpenForms) open.Add(f);
+				open.ForEach(f => f.Close());
+			};
+			Application.Idle += close;
+			try { Assert.False(new VersionCheck().Valid("9.0")); }
+			finally
+			{
+				Application.Idle -= close;
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
+		public void OriginalSubfolderTakesTheFileAgainOnASecondRun()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "orig-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(dir, "Original"));
+			try
+			{
+				string input = Path.Combine(dir, "a.jpg");
+				File.WriteAllText(Path.Combine(dir, "Original", "a.jpg"), "first run");
+				File.WriteAllText(input, "second run");
+				InputOutputPath paths = new InputOutputPath();
+				paths.strInputPath = input;
+				paths = CompressionUtil.CalcOutputPaths(OutputSettings.OriginalSubFolder, paths, "");
+				Assert.Equal(input, paths.strOutputPath);
+				Assert.Equal("second run", File.ReadAllText(paths.strInputPath));
+				Assert.False(File.Exists(input));
 			}
 			finally
 			{

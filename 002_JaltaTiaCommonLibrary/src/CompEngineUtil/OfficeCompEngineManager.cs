@@ -178,7 +178,7 @@ namespace JaltaTia.CommonLibrary.CompEngineUtil
         protected bool IsOfficeVersionValid(String strVersionNumber)
         {
             // Convert the version number
-            float fVersionNumber = float.Parse(strVersionNumber);
+            float fVersionNumber = float.Parse(strVersionNumber, System.Globalization.CultureInfo.InvariantCulture);
 
             // Version 10 and above, is fully compatible
             if (fVersionNumber >= 10)

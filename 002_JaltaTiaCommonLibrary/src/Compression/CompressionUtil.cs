@@ -52,6 +52,7 @@ namespace JaltaTia.CommonLibrary.Compression
                         Directory.CreateDirectory(strNewFolderPath);
                         // The original is moved aside first. It then becomes the input, and the
                         // output takes its old place.
+                        File.Delete(strFileNewPath);
                         File.Move(objFinalPaths.strInputPath, strFileNewPath);
                         objFinalPaths.strOutputPath = objFinalPaths.strInputPath;
                         objFinalPaths.strInputPath = strFileNewPath;
