@@ -563,7 +563,7 @@ namespace JaltaTia.CommonLibrary
             myAssemblyInfo.strFullName = assemCurrent.FullName;
             myAssemblyInfo.strName = assemCurrent.GetName().Name;
             myAssemblyInfo.strVersion = assemCurrent.GetName().Version.ToString();
-            myAssemblyInfo.strLocation = assemCurrent.CodeBase.Replace("file:///", "");
+            myAssemblyInfo.strLocation = new Uri(assemCurrent.EscapedCodeBase).LocalPath;
 
             DateTime buildDate = File.GetLastWriteTime(myAssemblyInfo.strLocation);
             myAssemblyInfo.strBuildDate = buildDate.ToLongDateString() + " " + File.GetLastWriteTime(myAssemblyInfo.strLocation).ToLongTimeString();
@@ -761,9 +761,9 @@ namespace JaltaTia.CommonLibrary
 
                         double dbCompressionTime = retVal.CompressionTime.ToOADate();
                         double dbLastWriteTime = File.GetLastWriteTime(strFilePath).ToOADate();
-                        // Versions are compared as ordinal strings, character by character, not as
-                        // numbers.
-                        int intVersionCompare = string.CompareOrdinal(retVal.LibVersion, strCurrentLibVersion);
+                        // Versions are compared part by part as numbers. An empty current version
+                        // ranks below any stored one.
+                        int intVersionCompare = new Version(retVal.LibVersion).CompareTo(strCurrentLibVersion == "" ? null : new Version(strCurrentLibVersion));
 
                         // The modification check runs before the version check. A file edited
                         // since its last optimisation is recompressed whatever the library
@@ -1023,6 +1023,7 @@ namespace JaltaTia.CommonLibrary
                 Win32.SHGetFileInfo(strFilePath, 0, ref info, (uint)Marshal.SizeOf(info), (uint)(SHGFI.SHGFI_ICON | SHGFI.SHGFI_SMALLICON | SHGFI.SHGFI_USEFILEATTRIBUTES));
                 Icon myIcon = System.Drawing.Icon.FromHandle(info.hIcon);
                 aryImageList.Images.Add(myIcon);
+                Win32.DestroyIcon(info.hIcon);
             }
             catch (DllNotFoundException)
             {
@@ -1049,6 +1050,7 @@ namespace JaltaTia.CommonLibrary
                 Win32.SHGetFileInfo(strFilePath, 0, ref info, (uint)Marshal.SizeOf(info), (uint)(SHGFI.SHGFI_ICON | SHGFI.SHGFI_SMALLICON));
                 Icon myIcon = System.Drawing.Icon.FromHandle(info.hIcon);
                 aryImageList.Images.Add(myIcon);
+                Win32.DestroyIcon(info.hIcon);
             }
             catch (DllNotFoundException)
             {
@@ -1078,6 +1080,7 @@ namespace JaltaTia.CommonLibrary
             {
                 Icon myIcon = System.Drawing.Icon.FromHandle(info.hIcon);
                 aryImageList.Images.Add(myIcon);
+                Win32.DestroyIcon(info.hIcon);
             }
             catch (Exception error)
             {
@@ -1102,6 +1105,7 @@ namespace JaltaTia.CommonLibrary
 
             Icon myIcon = System.Drawing.Icon.FromHandle(info.hIcon);
             aryImageList.Images.Add(myIcon);
+            Win32.DestroyIcon(info.hIcon);
             // The node uses the same icon when selected, so it does not fall back to the default
             // image.
             myNode.ImageIndex = aryImageList.Images.Count - 1;
@@ -1235,15 +1239,15 @@ namespace JaltaTia.CommonLibrary
         }
         public static string ConvertBytesToString(uint size, string format)
         {
-            return ConvertBytesToString((ulong)size);
+            return ConvertBytesToString((ulong)size, format);
         }
         public static string ConvertBytesToString(int size, string format)
         {
-            return ConvertBytesToString((ulong)size);
+            return ConvertBytesToString((ulong)size, format);
         }
         public static string ConvertBytesToString(Int64 size, string format)
         {
-            return ConvertBytesToString((ulong)size);
+            return ConvertBytesToString((ulong)size, format);
         }
         public static string ConvertBytesToString(ulong size, string format)
         {

@@ -23,6 +23,12 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         /// </summary>
         [DllImport("shell32.dll", EntryPoint = "SHGetFileInfo")]
         public static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
+
+        /// <summary>
+        /// Frees the icon handle that SHGetFileInfo returns with SHGFI_ICON.
+        /// </summary>
+        [DllImport("user32.dll")]
+        public static extern bool DestroyIcon(IntPtr hIcon);
     }
 
 }
