@@ -216,7 +216,7 @@ namespace JaltaTia.CommonLibrary.Compression
                                         Thread.Sleep(100);
 
                                         //try to find another button with that name
-                                        closeButtonFound = NativeWIN32.FindWindowEx(closeButtonFound, IntPtr.Zero, "Button", myMsgBoxToKill.strCloseButtonName);
+                                        closeButtonFound = NativeWIN32.FindWindowEx(winParentHandle, closeButtonFound, "Button", myMsgBoxToKill.strCloseButtonName);
                                     }
                                     return true;
                                 }
@@ -236,11 +236,11 @@ namespace JaltaTia.CommonLibrary.Compression
                                         return true;
                                     }
 
-                                    NativeWIN32.SetForegroundWindow(winParentHandle);
+                                    NativeWIN32.SetForegroundWindow(msgBoxFound);
 
-                                    NativeWIN32.SetFocus(winParentHandle);
+                                    NativeWIN32.SetFocus(msgBoxFound);
 
-                                    NativeWIN32.SendMessage(winParentHandle, (uint)NativeWIN32.WM_CLOSE, 0, 0);
+                                    NativeWIN32.SendMessage(msgBoxFound, (uint)NativeWIN32.WM_CLOSE, 0, 0);
 
                                     Thread.Sleep(100);
 
