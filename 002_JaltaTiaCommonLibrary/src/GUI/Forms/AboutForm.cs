@@ -546,7 +546,7 @@ namespace JaltaTia.CommonLibrary.GUI.Forms
             }
             else if (pbUs.Visible)
             {
-                this.Text = "About ImagePackIT";
+                this.Text = "About " + CommonUtil.GetApplicationName();
                 pbUs.Dock = DockStyle.None;
                 pbUs.Width = pbUs.Height = 20;
                 pbUs.Location = new Point(328, 304);

@@ -217,14 +217,8 @@ namespace JaltaTia.CommonLibrary.GUI.Util
 				Assembly a = Assembly.GetExecutingAssembly();
         
 				// Get the hosting dll/exe that the above assembly resides in
-				string strExeFileName = a.EscapedCodeBase.ToLower();
-					
-				// file shouble be formatted as a file path so convert file:/// urls (if at all)
-				strExeFileName = strExeFileName.Replace("/", "\\");
-				strExeFileName = strExeFileName.Replace("file:\\\\\\", "");
-				// Only %20 is decoded; other escaped characters stay encoded and File.Exists then
-				// fails.
-				strExeFileName = strExeFileName.Replace("%20", " ");  // necessary conversion for paths with space
+				// as a file path: the file:/// url converted, every escaped character decoded
+				string strExeFileName = new Uri(a.EscapedCodeBase).LocalPath;
 
 				// Get when the Host File was last "written to"
 				if (File.Exists(strExeFileName))
