@@ -170,7 +170,7 @@ namespace JaltaTia.CommonLibrary.CompEngineUtil
 						break;
 					case CEngineFatalExpType.FailedToOpenInput:
 						strFinalMessage				= string.Format("Failed to open input {0}. Error may be caused by {1} being passworded.  Attempt to open manually first.",strLowerCaseFileType,strLowerCaseFileType);
-						expDetailStruct.strErrorCode = "CE_F0004";
+						expDetailStruct.strErrorCode = "CE_F0014";
 						break;
 					case CEngineFatalExpType.FailedToSaveOutput:
 						expDetailStruct.strErrorCode = "CE_F0006";
@@ -273,7 +273,7 @@ namespace JaltaTia.CommonLibrary.CompEngineUtil
 						break;
 					case CEngineRecoverableExpType.TinyPicture:
 						strFinalMessage				= "Tiny Picture, not worth compressing";
-						expDetailStruct.strErrorCode = "CE_R0025";
+						expDetailStruct.strErrorCode = "CE_R0026";
 						break;
 					case CEngineRecoverableExpType.ScalingFailed:
 						strFinalMessage				= "Failed to scale image to gage max Word Size";
