@@ -324,13 +324,13 @@ namespace JaltaTia.PPTCompLibrary.Compression
                     }
                     catch (Exception)
                     {
-                        // When filling from the temp path fails, a copy at a fixed path is used
-                        // instead. GC.Collect runs first, so any released handles on the file are
-                        // finalised before the copy.
+                        // When filling from the temp path fails, a copy in the temp folder, over
+                        // any earlier one, is used instead. GC.Collect runs first, so any released
+                        // handles on the file are finalised before the copy.
                         Helpers.CommonUtil.WriteCompressionMsg("\tFill Failed : " + strNewImageFilename);
                         GC.Collect();
-                        string strPPTImg = "C:\\temp.jpg";
-                        File.Copy(strNewImageFilename, strPPTImg);
+                        string strPPTImg = CompressionConfig.TempFolder + "\\temp.jpg";
+                        File.Copy(strNewImageFilename, strPPTImg, true);
                         aShape.Fill.UserPicture(strPPTImg);
                         File.Delete(strPPTImg); 
                     }
