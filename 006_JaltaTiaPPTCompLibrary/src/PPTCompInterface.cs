@@ -357,7 +357,13 @@ namespace JaltaTia.PPTCompLibrary
 					
 					object idx=1;
 					PowerPoint.Slide currentSlideHandle = pptCurrentPres.Slides.Item(idx);
-					PowerPoint.Shape titleShape = currentSlideHandle.Shapes.Item(idx);
+					PowerPoint.Shape titleShape = null;
+					// A first slide without shapes has no shape 1; that is no reason to stop.
+					try
+					{
+						titleShape = currentSlideHandle.Shapes.Item(idx);
+					}
+					catch{}
 
                     CommonUtil.WriteCompressionMsg("\r\n\r\nCompressing Pres : " + strPresName);
 

@@ -60,6 +60,22 @@ namespace JaltaTia.Tests
 			}
 		}
 
+		/// <summary>An empty first slide, then a group whose only picture is a rectangle's fill.</summary>
+		[Fact]
+		public void CompressPresentationCompressesAGroupedPictureFill()
+		{
+			string dir = NewFolder();
+			string input = Path.Combine(dir, "group.pptx"), output = Path.Combine(dir, "group_out.pptx");
+			string frame = "<p:sp><p:nvSpPr><p:cNvPr id=\"{0}\" name=\"Frame {0}\"/><p:cNvSpPr/><p:nvPr/></p:nvSpPr><p:spPr>" + Box + "<a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom>{1}</p:spPr></p:sp>";
+			MakePresentation(input, "", "<p:grpSp><p:nvGrpSpPr><p:cNvPr id=\"5\" name=\"Group\"/><p:cNvGrpSpPr/><p:nvPr/></p:nvGrpSpPr><p:grpSpPr>" + Box.Replace("</a:xfrm>", "<a:chOff x=\"914400\" y=\"914400\"/><a:chExt cx=\"5486400\" cy=\"4114800\"/></a:xfrm>") + "</p:grpSpPr>"
+				+ string.Format(frame, 6, "<a:blipFill><a:blip r:embed=\"rId2\"/><a:stretch><a:fillRect/></a:stretch></a:blipFill>") + string.Format(frame, 7, "") + "</p:grpSp>");
+
+			PPTCompLibraryResultArgs result = Compress(dir, input, output);
+
+			Assert.Null(result.FatalException);
+			Assert.True(Shown(output, 2) < Shown(input, 2) / 2);
+		}
+
 		/// <summary>A file that isn't a presentation comes back as it was, with the error.</summary>
 		[Fact]
 		public void CompressPresentationHandsBackAFileItCannotOpen()
@@ -115,8 +131,10 @@ namespace JaltaTia.Tests
 			return s + "</Relationships>";
 		}
 
-		/// <summary>A .pptx of two slides, each showing one large photo at 1in,1in, 6in x 4.5in.</summary>
-		internal static void MakePresentation(string path)
+		const string Box = "<a:xfrm><a:off x=\"914400\" y=\"914400\"/><a:ext cx=\"5486400\" cy=\"4114800\"/></a:xfrm>";
+
+		/// <summary>A .pptx of two slides, each by default showing one large photo at 1in,1in, 6in x 4.5in; its rId2 on either.</summary>
+		internal static void MakePresentation(string path, string slide1 = null, string slide2 = null)
 		{
 			using (ZipArchive zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
 			{
@@ -135,8 +153,8 @@ namespace JaltaTia.Tests
 				Put(zip, "ppt/theme/theme1.xml", "<a:theme xmlns:a=\"" + O + "drawingml/2006/main\" name=\"Office Theme\"/>");
 				for (int i = 1; i <= 2; i++)
 				{
-					Put(zip, "ppt/slides/slide" + i + ".xml", "<p:sld " + Ns + "><p:cSld><p:spTree>" + Tree + "<p:pic><p:nvPicPr><p:cNvPr id=\"4\" name=\"Photo\" descr=\"photo " + i + "\"/><p:cNvPicPr><a:picLocks noChangeAspect=\"1\"/></p:cNvPicPr><p:nvPr/></p:nvPicPr>"
-						+ "<p:blipFill><a:blip r:embed=\"rId2\"/><a:stretch><a:fillRect/></a:stretch></p:blipFill><p:spPr><a:xfrm><a:off x=\"914400\" y=\"914400\"/><a:ext cx=\"5486400\" cy=\"4114800\"/></a:xfrm><a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom></p:spPr></p:pic></p:spTree></p:cSld></p:sld>");
+					Put(zip, "ppt/slides/slide" + i + ".xml", "<p:sld " + Ns + "><p:cSld><p:spTree>" + Tree + ((i == 1 ? slide1 : slide2) ?? "<p:pic><p:nvPicPr><p:cNvPr id=\"4\" name=\"Photo\" descr=\"photo " + i + "\"/><p:cNvPicPr><a:picLocks noChangeAspect=\"1\"/></p:cNvPicPr><p:nvPr/></p:nvPicPr>"
+						+ "<p:blipFill><a:blip r:embed=\"rId2\"/><a:stretch><a:fillRect/></a:stretch></p:blipFill><p:spPr>" + Box + "<a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom></p:spPr></p:pic>") + "</p:spTree></p:cSld></p:sld>");
 					Put(zip, "ppt/slides/_rels/slide" + i + ".xml.rels", Rels("slideLayout", "../slideLayouts/slideLayout1.xml", "image", "../media/image" + i + ".jpeg"));
 					using (Stream s = zip.CreateEntry("ppt/media/image" + i + ".jpeg").Open()) { byte[] b = Photo(i); s.Write(b, 0, b.Length); }
 				}
@@ -147,13 +165,19 @@ namespace JaltaTia.Tests
 		static string[] Pictures(string path)
 		{
 			using (ZipArchive zip = ZipFile.OpenRead(path))
-				return Enumerable.Range(1, 2).Select(i =>
-				{
-					XElement pic = XDocument.Load(zip.GetEntry("ppt/slides/slide" + i + ".xml").Open()).Descendants(P + "pic").Single();
-					string rId = (string)pic.Descendants(A + "blip").Single().Attributes().Single(a => a.Name.LocalName == "embed");
-					string target = (string)XDocument.Load(zip.GetEntry("ppt/slides/_rels/slide" + i + ".xml.rels").Open()).Root.Elements().Single(r => (string)r.Attribute("Id") == rId).Attribute("Target");
-					return pic.Descendants(A + "xfrm").Single().ToString(SaveOptions.DisableFormatting) + "|" + zip.GetEntry("ppt/" + target.Substring(3)).Length;
-				}).ToArray();
+				return Enumerable.Range(1, 2).Select(i => XDocument.Load(zip.GetEntry("ppt/slides/slide" + i + ".xml").Open()).Descendants(P + "pic").Single()
+					.Descendants(A + "xfrm").Single().ToString(SaveOptions.DisableFormatting) + "|" + Shown(path, i)).ToArray();
+		}
+
+		/// <summary>The length of the image that the slide's one picture or picture fill shows.</summary>
+		static long Shown(string path, int slide)
+		{
+			using (ZipArchive zip = ZipFile.OpenRead(path))
+			{
+				string rId = (string)XDocument.Load(zip.GetEntry("ppt/slides/slide" + slide + ".xml").Open()).Descendants(A + "blip").Single().Attributes().Single(a => a.Name.LocalName == "embed");
+				string target = (string)XDocument.Load(zip.GetEntry("ppt/slides/_rels/slide" + slide + ".xml.rels").Open()).Root.Elements().Single(r => (string)r.Attribute("Id") == rId).Attribute("Target");
+				return zip.GetEntry("ppt/" + target.Substring(3)).Length;
+			}
 		}
 	}
 }

@@ -167,9 +167,9 @@ namespace JaltaTia.PPTCompLibrary.Globals
             {
                 string strShapeTag = (string)htGroupedShapeMatches[strShapeID];
                 // Tags were lower-cased while parsing, so these lower-case patterns match whatever
-                // case the export used.
+                // case the export used; like the page, they hold no spaces.
                 string strPatternImageData = "<v:imagedata";
-                string strPatternFill = "<v:fill src=";
+                string strPatternFill = "<v:fillsrc=";
                 if (strShapeTag.IndexOf(strPatternImageData) != -1 || strShapeTag.IndexOf(strPatternFill) != -1)
                 {
                     return true; 
