@@ -842,6 +842,9 @@ namespace JaltaTia.PPTCompLibrary
 				}
 				killer.Abort();
 				killer = null;
+				// The file is dated as its date tag (written with all its digits, so that it reads
+				// back the same), and the next run does not take this save for a later change.
+				File.SetLastWriteTime(strOutputFileName, DateTime.FromOADate(double.Parse(pptCurrentPres.Tags.Item("PointPackIT_CompDate"))));
 
 				//Compression Res Info
 				resArgs.OldFileLength = lIntialSize;
@@ -940,7 +943,7 @@ namespace JaltaTia.PPTCompLibrary
 		private void SetCompDateTime(PowerPoint.Presentation pptCurrentPres)
 		{
 			System.DateTime myDate = System.DateTime.Now;
-			pptCurrentPres.Tags.Add("PointPackIT_CompDate", myDate.ToOADate().ToString());
+			pptCurrentPres.Tags.Add("PointPackIT_CompDate", myDate.ToOADate().ToString("G17"));
 		}
 
 		/// <summary>

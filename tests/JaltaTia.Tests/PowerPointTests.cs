@@ -58,6 +58,9 @@ namespace JaltaTia.Tests
 				Assert.Equal(before[i].Split('|')[0], after[i].Split('|')[0]);
 				Assert.True(long.Parse(after[i].Split('|')[1]) < long.Parse(before[i].Split('|')[1]) / 2);
 			}
+
+			// A second run finds the output compressed at this level, and unchanged since.
+			Assert.True(Compress(dir, output, Path.Combine(dir, "photos_again.pptx")).IsAlreadyCompressed);
 		}
 
 		/// <summary>An empty first slide, then a group whose only picture is a rectangle's fill.</summary>
