@@ -819,11 +819,12 @@ namespace JaltaTia.PPTCompLibrary
 		/// <param name="resArgs"></param>
 		private void SavePresentation(ref PPTCompLibraryResultArgs resArgs)
 		{
+			MsgBoxKiller killer = null;
 			try
 			{
 				
 				//Save Method
-				MsgBoxKiller killer = new MsgBoxKiller(5000);
+				killer = new MsgBoxKiller(5000);
 				MsgBoxDetails mB1 = new MsgBoxDetails(MsgBoxType.Native);
 				
 				killer.AddMsgBox(mB1);
@@ -870,6 +871,9 @@ namespace JaltaTia.PPTCompLibrary
 			}
 			catch(Exception ex)
 			{
+				// As after the HTML save, the killer is stopped when the save fails.
+				if (killer != null)
+					killer.Abort();
 				throw new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToSaveOutput , ex, strOutputFileName);
 			}
 		}
@@ -1005,7 +1009,7 @@ namespace JaltaTia.PPTCompLibrary
 						return true;
 					}
 						// check if a newer version is being used
-					else if(String.Compare(previousAppVersion, strCurrentAppVersion) < 0)
+					else if(new Version(previousAppVersion) < new Version(strCurrentAppVersion))
 					{                        
 					    CommonUtil.WriteCompressionMsg("\r\nNew version of PointPackIT installed.  Peforming recompression");
 						return true;

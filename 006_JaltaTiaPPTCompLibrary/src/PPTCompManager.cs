@@ -57,7 +57,7 @@ namespace JaltaTia.PPTCompLibrary
             : base (blPerformCompressionLogging, strTempDir, engineConfig, blAllowKillOfficeApps )
         {
             string strLowerTempDir = CommonUtil.GetFileOrFolderName(strTempDir).ToLower();
-            string strTempDirNew = strTempDir.Replace(CommonUtil.GetFileOrFolderName(strTempDir), "");
+            string strTempDirNew = strTempDir.Substring(0, strTempDir.Length - CommonUtil.GetFileOrFolderName(strTempDir).Length);
             CommonUtil.DeleteAllSubFoldersContainingIdent(strTempDirNew, strLowerTempDir);
         }
 

@@ -72,6 +72,8 @@ namespace JaltaTia.PPTCompLibrary.Compression
                 Helpers.CommonUtil.WriteCompressionMsg("\tScaled (" + picResizeInfo.NewSize.Width + "," + picResizeInfo.NewSize.Height + ") ");
 
                 newShap = InsertNewImage(aShape, shapeCollection, newOriginalBitmap, strOriginalImage, picResizeInfo);
+                if (!Object.ReferenceEquals(newOriginalBitmap, null))
+                    newOriginalBitmap.Dispose();
 
                 // The counter is incremented after InsertNewImage has used it to name the output
                 // file; the next image then gets a new file name.

@@ -20,12 +20,9 @@ namespace JaltaTia.PPTCompLibrary.Globals
     class PPTException : CEngineException
     {
         #region Constructors
-        /// <summary>
-        /// strExtendedInfo is not passed on, so messages built here never carry the extra detail.
-        /// </summary>
         public static string BuildExpMessage(object myExpType, string strExtendedInfo)
         {
-            return BuildExceptionMessage(myExpType, "");
+            return BuildExceptionMessage(myExpType, strExtendedInfo);
         }
 
         public static string BuildExceptionMessage(object myExpType, string strExtendedInfo)

@@ -251,7 +251,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
 
         /// <summary>
         /// Reads the number that follows ident up to the next space, then the text between
-        /// "GoToSld('" and "')"; both searches start after the number.
+        /// the first "GoToSld('" after the number and the "')" that follows it.
         /// </summary>
         internal static string GetSlideLink(string strOutlineHTMLPage,Match aMatch, string ident, ref int slideNumber)
         {
@@ -260,7 +260,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             slideNumber = int.Parse(strOutlineHTMLPage.Substring(loc, loc2 - loc));
             string identStart = "GoToSld('";
             int loc3 = strOutlineHTMLPage.IndexOf(identStart, loc2) + identStart.Length;
-            int loc4 = strOutlineHTMLPage.IndexOf("')", loc2);            
+            int loc4 = strOutlineHTMLPage.IndexOf("')", loc3);            
             string summaryLink = strOutlineHTMLPage.Substring(loc3, loc4 - loc3);
             return summaryLink;
         }
