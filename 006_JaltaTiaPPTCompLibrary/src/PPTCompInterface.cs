@@ -357,7 +357,13 @@ namespace JaltaTia.PPTCompLibrary
 					
 					object idx=1;
 					PowerPoint.Slide currentSlideHandle = pptCurrentPres.Slides.Item(idx);
-					PowerPoint.Shape titleShape = currentSlideHandle.Shapes.Item(idx);
+					PowerPoint.Shape titleShape = null;
+					// A first slide without shapes has no shape 1; that is no reason to stop.
+					try
+					{
+						titleShape = currentSlideHandle.Shapes.Item(idx);
+					}
+					catch{}
 
                     CommonUtil.WriteCompressionMsg("\r\n\r\nCompressing Pres : " + strPresName);
 
@@ -813,11 +819,12 @@ namespace JaltaTia.PPTCompLibrary
 		/// <param name="resArgs"></param>
 		private void SavePresentation(ref PPTCompLibraryResultArgs resArgs)
 		{
+			MsgBoxKiller killer = null;
 			try
 			{
 				
 				//Save Method
-				MsgBoxKiller killer = new MsgBoxKiller(5000);
+				killer = new MsgBoxKiller(5000);
 				MsgBoxDetails mB1 = new MsgBoxDetails(MsgBoxType.Native);
 				
 				killer.AddMsgBox(mB1);
@@ -836,6 +843,9 @@ namespace JaltaTia.PPTCompLibrary
 				}
 				killer.Abort();
 				killer = null;
+				// The file is dated as its date tag (written with all its digits, so that it reads
+				// back the same), and the next run does not take this save for a later change.
+				File.SetLastWriteTime(strOutputFileName, DateTime.FromOADate(double.Parse(pptCurrentPres.Tags.Item("PointPackIT_CompDate"))));
 
 				//Compression Res Info
 				resArgs.OldFileLength = lIntialSize;
@@ -861,6 +871,9 @@ namespace JaltaTia.PPTCompLibrary
 			}
 			catch(Exception ex)
 			{
+				// As after the HTML save, the killer is stopped when the save fails.
+				if (killer != null)
+					killer.Abort();
 				throw new PPTException(CompEngineUtil.CEngineFatalExpType.FailedToSaveOutput , ex, strOutputFileName);
 			}
 		}
@@ -934,7 +947,7 @@ namespace JaltaTia.PPTCompLibrary
 		private void SetCompDateTime(PowerPoint.Presentation pptCurrentPres)
 		{
 			System.DateTime myDate = System.DateTime.Now;
-			pptCurrentPres.Tags.Add("PointPackIT_CompDate", myDate.ToOADate().ToString());
+			pptCurrentPres.Tags.Add("PointPackIT_CompDate", myDate.ToOADate().ToString("G17"));
 		}
 
 		/// <summary>
@@ -996,7 +1009,7 @@ namespace JaltaTia.PPTCompLibrary
 						return true;
 					}
 						// check if a newer version is being used
-					else if(String.Compare(previousAppVersion, strCurrentAppVersion) < 0)
+					else if(new Version(previousAppVersion) < new Version(strCurrentAppVersion))
 					{                        
 					    CommonUtil.WriteCompressionMsg("\r\nNew version of PointPackIT installed.  Peforming recompression");
 						return true;
