@@ -861,12 +861,15 @@ namespace JaltaTia.MailPackITMO
                             // Just add the file original file for zipping
                             try
                             {
-                                File.Copy(path, cpath, true);
+                                if (App.CompressionMode == CompressionMode.OptimiseAndZip)
+                                {
+                                    File.Copy(path, cpath, true);
+                                }
                             }
                             catch { }
                             // When optimisation fails, the original is still zipped in
-                            // OptimiseAndZip mode. In OptimiseOnly mode the copy in the output
-                            // folder is attached, but the original is not marked for deletion.
+                            // OptimiseAndZip mode. In OptimiseOnly mode nothing goes to the output
+                            // folder, and the original stays attached, unmarked.
                             return App.CompressionMode == CompressionMode.OptimiseAndZip ? FileHandled.Zipped : FileHandled.Ignored;
                         }
                     }
@@ -986,21 +989,20 @@ namespace JaltaTia.MailPackITMO
                                 {
                                     resultsLog.AddOptimisedFile(cmlResult.OutputFileName, cmlResult);
                                 }
-                                // newSize only counts optimised files. Files that were only zipped
-                                // add to oldSize but not to newSize, so the summary's reduction
-                                // figure does not cover them.
                                 newSize += (int)cmlResult.NewFileLength;
                                 this.markedToBeDeletedAttachments.Add(attachment.Index);
                                 break;
                             // Zipped files are marked for removal from the message because their
                             // content now lives in attachments.zip. Ignored files stay attached
-                            // and are never marked.
+                            // and are never marked. Both keep their size in newSize.
                             case FileHandled.Zipped:
                                 resultsLog.AddFile(zipedFilePath);
+                                newSize += attachment.Size;
                                 this.markedToBeDeletedAttachments.Add(attachment.Index);
                                 break;
                             case FileHandled.Ignored:
                                 App.WriteCompLog("Ignored file: " + Path.GetFileName(attachment.LocalFilename));
+                                newSize += attachment.Size;
                                 break;
                             case FileHandled.Optimised:
                                 if (cmlResult.FatalException != null || cmlResult.IsOriginal || cmlResult.NewFileLength == cmlResult.OldFileLength)
@@ -1092,7 +1094,12 @@ namespace JaltaTia.MailPackITMO
             {
                 App.CompressForm.Invoke(new EventHandler(SetGroupBoxString), new object[] { "Adding Attachments To Zip...", EventArgs.Empty });
 
-                this.CreateZip(this.outputPath + Path.DirectorySeparatorChar + "attachments.zip", this.zippath);
+                if (!this.CreateZip(this.outputPath + Path.DirectorySeparatorChar + "attachments.zip", this.zippath))
+                {
+                    // No archive holds the files, so none of them is removed from the message.
+                    this.markedToBeDeletedAttachments.Clear();
+                    return;
+                }
 
                 // The placeholder notes are created after the zip, from the zip folder's contents.
                 // The summary file is skipped by name so that it gets no placeholder of its own.

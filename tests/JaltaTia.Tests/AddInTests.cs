@@ -38,6 +38,9 @@ namespace JaltaTia.Tests
 					ICLTests.SaveJpeg(photo, path, 98);
 			else if (name.EndsWith(".docx"))
 				WordTests.MakeDocument(path);
+			else if (name.EndsWith(".gif"))
+				using (var picture = ICLTests.MakePhoto(400, 300))
+					picture.Save(path, System.Drawing.Imaging.ImageFormat.Gif);
 			else
 				File.WriteAllText(path, new string('x', size));
 			return path;
@@ -52,7 +55,7 @@ namespace JaltaTia.Tests
 		}
 
 		// App.ItemSend from its trial check on; cancel presses the progress form's Cancel.
-		static void Send(Outlook.MailItem mail, CompressionMode mode, string temp, bool cancel = false)
+		static void Send(Outlook.MailItem mail, CompressionMode mode, string temp, bool cancel = false, Action beforeRun = null)
 		{
 			App.Config.AddElement("CompressionMode", ((int)mode).ToString());
 			Compression compression = new Compression(temp);
@@ -67,6 +70,8 @@ namespace JaltaTia.Tests
 			{
 				if (cancel)
 					((Button)App.CompressForm.Controls[1]).PerformClick();
+				if (beforeRun != null)
+					beforeRun();
 				// On its own thread while this one pumps messages, as App.StartCompression.
 				Thread worker = new Thread(compression.OptimiseFiles);
 				worker.SetApartmentState(ApartmentState.STA);
@@ -117,16 +122,30 @@ namespace JaltaTia.Tests
 		}
 
 		[Fact]
+		public void ZipFailureKeepsTheOriginals()
+		{
+			string temp = Path.Combine(dir, "Temp");
+			Outlook.MailItem mail = Mail(MakeFile("notes.txt", 5000), MakeFile("data.txt", 5000));
+			Send(mail, CompressionMode.ZipOnly, temp, beforeRun: () => Directory.CreateDirectory(Path.Combine(temp, "output", "attachments.zip")));
+
+			Assert.Equal("data.txt;notes.txt", Names(mail));
+		}
+
+		// The summary's sizes cover the attachment left as it was (the gif) on both sides.
+		[Fact]
 		public void OptimiseOnlyReplacesFilesWithSmallerOnesAndASummary()
 		{
-			string photo = MakeFile("photo.jpg", 0), report = MakeFile("report.docx", 0);
+			string photo = MakeFile("photo.jpg", 0), report = MakeFile("report.docx", 0), logo = MakeFile("logo.gif", 0);
 			OptionPage.AddFileTypeToCompressList("docx");
-			Outlook.MailItem mail = Mail(photo, report);
+			Outlook.MailItem mail = Mail(photo, report, logo);
 			Send(mail, CompressionMode.OptimiseOnly, Path.Combine(dir, "Temp"));
 
-			Assert.Equal("Optimised By MailPackIT MO.txt;photo.jpg;report.docx", Names(mail));
-			Assert.True(new FileInfo(Sent(mail, "photo.jpg")).Length < new FileInfo(photo).Length);
-			Assert.True(new FileInfo(Sent(mail, "report.docx")).Length < new FileInfo(report).Length);
+			Assert.Equal("Optimised By MailPackIT MO.txt;logo.gif;photo.jpg;report.docx", Names(mail));
+			long newPhoto = new FileInfo(Sent(mail, "photo.jpg")).Length, newReport = new FileInfo(Sent(mail, "report.docx")).Length;
+			Assert.True(newPhoto < new FileInfo(photo).Length);
+			Assert.True(newReport < new FileInfo(report).Length);
+			Assert.Contains("New size of attachments\t\t" + JaltaTia.CommonLibrary.CommonUtil.ConvertBytesToString(newPhoto + newReport + new FileInfo(logo).Length),
+				File.ReadAllText(Sent(mail, "Optimised By MailPackIT MO.txt")));
 		}
 
 		[Fact]
