@@ -18,10 +18,11 @@ namespace JaltaTia.MailPackITMO
 		
 		public bool Load(string filename)
 		{
+			FileStream fs = null;
 			try
 			{
 				//Open the XmlTextReader object on the filename
-				FileStream fs = new FileStream(filename,FileMode.Open,FileAccess.Read);
+				fs = new FileStream(filename,FileMode.Open,FileAccess.Read);
 				XmlTextReader text = new XmlTextReader(fs);
 				// With no resolver set, external entities and DTDs are not fetched while reading.
 				text.XmlResolver = null;
@@ -59,7 +60,11 @@ namespace JaltaTia.MailPackITMO
 				fs.Close();
 			}
 			catch(Exception)
-			{return false;}
+			{
+				if(fs != null)
+					fs.Close();
+				return false;
+			}
 			// Any failure, including a missing file, returns false, and entries read before the
 			// failure stay in the table.
 			return true;
