@@ -81,9 +81,9 @@ namespace JaltaTia.ICL
 				// The decompressed file is written beside the input with .wmf for .wmz and .emf
 				// for .emz, replacing the archive extension.
 				string o=Path.GetDirectoryName(filename) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(filename) + (ext==".wmz" ? ".wmf" : ".emf");
-				// OpenOrCreate does not truncate, so an existing longer file keeps trailing bytes
+				// Create truncates a file of that name left from before, so no stale bytes remain
 				// past the newly written data.
-				FileStream output=new FileStream(o, FileMode.OpenOrCreate);
+				FileStream output=new FileStream(o, FileMode.Create);
 				FileStream input=new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
 				
 				GZipInputStream compress=new GZipInputStream(input);
@@ -213,9 +213,10 @@ namespace JaltaTia.ICL
 			if(region.Y<0) region.Y=0;
 			if(region.Height+region.Y>original.Height) region.Height=original.Height-region.Y;
 		
-			// The new bitmap has the clamped size and the source pixel format; a region lying
+			// The new bitmap has the clamped size and the source pixel format, or 32-bit ARGB for an
+			// indexed source such as an 8-bit GIF, which Graphics cannot draw on; a region lying
 			// wholly outside the image gives a zero or negative size here.
-			Bitmap cropped=new Bitmap(region.Right-region.Left, region.Bottom-region.Top, original.PixelFormat);
+			Bitmap cropped=new Bitmap(region.Right-region.Left, region.Bottom-region.Top, (original.PixelFormat & System.Drawing.Imaging.PixelFormat.Indexed)!=0 ? System.Drawing.Imaging.PixelFormat.Format32bppArgb : original.PixelFormat);
 
 			Graphics renderer=Graphics.FromImage(cropped);
 			renderer.Clear(Color.Transparent); // new regions so ensure clear
@@ -312,8 +313,9 @@ namespace JaltaTia.ICL
 			if(initialised)
 				foreach(IImageFormat format in formats)
 					format.OneTimeDispose();
-			// The formats list is not cleared, so a later Initialise appends a second set of
-			// formatters after the first.
+			// The formats list is cleared, so a later Initialise registers a fresh set of
+			// formatters.
+			formats.Clear();
 			initialised=false;
 		}
 
@@ -492,9 +494,12 @@ namespace JaltaTia.ICL
 			// watermark
 			Graphics cFilter=Graphics.FromImage(image);
 			cFilter.DrawImage(cLogo, cAX, cAY, cNewLogoWidth, cNewLogoHeight);
-			cFilter.DrawRectangle(new Pen(Color.Black), cAX, cAY, cNewLogoWidth, cNewLogoHeight);
+			using(Pen cPen=new Pen(Color.Black))
+				cFilter.DrawRectangle(cPen, cAX, cAY, cNewLogoWidth, cNewLogoHeight);
 
 			cFilter.Dispose();
+			cLogo.Dispose();
+			cIcon.Close();
 		}
 
 		/// <summary>
@@ -673,7 +678,18 @@ namespace JaltaTia.ICL
 
 					// Need to add watermark?
 					if(preservation!=PreservationSettings.PreserveOriginalFile && args.AddWatermark)
+					{
+						// Graphics cannot draw on an indexed image such as an 8-bit GIF, so the
+						// watermark goes on a 32-bit copy at the same resolution.
+						if((image.PixelFormat & System.Drawing.Imaging.PixelFormat.Indexed)!=0)
+						{
+							Bitmap copy=new Bitmap(image);
+							copy.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+							image.Dispose();
+							image=copy;
+						}
 						AddWatermark(image);
+					}
 
 					// if original is to be preserved, save with current format
 					if(preservation==PreservationSettings.PreserveFormat)
@@ -771,8 +787,9 @@ namespace JaltaTia.ICL
 								File.Copy(inputFilename, rargs.OutputFilename, true);
 								rargs.IsOriginal=true;
 							}
-							catch
+							catch(Exception n)
 							{
+								rargs.ErrorException=new ICLException("ICL", "Unspecified error", n);
 							}
 
 						rargs.NewFileLength=rargs.OldFileLength;

@@ -132,6 +132,52 @@ namespace JaltaTia.Tests
 		}
 
 		[Fact]
+		public void IndexedGifIsCroppedAndWatermarked()
+		{
+			string input = Path.Combine(dir, "indexed.gif");
+			MakePhoto(400, 300).Save(input, ImageFormat.Gif);
+			foreach (ProcessArgs args in new[] { new ProcessArgs { Cropping = new Rectangle(10, 20, 200, 100) }, new ProcessArgs { AddWatermark = true } })
+			{
+				args.CompressionQuality = 60;
+				args.PreserveOriginalIfSmaller = false;
+				ResultArgs r = Process(input, args);
+
+				Assert.Null(r.ErrorException);
+				Assert.False(r.IsOriginal);
+				using (Bitmap b = new Bitmap(r.OutputFilename))
+					Assert.Equal(args.AddWatermark ? new Size(400, 300) : new Size(200, 100), b.Size);
+			}
+		}
+
+		[Fact]
+		public void UnzippingOverALongerMetafileLeavesOnlyTheNewBytes()
+		{
+			string wmz = Path.Combine(dir, "drawing.wmz");
+			using (FileStream f = File.Create(wmz))
+			using (System.IO.Compression.GZipStream z = new System.IO.Compression.GZipStream(f, System.IO.Compression.CompressionMode.Compress))
+				z.Write(new byte[] { 1, 2, 3 }, 0, 3);
+			File.WriteAllBytes(Path.Combine(dir, "drawing.wmf"), new byte[100]);
+
+			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(ICL.ICL.UnzipWMZFile(wmz)));
+		}
+
+		[Fact]
+		public void InitialiseAfterDisposeRegistersOnlyTheAskedFormats()
+		{
+			try
+			{
+				ICL.ICL.Dispose();
+				ICL.ICL.Initialise(ImageFormatEnum.Png);
+				Assert.Equal(new[] { ImageFormatEnum.Png }, Array.ConvertAll(ICL.ICL.Formats, f => f.ImageFormat));
+			}
+			finally
+			{
+				ICL.ICL.Dispose();
+				ICL.ICL.Initialise();
+			}
+		}
+
+		[Fact]
 		public void UnknownExtensionThrows()
 		{
 			string input = Path.Combine(dir, "notes.xyz");
