@@ -16,6 +16,7 @@ namespace JaltaTia.ICL {
 		private delegate int MyStopReadJPEGQuailtyDel( );
 		private bool blJpegLoaded = false;
 		private bool blJpegLoadFailed = false;
+		private int intJpegLoadCount = 0;
 
 
 			/// <summary>
@@ -143,9 +144,10 @@ namespace JaltaTia.ICL {
                     fs.Close();
                     System.IO.MemoryStream ms = new System.IO.MemoryStream(b);
                     Bitmap image = (Bitmap)System.Drawing.Image.FromStream(ms);
-                    // Both flags are reset before the watchdog starts so state from an earlier
-                    // call cannot end or fail this one. They are instance fields, so concurrent
-                    // Load calls on one instance share them.
+                    // Both flags are reset before the watchdog starts, and the watchdog gets the
+                    // number of this call, so an earlier call's watchdog ends instead of stopping
+                    // or failing this one. They are instance fields, so concurrent Load calls on
+                    // one instance share them.
                     blJpegLoaded = false;
                     blJpegLoadFailed = false;
                     System.Threading.Thread th1 = new System.Threading.Thread(AbortJPEGQuailtyIfNeeded);
@@ -153,7 +155,7 @@ namespace JaltaTia.ICL {
                     // A background thread does not keep the process alive.
                     th1.IsBackground = true;
                     th1.Priority = System.Threading.ThreadPriority.AboveNormal;
-                    th1.Start();
+                    th1.Start(++intJpegLoadCount);
                     // This blocks until the read finishes or the watchdog calls
                     // StopReadJPEGQuality.
                     GetJpegQuality(filename, out previousQuality);
@@ -175,22 +177,23 @@ namespace JaltaTia.ICL {
             /// <summary>
             /// This thread aborts the Jpeg quality reading after 3 minutes.
             /// </summary>
-            private void AbortJPEGQuailtyIfNeeded()
+            private void AbortJPEGQuailtyIfNeeded(object loadNumber)
             {
-                TimeSpan beginTime, waitTimeSpan;
+                DateTime beginTime;
+                TimeSpan waitTimeSpan;
                 // 10000 / 100 gives 100 ms sleeps. One pass of the inner loop is about 10 s, so
                 // the stop fires between 3:00 and roughly 3:10.
                 float waitTime = 10000;
-                beginTime = DateTime.Now.TimeOfDay;
-                while (!blJpegLoaded) {
-                    waitTimeSpan = DateTime.Now.TimeOfDay.Subtract(beginTime);
+                beginTime = DateTime.UtcNow;
+                while (!blJpegLoaded && (int)loadNumber == intJpegLoadCount) {
+                    waitTimeSpan = DateTime.UtcNow.Subtract(beginTime);
                     if (waitTimeSpan.Minutes >= 3) {
                         blJpegLoadFailed = true;
                         StopReadJPEGQuality();
                         return;
                     }
                     for (int i = 0; i < 100; i++) {
-                        if (blJpegLoaded)
+                        if (blJpegLoaded || (int)loadNumber != intJpegLoadCount)
                             return;
                         int wait = (int)(waitTime / 100);
                         System.Threading.Thread.Sleep(wait);
