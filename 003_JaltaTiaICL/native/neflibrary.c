@@ -7,8 +7,8 @@
  *
  * A session decodes its file when it opens. NEF_Load writes the picture as stored (not yet turned
  * upright) into the caller's buffer: height rows of B, G, R bytes, each row bufferSize / height
- * bytes apart, as a locked 24bpp GDI+ bitmap holds them. The orientation it hands back is the case
- * of ImageFormatNEF.Load's switch that turns the picture upright.
+ * bytes apart, as a locked 24bpp GDI+ bitmap holds them. The orientation it hands back is the EXIF
+ * orientation (1 to 8), which ImageFormatNEF.Load's switch turns upright.
  */
 #include <stdlib.h>
 #include <string.h>
@@ -37,8 +37,8 @@ static nef_session **sessions = NULL;
 static unsigned int sessionCount = 0;
 
 /* libraw's flip (bit 4 transpose, then bit 2 mirror rows, bit 1 mirror columns) to the
-   ImageFormatNEF.Load case whose RotateFlip shows the picture the same way. */
-static const int orientationOfFlip[8] = { 1, 4, 2, 3, 5, 6, 8, 7 };
+   EXIF orientation that shows the picture the same way. */
+static const int orientationOfFlip[8] = { 1, 2, 4, 3, 5, 8, 6, 7 };
 
 static int nef_status(int librawError)
 {

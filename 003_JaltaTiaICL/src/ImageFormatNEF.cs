@@ -129,6 +129,7 @@ namespace JaltaTia.ICL
                 result = ImageFormatNEF.NEF_GetImageInfo(sessionId, &width, &height);
                 if (result != 0)
                 {
+                    ImageFormatNEF.NEF_CloseSession(sessionId);
                     throw new NEFException(result, "NEF_GetImageInfo");
                 }
 
@@ -147,6 +148,9 @@ namespace JaltaTia.ICL
                 result = ImageFormatNEF.NEF_Load(sessionId, (byte*)data.Scan0, data.Height * data.Stride, &orientation);
                 if (result != 0)
                 {
+                    b.UnlockBits(data);
+                    b.Dispose();
+                    ImageFormatNEF.NEF_CloseSession(sessionId);
                     throw new NEFException(result, "NEF_Load");
                 }
 
@@ -169,25 +173,25 @@ namespace JaltaTia.ICL
                         b.RotateFlip(RotateFlipType.RotateNoneFlipNone);
                         break;
                     case 2:
-                        b.RotateFlip(RotateFlipType.Rotate180FlipX);
+                        b.RotateFlip(RotateFlipType.RotateNoneFlipX);
                         break;
                     case 3:
                         b.RotateFlip(RotateFlipType.Rotate180FlipNone);
                         break;
                     case 4:
-                        b.RotateFlip(RotateFlipType.RotateNoneFlipX);
+                        b.RotateFlip(RotateFlipType.Rotate180FlipX);
                         break;
                     case 5:
                         b.RotateFlip(RotateFlipType.Rotate90FlipX);
                         break;
                     case 6:
-                        b.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                        b.RotateFlip(RotateFlipType.Rotate90FlipNone);
                         break;
                     case 7:
                         b.RotateFlip(RotateFlipType.Rotate270FlipX);
                         break;
                     case 8:
-                        b.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                        b.RotateFlip(RotateFlipType.Rotate270FlipNone);
                         break;
                     default:
                         return null;
