@@ -47,15 +47,14 @@ namespace JaltaTia.WRDCompLibrary
 
 		/// <summary>
 		/// The last path segment of the temp dir is used as an identifier, and sibling folders
-		/// containing it are deleted. The Replace call removes every occurrence of that name, as
-		/// written, so a parent folder whose name contains the same text would also be cut out of
-		/// the path.
+		/// containing it are deleted. Only that last segment is cut off to give their parent, so
+		/// a parent folder whose name contains the same text is kept in the path.
 		/// </summary>
 		public WRDCompManager(CompConfig engineConfig, bool blPerformCompressionLogging, string strTempDir, bool blAllowKillOfOfficeApps) : base(blPerformCompressionLogging, strTempDir, engineConfig, blAllowKillOfOfficeApps){
 
 			//Delete old Temp Dirs
 			string strOldFileName = CommonUtil.GetFileOrFolderName(strTempDir).ToLower();
-			string strNewFileDir = strTempDir.Replace(CommonUtil.GetFileOrFolderName(strTempDir), "");
+			string strNewFileDir = strTempDir.Substring(0, strTempDir.Length - CommonUtil.GetFileOrFolderName(strTempDir).Length);
 			CommonUtil.DeleteAllSubFoldersContainingIdent(strNewFileDir, strOldFileName);
 
 			WRDCompInterface.AllowKillOFWord = blAllowKillOfOfficeApps;

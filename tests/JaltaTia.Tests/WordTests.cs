@@ -112,6 +112,19 @@ namespace JaltaTia.Tests
 		}
 
 		[Fact]
+		public void OldTempFoldersAreDeletedOnlyBesideTheTempFolder()
+		{
+			string parent = Path.Combine(dir, "WRDCompLib"), old = Path.Combine(parent, "WRDCompLib_"), other = Path.Combine(dir, "WRDCompLib notes");
+			Directory.CreateDirectory(old);
+			Directory.CreateDirectory(other);
+
+			new WRDCompManager(new CompConfig(), false, parent + "\\WRDCompLib", false);
+
+			Assert.False(Directory.Exists(old));
+			Assert.True(Directory.Exists(other));
+		}
+
+		[Fact]
 		public void FileThatIsNotADocumentGivesFatalException()
 		{
 			string input = Path.Combine(dir, "notes.docx"), output = Path.Combine(dir, "notes-out.docx");
