@@ -34,6 +34,7 @@ namespace JaltaTia.WRDCompLibrary
         private string strAppDir;
         private int intCurrentCompShapeCount;
         private bool blIsUsingNewTempDir;
+        private DateTime dtCompDateTime;
 
         private Word.WdViewType myViewType;
         private int intViewPercentage;
@@ -421,6 +422,12 @@ namespace JaltaTia.WRDCompLibrary
 
                 CommonUtil.WriteCompressionMsg("\r\nClosing Document");
                 CloseDocument(false);
+                // The saved output gets the compression date stored in it as its write time, so
+                // that ContinueCompression does not take this save for a later change.
+                if (!resArgs.IsOriginal)
+                {
+                    System.IO.File.SetLastWriteTime(strOutputFileName, dtCompDateTime);
+                }
                 CommonUtil.WriteCompressionMsg("\r\nDocument Compressed by : " + resArgs.Reduction + "%");
             }
             catch (System.Exception ex)
@@ -588,9 +595,12 @@ namespace JaltaTia.WRDCompLibrary
             bool blPrimaryHeaderShow = false;
 
             //FI Header : eg :  <div style="mso-element:header" id=fh1> + document header 3
+            // A pair is handled when its header or its footer holds shapes.
             try
             {
                 if (HeaderExists(myHeader,
+                                Word.WdHeaderFooterIndex.wdHeaderFooterFirstPage) ||
+                    HeaderExists(myFooter,
                                 Word.WdHeaderFooterIndex.wdHeaderFooterFirstPage))
                 {
                     blFirstHeaderShow = true;
@@ -598,8 +608,7 @@ namespace JaltaTia.WRDCompLibrary
             }
             catch { }
 
-            // When a first-page header is handled, the primary header/footer branch below is not
-            // reached, because blPrimaryHeaderShow stays false.
+            // The first-page pair and the primary pair are each handled when they hold shapes.
             if (blFirstHeaderShow)
             {
                 //work on first page header
@@ -632,13 +641,13 @@ namespace JaltaTia.WRDCompLibrary
                 }
                 catch { }
             }
-            else
+
+            if (HeaderExists(myHeader,
+                                Word.WdHeaderFooterIndex.wdHeaderFooterPrimary) ||
+                HeaderExists(myFooter,
+                                Word.WdHeaderFooterIndex.wdHeaderFooterPrimary))
             {
-                if (HeaderExists(myHeader,
-                                    Word.WdHeaderFooterIndex.wdHeaderFooterPrimary))
-                {
-                    blPrimaryHeaderShow = true;
-                }
+                blPrimaryHeaderShow = true;
             }
 
 
@@ -980,7 +989,7 @@ namespace JaltaTia.WRDCompLibrary
         /// </summary>
         private void SetCompDateTime(Word.Document docCurrentDoc)
         {
-            DateTime todaysDate = DateTime.Now;
+            DateTime todaysDate = dtCompDateTime = DateTime.Now;
 
             string strSplDate = "WordPacKIT_CompDate";
 
@@ -1065,7 +1074,7 @@ namespace JaltaTia.WRDCompLibrary
         /// <summary>
         /// Decides whether to compress, using the stored compression date and the "level:version"
         /// property. It compresses when there is no date, when the file was written after that
-        /// date, when the stored library version sorts lower than the current one, or when the
+        /// date, when the stored library version is lower than the current one, or when the
         /// stored level is higher than the requested one. Otherwise it skips the document as
         /// already done at this level or better.
         /// </summary>
@@ -1089,9 +1098,10 @@ namespace JaltaTia.WRDCompLibrary
                 CommonUtil.WriteCompressionMsg("\r\nPreviously compressed @ " + itmpLevel);
 
                 dtCompDate = double.Parse(strCompDate);
-                // Last write time is compared as an OLE date, the same form SetCompDateTime
-                // stores, so both sides are fractional days.
-                double dtModifedDate = System.IO.File.GetLastWriteTime(strInputFileName).ToOADate();
+                // Last write time is compared as an OLE date in the same text form SetCompDateTime
+                // stores, so both sides are fractional days rounded alike, and an output whose
+                // write time was set to its stored date compares equal.
+                double dtModifedDate = double.Parse(System.IO.File.GetLastWriteTime(strInputFileName).ToOADate().ToString());
 
                 if (dtModifedDate > dtCompDate)//modfified after last compression
                 {
@@ -1099,7 +1109,7 @@ namespace JaltaTia.WRDCompLibrary
 
                     return true;
                 }
-                else if ((String.Compare(strLibVersion, strCurrentAppVersion)) < 0)  //versions greater than
+                else if (new Version(strLibVersion).CompareTo(new Version(strCurrentAppVersion)) < 0)  //versions greater than
                 {
                     CommonUtil.WriteCompressionMsg("\r\nNew version of WrdCompLib installed.  Peforming recompression");
 

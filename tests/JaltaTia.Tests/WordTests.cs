@@ -35,24 +35,35 @@ namespace JaltaTia.Tests
 			+ "<pic:spPr><a:xfrm><a:off x=\"0\" y=\"0\"/><a:ext " + size + "/></a:xfrm><a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom></pic:spPr></pic:pic></a:graphicData></a:graphic>";
 
 		/// <summary>A document with a 1600x1200 photo inline (300x225 pt) and one floating (240x180 pt
-		/// at 100,50 pt, square wrap).</summary>
-		internal static void MakeDocument(string path)
+		/// at 100,50 pt, square wrap); each of headersFooters ("header first", "footer default", ...)
+		/// adds that header or footer with the photo inline.</summary>
+		internal static void MakeDocument(string path, params string[] headersFooters)
 		{
 			string body = "<w:p><w:r><w:t>Inline: </w:t></w:r><w:r><w:drawing><wp:inline>" + Picture("rId1", "cx=\"3810000\" cy=\"2857500\"") + "</wp:inline></w:drawing></w:r></w:p>"
 				+ "<w:p><w:r><w:drawing><wp:anchor simplePos=\"0\" relativeHeight=\"2\" behindDoc=\"0\" locked=\"0\" layoutInCell=\"1\" allowOverlap=\"1\"><wp:simplePos x=\"0\" y=\"0\"/>"
 				+ "<wp:positionH relativeFrom=\"column\"><wp:posOffset>1270000</wp:posOffset></wp:positionH><wp:positionV relativeFrom=\"paragraph\"><wp:posOffset>635000</wp:posOffset></wp:positionV>"
 				+ Picture("rId2", "cx=\"3048000\" cy=\"2286000\"").Replace("<wp:docPr", "<wp:wrapSquare wrapText=\"bothSides\"/><wp:docPr") + "</wp:anchor></w:drawing></w:r><w:r><w:t>Floating.</w:t></w:r></w:p>";
+			string ns = "xmlns:w=\"" + W + "\" xmlns:r=\"" + R + "\" xmlns:wp=\"" + WP + "\" xmlns:a=\"" + A + "\" xmlns:pic=\"http://schemas.openxmlformats.org/drawingml/2006/picture\"";
+			string rel = "<Relationship Id=\"{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/{1}\" Target=\"{2}\"/>";
+			string sect = "", rels = "";
 			using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
 			{
 				Action<string, string> text = (name, xml) => { using (StreamWriter s = new StreamWriter(zip.CreateEntry(name).Open())) s.Write(xml); };
+				for (int i = 0; i < headersFooters.Length; i++)
+				{
+					string[] part = headersFooters[i].Split(' ');
+					string name = part[0] + i + ".xml", tag = part[0] == "header" ? "w:hdr" : "w:ftr";
+					text("word/" + name, "<" + tag + " " + ns + "><w:p><w:r><w:drawing><wp:inline>" + Picture("rId1", "cx=\"1270000\" cy=\"952500\"") + "</wp:inline></w:drawing></w:r></w:p></" + tag + ">");
+					text("word/_rels/" + name + ".rels", "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">" + string.Format(rel, "rId1", "image", "media/image1.jpeg") + "</Relationships>");
+					rels += string.Format(rel, "rIdH" + i, part[0], name);
+					sect += "<w:" + part[0] + "Reference w:type=\"" + part[1] + "\" r:id=\"rIdH" + i + "\"/>" + (part[1] == "first" ? "<w:titlePg/>" : "");
+				}
 				text("[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/>"
 					+ "<Default Extension=\"xml\" ContentType=\"application/xml\"/><Default Extension=\"jpeg\" ContentType=\"image/jpeg\"/><Override PartName=\"/word/document.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml\"/></Types>");
-				string rel = "<Relationship Id=\"{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/{1}\" Target=\"{2}\"/>";
 				text("_rels/.rels", "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">" + string.Format(rel, "rId1", "officeDocument", "word/document.xml") + "</Relationships>");
 				text("word/_rels/document.xml.rels", "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">"
-					+ string.Format(rel, "rId1", "image", "media/image1.jpeg") + string.Format(rel, "rId2", "image", "media/image2.jpeg") + "</Relationships>");
-				text("word/document.xml", "<w:document xmlns:w=\"" + W + "\" xmlns:r=\"" + R + "\" xmlns:wp=\"" + WP + "\" xmlns:a=\"" + A
-					+ "\" xmlns:pic=\"http://schemas.openxmlformats.org/drawingml/2006/picture\"><w:body>" + body + "<w:sectPr/></w:body></w:document>");
+					+ string.Format(rel, "rId1", "image", "media/image1.jpeg") + string.Format(rel, "rId2", "image", "media/image2.jpeg") + rels + "</Relationships>");
+				text("word/document.xml", "<w:document " + ns + "><w:body>" + body + "<w:sectPr>" + sect + "</w:sectPr></w:body></w:document>");
 				foreach (string name in new[] { "word/media/image1.jpeg", "word/media/image2.jpeg" })
 					using (System.Drawing.Bitmap photo = ICLTests.MakePhoto(1600, 1200))
 					using (MemoryStream m = new MemoryStream())
@@ -109,6 +120,35 @@ namespace JaltaTia.Tests
 					Assert.Equal(ImageFormat.Jpeg.Guid, img.RawFormat.Guid);
 					Assert.True(img.Width < 1600 && img.Width > 300, "width " + img.Width);
 				}
+		}
+
+		[Fact]
+		public void PicturesOfFirstPageHeaderAndOfPrimaryFooterAreCompressed()
+		{
+			string input = Path.Combine(dir, "headers.docx"), output = Path.Combine(dir, "headers-out.docx");
+			MakeDocument(input, "header first", "footer default");
+
+			WRDCompLibraryResultArgs result = Compress(dir, input, output);
+
+			Assert.Null(result.FatalException);
+			long photo;
+			using (ZipArchive zip = ZipFile.OpenRead(input)) photo = zip.GetEntry("word/media/image1.jpeg").Length;
+			using (ZipArchive zip = ZipFile.OpenRead(output))
+				foreach (ZipArchiveEntry media in zip.Entries.Where(e => e.FullName.StartsWith("word/media/")))
+					Assert.True(media.Length < photo / 4, media.FullName + " " + media.Length + " of " + photo);
+		}
+
+		[Fact]
+		public void CompressedDocumentIsAlreadyCompressedTheNextTime()
+		{
+			string input = Path.Combine(dir, "photos.docx"), output = Path.Combine(dir, "photos-out.docx");
+			MakeDocument(input);
+			Assert.False(Compress(dir, input, output).IsAlreadyCompressed);
+
+			WRDCompLibraryResultArgs again = Compress(dir, output, Path.Combine(dir, "photos-again.docx"));
+
+			Assert.Null(again.FatalException);
+			Assert.True(again.IsAlreadyCompressed);
 		}
 
 		[Fact]
