@@ -496,28 +496,42 @@ namespace JaltaTia.WRDCompLibrary.Globals
 
         static void CompressInlineShapes(ArrayList aryInlineShapes, Word.InlineShapes inlineShapesCollection, StringCollection aryInlineOrigAltTexts, WRDHTMLParser myWRDParser, ShapeEventDelegate mtdShapeCompEvent)
         {
-            // Nothing is compressed unless the parser confirms that its inline image count matches
-            // the array.
-            if (myWRDParser.CheckInlineCount(aryInlineShapes))
+            try
             {
-                for (int i = 0; i < aryInlineShapes.Count; i++)
+                // Nothing is compressed unless the parser confirms that its inline image count
+                // matches the array.
+                if (myWRDParser.CheckInlineCount(aryInlineShapes))
                 {
-                    KillIfRequired();
-
-                    InlineShapeObject myShapeObject = (InlineShapeObject)aryInlineShapes[i];
-                    Word.InlineShape myShape = ShapeFunctions.FindInlineShapeFromCollection(myShapeObject);
-
-                    // The image path is looked up by the shape's index, so the array order must
-                    // match the order of images in the HTML.
-                    myWRDParser.SetInlineShapeImagePath(myShape, i);
-                    CommonUtil.WriteCompressionMsg("\r\n\r\nInlineShape " + i + "  " + DateTime.Now.ToLongTimeString());
-                    Word.InlineShape myNewInlineShape = (Word.InlineShape)WRDUtilFunctions.ParseShape(myShape, inlineShapesCollection);
-                    ShapeFunctions.SetAlternativeText(myNewInlineShape, myShapeObject.strOriginalAltText);
-
-                    if (mtdShapeCompEvent != null)
+                    for (int i = 0; i < aryInlineShapes.Count; i++)
                     {
-                        mtdShapeCompEvent();
+                        KillIfRequired();
+
+                        InlineShapeObject myShapeObject = (InlineShapeObject)aryInlineShapes[i];
+                        Word.InlineShape myShape = ShapeFunctions.FindInlineShapeFromCollection(myShapeObject);
+
+                        // The image path is looked up by the shape's index, so the array order must
+                        // match the order of images in the HTML.
+                        myWRDParser.SetInlineShapeImagePath(myShape, i);
+                        CommonUtil.WriteCompressionMsg("\r\n\r\nInlineShape " + i + "  " + DateTime.Now.ToLongTimeString());
+                        Word.InlineShape myNewInlineShape = (Word.InlineShape)WRDUtilFunctions.ParseShape(myShape, inlineShapesCollection);
+                        ShapeFunctions.SetAlternativeText(myNewInlineShape, myShapeObject.strOriginalAltText);
+
+                        if (mtdShapeCompEvent != null)
+                        {
+                            mtdShapeCompEvent();
+                        }
                     }
+                }
+            }
+            finally
+            {
+                // The alt texts were overwritten with index numbers by BuildPicInlineShapeArray.
+                // Each picture left as it was, because the counts did not match or the loop was
+                // stopped, gets its own back; a replaced picture is deleted, and setting it is
+                // skipped.
+                foreach (InlineShapeObject myShapeObject in aryInlineShapes)
+                {
+                    ShapeFunctions.SetAlternativeText(myShapeObject.myShape, myShapeObject.strOriginalAltText);
                 }
             }
         }
@@ -580,6 +594,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
             }
             if (myTFObj.aryInlineTextFrames.Count > 0)
             {
+                Word.Shape myTextFrameParentTemp = null;
                 try
                 {
                     CommonUtil.WriteCompressionMsg("\t Performing Checks");
@@ -607,7 +622,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
                     object f = 1;
                     // The pasted text frame is assumed to be the first shape in the temp document.
                     // The temp document is expected to be empty apart from this paste.
-                    Word.Shape myTextFrameParentTemp = (Word.Shape)CompressionConfig.wrdTempDocument.Content.ShapeRange.Item(ref f);
+                    myTextFrameParentTemp = (Word.Shape)CompressionConfig.wrdTempDocument.Content.ShapeRange.Item(ref f);
                     // A trailing space is added to the frame's text range. After this, each inline
                     // picture is found again by its stored ID and is not reused from the earlier
                     // loop.
@@ -691,8 +706,23 @@ namespace JaltaTia.WRDCompLibrary.Globals
                 catch (Exception expEx)
                 {
                     CommonUtil.WriteCompressionMsg("\tFailed to compress Textframe, ID = " + myTFObj.myTextFrameParent.ID);
+                    // A temp copy left by a failure after the paste is removed too, else the next
+                    // text frame would read it as item 1.
+                    try { myTextFrameParentTemp.Delete(); }
+                    catch { }
                     WRDException myWRDException = new WRDException(WRDRecoverableExpType.FailedToCompressTextFrame, expEx, "Textframe, ID = " + myTFObj.myTextFrameParent.ID);
                     myWRDException.ThrowAndLogIfRequired();
+                }
+                finally
+                {
+                    // A picture that was not replaced, because it failed a check, had no image
+                    // path or image file, or the frame failed, gets back the alt text that was
+                    // overwritten with its index above; a replaced picture is deleted, and
+                    // setting it is skipped.
+                    foreach (InlineShapeObject myInlineTFObj in myTFObj.aryInlineTextFrames)
+                    {
+                        ShapeFunctions.SetAlternativeText(myInlineTFObj.myShape, myInlineTFObj.strOriginalAltText);
+                    }
                 }
             }
 
@@ -804,16 +834,26 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         // wrdActiveDocument is swapped to the temp document for the duration of
                         // the ungroup. Helpers read it to call UndoClear, Repaginate and Undo, so
                         // those calls must land on the temp document. It is restored from temp
-                        // right after. An exception between the swap and the restore leaves it
-                        // pointing at the temp document.
+                        // right after, and the main document's window is made active again, also
+                        // when an exception ends the ungroup.
                         CompressionConfig.wrdActiveDocument = CompressionConfig.wrdTempDocumentGroupedShapes;
-                        myCopyedShape = (Word.Shape)UngroupCompressRegroupGroupedShape((Word.Shape)myCopyedShape, CompressionConfig.wrdTempDocumentGroupedShapes.Shapes, myWRDParser);
-                        // The original group is deleted from the main document only after the copy
-                        // has been compressed. If compression throws before this line, the
-                        // original stays in place.
-                        myGroupedShape.Select(ref missing);
-                        myGroupedShape.Delete();
-                        CompressionConfig.wrdActiveDocument = temp;
+                        try
+                        {
+                            myCopyedShape = (Word.Shape)UngroupCompressRegroupGroupedShape((Word.Shape)myCopyedShape, CompressionConfig.wrdTempDocumentGroupedShapes.Shapes, myWRDParser);
+                            // A copy that CheckGroupBehavior's undo has left stale throws here,
+                            // while the original group is still in place.
+                            myCopyedShape.Select(ref missing);
+                            // The original group is deleted from the main document only after the
+                            // copy has been compressed. If compression throws before this line,
+                            // the original stays in place.
+                            myGroupedShape.Select(ref missing);
+                            myGroupedShape.Delete();
+                        }
+                        finally
+                        {
+                            CompressionConfig.wrdActiveDocument = temp;
+                            temp.ActiveWindow.Activate();
+                        }
 
                         CommonUtil.WriteCompressionMsg("\tCutting");
                         CompressionConfig.wrdTempDocumentGroupedShapes.ActiveWindow.Activate();
