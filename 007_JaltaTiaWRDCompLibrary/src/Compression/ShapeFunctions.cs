@@ -748,7 +748,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 ChangeShapeDimIfNegCrop(newShape);
 
                 // sync API cropped to viable info
-                if (newShape.ScaleHeight == 0)
+                if (newShape.ScaleWidth == 0 || newShape.ScaleHeight == 0)
                 {
                     currentCroppedDataLimited = GetLimitedCropData(newShape);
                 }

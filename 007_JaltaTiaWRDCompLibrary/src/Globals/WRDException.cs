@@ -99,9 +99,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
 						break;
 					case WRDRecoverableExpType.FailedToCutAndPasteShape:
 						strExpDetails = "Failed to Cut and Paste Shape.";
-						// This shares its code with the shape attribute case above, so the code
-						// alone cannot tell these two failures apart.
-						expDetailStruct.strErrorCode = "WRD0010";
+						expDetailStruct.strErrorCode = "WRD0015";
 						break;
 					case WRDRecoverableExpType.FailedToCompressTextFrame:
 						strExpDetails = "Failed to compress Textframe.";

@@ -401,7 +401,7 @@
              else
              {
 
-                CommonUtil.WriteCompressionMsg("\tNo matches could be found for Textframe." + "ParentID = " + myParentShape +
+                CommonUtil.WriteCompressionMsg("\tNo matches could be found for Textframe." + "ParentID = " + intParentID +
                    "HTML ID = " + strTextBoxIShapeID);
                 WRDException matchCountFail = new WRDException(WRDRecoverableExpType.NoTextFrameMatches, " Textframe ID = " + strTextBoxIShapeID);
                 matchCountFail.ThrowAndLogIfRequired();
@@ -475,7 +475,7 @@
              {
                 string strGroupedShapeTag = (string)htGroupedShapeMatches[strID];
                 string strImageTag = "<v:imagedata";
-                string strFillTag = "<v:fill src=";
+                string strFillTag = "<v:fillsrc=";
 
                 if ((strGroupedShapeTag.IndexOf(strImageTag) != -1) ||
                    (strGroupedShapeTag.IndexOf(strFillTag) != -1))
