@@ -129,7 +129,7 @@ namespace JaltaTia.PPTCompLibrary
 				CompressionConfig.strErrorLogDir = CommonUtil.GetApplicationPath() + "Log\\";
 				CompressionConfig.strKnownErrorLogPath = "PPTCompLib_KnownErrorLog.txt";
 				CompressionConfig.strUnknownErrorLogPath = "PPTCompLib_ErrorLog.txt";
-				CompressionConfig.fltPPTVersionNumber = float.Parse(pptApp.Version);
+				CompressionConfig.fltPPTVersionNumber = float.Parse(pptApp.Version, System.Globalization.CultureInfo.InvariantCulture);
 				
 				
 				#region Create Temp Folder

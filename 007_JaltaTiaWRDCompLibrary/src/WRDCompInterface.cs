@@ -102,9 +102,8 @@ namespace JaltaTia.WRDCompLibrary
                 CompressionConfig.strErrorLogDir = CommonUtil.GetApplicationPath() + @"Log\";
                 CompressionConfig.strKnownErrorLogPath = "WRDCompLib_KnownErrorLog.txt";
                 CompressionConfig.strUnknownErrorLogPath = "WRDCompLib_ErrorLog.txt";
-                // float.Parse uses the current culture, so a version string such as "12.0" depends
-                // on the decimal separator.
-                CompressionConfig.fltWRDVersionNumber = float.Parse(wrdApp.Version);
+                // Word writes its version with a dot, such as "12.0", whatever the culture.
+                CompressionConfig.fltWRDVersionNumber = float.Parse(wrdApp.Version, System.Globalization.CultureInfo.InvariantCulture);
                 CompressionConfig.wrdApp = wrdApp;
 
                 //Check temporary directory exists/available:
