@@ -41,6 +41,10 @@ namespace JaltaTia.Tests
 			MakeFile("sub/b.png", 2);
 			MakeFile("sub/c.jpeg", 1);
 			MakeFile("sub/notes.txt", 1);
+			// Past 4 GB, as mail stores grow; sparse, so it takes no room.
+			MakeFile("big/huge.jpg", 0);
+			using (FileStream fs = File.OpenWrite(Path.Combine(dir, "big/huge.jpg")))
+				fs.SetLength((4096L + 1) * 1024 * 1024);
 			FileSelectionTreeListView fsv = new FileSelectionTreeListView();
 			form.Controls.Add(fsv);
 			form.Show();
@@ -67,7 +71,8 @@ namespace JaltaTia.Tests
 		public void SearchFindsAndCountsTheProductsTypesAndCheckingAFolderChecksItsFiles()
 		{
 			FileSelectionTreeListView fsv = Search();
-			Assert.Equal("Images Found : 3 (4 MB)", Text(fsv, "lblPresFound"));
+			Assert.Equal("Images Found : 4 (4101 MB)", Text(fsv, "lblPresFound"));
+			Assert.Equal("4097 MB", Folder(fsv, "big").SubItems[1].Text);
 			TreeListViewItem sub = Folder(fsv, "sub");
 			string[] names = { sub.Items[0].Text, sub.Items[1].Text };
 			Array.Sort(names);

@@ -105,6 +105,10 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         private Label lblPresFound;
         private Timer tmrProgressTimer;
         private Thread trdWorker;
+        /// <summary>
+        /// Reset while the search is paused; the worker waits on it between folders.
+        /// </summary>
+        private ManualResetEvent evtSearchRun = new ManualResetEvent(true);
         private TreeListView lstFileView;
         private ColumnHeader clhrdName;
         private ColumnHeader clhrdSize;
@@ -230,7 +234,7 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         public void SetLimitationSize(int sizeLimitationKB)
         {
             blSearchLimited = true;
-            // Stored in bytes to match nFileSizeLow, so 500 KB becomes 512000.
+            // Stored in bytes to match the file size, so 500 KB becomes 512000.
             fltSizeLimitation = sizeLimitationKB*1024f;
         }
 
@@ -257,15 +261,17 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         /// <param name="aryFolders"></param>
         public void DoSearch(StringCollection aryFolders)
         {
+            // A search still running is ended, and its timers stopped, before this one starts.
+            KillSearch();
             arySelectedFolders = aryFolders;
             // create progress bar timer
-            tmrProgressTimer = new Timer();
+            tmrProgressTimer = new Timer(components);
             tmrProgressTimer.Tick += new EventHandler(tmrProgressTimer_Tick);
             tmrProgressTimer.Interval = 50;
             tmrProgressTimer.Start();
 
             tsSearchStart = DateTime.Now.TimeOfDay;
-            tmrTime = new Timer();
+            tmrTime = new Timer(components);
             tmrTime.Interval = 1000;
             tmrTime.Tick += new EventHandler(tmrTime_Tick);
             tmrTime.Start();
@@ -289,9 +295,9 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         {
             if (trdWorker != null && trdWorker.IsAlive)
             {
-                // Suspend freezes the worker wherever it is, and ResumeSearch continues it from
-                // there.
-                trdWorker.Suspend();
+                // The worker stops at its next folder, holding no lock, and ResumeSearch lets it
+                // go on from there.
+                evtSearchRun.Reset();
                 SearchStopped();
             }
         }
@@ -304,7 +310,7 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         {
             if (trdWorker != null)
             {
-                trdWorker.Resume();
+                evtSearchRun.Set();
             }
             SearchResumed();
         }
@@ -317,17 +323,10 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         {
             if (trdWorker != null)
             {
-                try
-                {
-                    // Suspend throws on a thread that has ended or never started. That is ignored
-                    // because the reference is dropped either way.
-                    trdWorker.Suspend();
-                }
-                catch
-                {
-                }
-                // With the field null, PauseSearch and ResumeSearch no longer act on the worker.
+                // With the field null, the worker ends at its next folder, a paused one once woken
+                // here, and PauseSearch and ResumeSearch no longer act on it.
                 trdWorker = null;
+                evtSearchRun.Set();
             }
             if (tmrProgressTimer != null)
             {
@@ -578,9 +577,15 @@ namespace JaltaTia.CommonLibrary.GUI.Components
                     }
                 }
                 // This is queued after every AddFolderToView posted by SearchCallBack, so the
-                // completed state is shown after the last folder is added.
-                lstFileView.BeginInvoke(new myVoidDel(UpdateComplete));
+                // completed state is shown after the last folder is added. A closed control has no
+                // handle to post to.
+                try
+                {
+                    lstFileView.BeginInvoke(new myVoidDel(UpdateComplete));
+                }
+                catch (InvalidOperationException) { }
             }
+            catch (OperationCanceledException) { }
             catch (Exception ex)
             {
                 // Exceptions from the search are shown on the UI thread. In that case
@@ -602,6 +607,12 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         /// <param name="aryStrFiles"></param>
         private void SearchCallBack(string strFolder, ArrayList aryStrFiles)
         {
+            evtSearchRun.WaitOne();
+            // A search killed, or started again, no longer holds this worker: it ends here.
+            if (trdWorker != Thread.CurrentThread)
+            {
+                throw new OperationCanceledException();
+            }
             try
             {
                 // InvalidOperationException is swallowed so the worker keeps going when the list
@@ -673,7 +684,7 @@ namespace JaltaTia.CommonLibrary.GUI.Components
             {
                 WIN32_FIND_DATA myFileData = (WIN32_FIND_DATA) aryFiles[i];
                 String strFileName = myFileData.cFileName;
-                float flFileSizeMB = CommonUtil.ConvertBytesToMB(myFileData.nFileSizeLow);
+                float flFileSizeMB = CommonUtil.ConvertBytesToMB(((long) myFileData.nFileSizeHigh << 32) + myFileData.nFileSizeLow);
                 string strFileEx = CommonUtil.GetFileExt(strFileName).ToLower();
                 // The list holds lowercase names without a dot, so GetFileExt must return that
                 // form for a match.
@@ -1249,7 +1260,7 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         {
             // Files below the limit are skipped, so the limit is a minimum size. Both sides are in
             // bytes: SetLimitationSize(500) gives 512000, and a 400 KB file is left out.
-            if (blSearchLimited && (myFileData.nFileSizeLow < fltSizeLimitation))
+            if (blSearchLimited && (((long) myFileData.nFileSizeHigh << 32) + myFileData.nFileSizeLow < fltSizeLimitation))
             {
                 return false;
             }
@@ -1560,9 +1571,9 @@ namespace JaltaTia.CommonLibrary.GUI.Components
         #endregion
 
         /// <summary>
-        /// Static, so it is shared by all instances. StartSearch sets it at the start of each run.
+        /// StartSearch sets it at the start of each run.
         /// </summary>
-        private static delegateMethodWithParameter myMethod;
+        private delegateMethodWithParameter myMethod;
 
 
 
