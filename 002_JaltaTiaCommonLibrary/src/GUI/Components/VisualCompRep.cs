@@ -82,6 +82,12 @@ namespace JaltaTia.CommonLibrary.GUI.Components
 				{
 					components.Dispose();
 				}
+				BlackPen.Dispose();
+				GradientBrush.Dispose();
+				if (BarTimer != null)
+				{
+					BarTimer.Dispose();
+				}
 			}
 			base.Dispose( disposing );
 		}
@@ -199,6 +205,11 @@ namespace JaltaTia.CommonLibrary.GUI.Components
 
 
 			//Set Timer to raw bar size any ovar or less ten.
+			// A run already going gives way to this one, so only one timer moves the bar.
+			if (BarTimer != null)
+			{
+				BarTimer.Dispose();
+			}
 			BarTimer = new Timer();		//UP
 			// 50 milliseconds at 10 pixels per tick gives about 200 pixels per second.
 			BarTimer.Interval = 50;		// 50 milliseconds, 20 per second, 
@@ -217,7 +228,7 @@ namespace JaltaTia.CommonLibrary.GUI.Components
 			{
 				BarTimer.Stop();		// Close that bar! it's too hip
 
-				NewPresntSize = (float) Math.Round(NewPresntSize,2);
+				TempNewSize = (float) Math.Round(TempNewSize,2);
 				SetNewText(strOriginalSize+ TempNewSize.ToString() + NewUnits);
 				// Percentage saved, based on the target bar length rather than the drawn one.
 				// Example: 100 - (116 / 290 * 100) = 60.
@@ -250,8 +261,7 @@ namespace JaltaTia.CommonLibrary.GUI.Components
 
 		private void NewSizeText(string strNewSize, float CompressRatio)
 		{
-			// Appends to the label rather than replacing its text.
-			TextBox2.Text += strNewSize;
+			TextBox2.Text = strNewSize;
 			Compression.ForeColor = Color.Red;				//fixed color
 			CompressRatio = (float) Math.Round(CompressRatio,2);
             Compression.Text = CompressRatio.ToString()+"%";
