@@ -67,8 +67,9 @@ namespace JaltaTia.CommonLibrary.GUI.Controls.FlickerFreeLabel
 			set
 			{
 				foreColor = value;
-				// A new brush is made per change so painting picks up the color; the previous
-				// brush is not disposed here.
+				// A new brush is made per change so painting picks up the color, and the previous
+				// one is disposed.
+				myBrush.Dispose();
 				myBrush = new SolidBrush(foreColor);
 			}
 		}
@@ -98,7 +99,7 @@ namespace JaltaTia.CommonLibrary.GUI.Controls.FlickerFreeLabel
 			if(!this.DesignMode)
 			{
 				// Fill Background
-				e.Graphics.FillRegion(myBackBrush, new Region(new Rectangle(0, 0, Width, Height)));
+				e.Graphics.FillRectangle(myBackBrush, 0, 0, Width, Height);
 
 				// Draw the set text using the foreground brush and font.
 				e.Graphics.DrawString(strText, myFont, myBrush, ptPosition);
