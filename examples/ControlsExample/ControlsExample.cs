@@ -76,7 +76,7 @@ namespace JaltaTia.Examples
 			}
 			review.ClearItems();
 			review.LoadViewItems(aryFiles, ProductType.ImagePackIT);
-			// The bar adds to its labels, so each review gets a new one.
+			// Each review gets a bar of its own.
 			Controls.Remove(comp);
 			comp = new VisualCompRep();
 			comp.Location = new Point(8, 630);
