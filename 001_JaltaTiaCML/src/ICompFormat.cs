@@ -33,17 +33,17 @@ namespace JaltaTia.CML
 			{
 				case CompressionQuality.Low:
 				{
-					intCompQuality = (int) 90;
+					intCompQuality = 90;
 					break;
 				}
 				case CompressionQuality.Medium:
 				{
-					intCompQuality = (int) 87;			
+					intCompQuality = 87;			
 					break;
 				}
 				case CompressionQuality.High:
 				{
-					intCompQuality = (int) 85;			
+					intCompQuality = 85;			
 					break;
 				}
 			}
