@@ -352,14 +352,14 @@ namespace JaltaTia.CML
         {
             // The extension is matched case-insensitively and without the dot; the first loaded
             // format that lists it wins, so load order settles any overlap.
-            String strOjectExtension = System.IO.Path.GetExtension(strInputObj).Replace(".", "").ToLower();
+            String strObjectExtension = System.IO.Path.GetExtension(strInputObj).Replace(".", "").ToLower();
 
             //look through the comp Formats
             foreach (ICompFormat compTypeFormatter in aryCFormats)
             {
                 foreach (String sOne in compTypeFormatter.Extensions)
                 {
-                    if (strOjectExtension == sOne.ToLower())
+                    if (strObjectExtension == sOne.ToLower())
                     {
                         return compTypeFormatter;
                     }
