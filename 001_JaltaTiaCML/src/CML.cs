@@ -118,7 +118,7 @@ namespace JaltaTia.CML
                 {
                     case JaltaTia.CommonLibrary.CompressionTypeEnum.Images:
                         compFormatter = new CompFormatImage();
-                        oCompressionLevel = myCMLInitArgs.ImageCompressionQuailty;
+                        oCompressionLevel = myCMLInitArgs.ImageCompressionQuality;
                         break;
                     case JaltaTia.CommonLibrary.CompressionTypeEnum.PowerPoint:
                         compFormatter = new CompFormatPPT();

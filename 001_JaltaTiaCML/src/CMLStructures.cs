@@ -18,7 +18,7 @@ namespace JaltaTia.CML
         /// This is a plain integer passed to the image format, while Word and PowerPoint take a
         /// CompressionQuality value.
         /// </summary>
-        public int ImageCompressionQuailty;
+        public int ImageCompressionQuality;
         public CompressionQuality WordCompressionQuality;
         public CompressionQuality PowerPointCompressionQuality;
 

@@ -37,7 +37,7 @@ namespace JaltaTia.CML
 
 		internal override string GetCompLevel()
 		{
-			return (myCMLInitArgs.ImageCompressionQuailty + "/" + myCMLInitArgs.WordCompressionQuality + "/" + myCMLInitArgs.PowerPointCompressionQuality);
+			return (myCMLInitArgs.ImageCompressionQuality + "/" + myCMLInitArgs.WordCompressionQuality + "/" + myCMLInitArgs.PowerPointCompressionQuality);
 		}
 
 		internal override string	LibraryVersion

@@ -672,7 +672,7 @@ namespace JaltaTia.MailPackITMO
             cmlInit.CompressionFormats = App.compressionTypes;
             cmlInit.EmbedCompressionSummaryInCustomFileStream = false;
             cmlInit.TempDirectory = cmlTempDir;
-            cmlInit.ImageCompressionQuailty = 85;
+            cmlInit.ImageCompressionQuality = 85;
             cmlInit.PowerPointCompressionQuality = CompressionQuality.Medium;
             cmlInit.WordCompressionQuality = CompressionQuality.Medium;
             cmlInit.AllowKillOfOfficeApps = false;

@@ -22,7 +22,7 @@ namespace CmlExample
 
 			CMLInitArgs init = new CMLInitArgs();
 			init.TempDirectory = Path.Combine(Path.GetTempPath(), "cmlexample");
-			init.ImageCompressionQuailty = 85;
+			init.ImageCompressionQuality = 85;
 			init.WordCompressionQuality = CompressionQuality.Medium;
 			init.PowerPointCompressionQuality = CompressionQuality.Medium;
 			init.EmbedCompressionSummaryInCustomFileStream = true;

@@ -26,7 +26,7 @@ namespace JaltaTia.Tests
 		{
 			CMLInitArgs init = new CMLInitArgs();
 			init.TempDirectory = Path.Combine(dir, "tmp");
-			init.ImageCompressionQuailty = 85;
+			init.ImageCompressionQuality = 85;
 			init.WordCompressionQuality = CompressionQuality.Medium;
 			init.PowerPointCompressionQuality = CompressionQuality.Medium;
 			init.EmbedCompressionSummaryInCustomFileStream = embedStats;
