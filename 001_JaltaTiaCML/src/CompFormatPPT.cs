@@ -13,7 +13,7 @@ namespace JaltaTia.CML
 		CompConfig						  myCompConfig;
 		bool							  blGenerateCompLog;
 		PPTCompManager pptCompMan;
-		CompressionQuality enCompQuailty;
+		CompressionQuality enCompQuality;
 
 		TimeSpan						tsStarted;
 		bool							blAbandonedCompression;
@@ -35,7 +35,7 @@ namespace JaltaTia.CML
 
 		internal override string GetCompLevel()
 		{
-			return (enCompQuailty.ToString());
+			return (enCompQuality.ToString());
 		}
 
 		internal override string	LibraryVersion
@@ -67,7 +67,7 @@ namespace JaltaTia.CML
 		/// </summary>
 		internal override void OneTimeInit(object objCompQuality, bool blWriteCompressionLogs, string strTempDirectory, bool blAllowKillOfOfficeApp)
 		{
-			enCompQuailty = (CompressionQuality) objCompQuality;
+			enCompQuality = (CompressionQuality) objCompQuality;
 
 			// Make sure PowerPoint is installed
 			if (CommonUtil.GetTypeFromProgID("PowerPoint.Application") == null)
@@ -78,8 +78,8 @@ namespace JaltaTia.CML
 			}
 
 			myCompConfig = new CompConfig();
-			myCompConfig.CompressionQuailty = GetCompQuailty(enCompQuailty);
-			myCompConfig.CompressionLevel   = MapToPPTLibraryCompEnum(enCompQuailty);
+			myCompConfig.CompressionQuailty = GetCompQuality(enCompQuality);
+			myCompConfig.CompressionLevel   = MapToPPTLibraryCompEnum(enCompQuality);
 			myCompConfig.IsTrialVersion		= false;
 
 			blGenerateCompLog				= blWriteCompressionLogs;

@@ -25,7 +25,7 @@ namespace JaltaTia.CML
 		/// <summary>
 		/// Low gives 90, Medium 87 and High 85. Any other value falls through and returns 0.
 		/// </summary>
-		internal int GetCompQuailty(CompressionQuality cmpLevel)
+		internal int GetCompQuality(CompressionQuality cmpLevel)
 		{
 			int intCompQuality = 0;
 
