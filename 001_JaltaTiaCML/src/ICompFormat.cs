@@ -25,7 +25,7 @@ namespace JaltaTia.CML
 		/// <summary>
 		/// Low gives 90, Medium 87 and High 85. Any other value falls through and returns 0.
 		/// </summary>
-		internal int GetCompQuailty(CompressionQuality cmpLevel)
+		internal int GetCompQuality(CompressionQuality cmpLevel)
 		{
 			int intCompQuality = 0;
 
@@ -33,17 +33,17 @@ namespace JaltaTia.CML
 			{
 				case CompressionQuality.Low:
 				{
-					intCompQuality = (int) 90;
+					intCompQuality = 90;
 					break;
 				}
 				case CompressionQuality.Medium:
 				{
-					intCompQuality = (int) 87;			
+					intCompQuality = 87;			
 					break;
 				}
 				case CompressionQuality.High:
 				{
-					intCompQuality = (int) 85;			
+					intCompQuality = 85;			
 					break;
 				}
 			}
