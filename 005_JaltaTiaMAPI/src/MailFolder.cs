@@ -26,9 +26,9 @@ namespace JaltaTia.MAPI
 		/// </summary>
 		public override unsafe void Dispose()
 		{
-			IMAPIFolder* p = (IMAPIFolder*) lpFolder;
+			IMAPIFolder* p = lpFolder;
 			
-			if (unchecked((IntPtr)p != (IntPtr)0)) {
+			if (p != null) {
 				MAPILibrary.UlRelease(p);
 			}
 			// After this, Interface returns null, so callers must not cache the earlier pointer.

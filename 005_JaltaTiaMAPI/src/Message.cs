@@ -84,10 +84,10 @@ namespace JaltaTia.MAPI
 		/// </summary>
 		public unsafe override void Dispose()
 		{
-			IMessage* p = (IMessage*) messagePtr;
+			IMessage* p = messagePtr;
 			
 			// Guards against releasing a pointer that was never set or was already released.
-			if (unchecked((IntPtr)p != (IntPtr)0)) {
+			if (p != null) {
 				MAPILibrary.UlRelease(p);
 			}
 			// Nulling after release stops a later Dispose from releasing the same reference again.
