@@ -247,9 +247,8 @@ namespace JaltaTia.MAPI
 		public virtual object Clone()
 		{
 			MapiIdentifier mapiIdentifier = new MapiIdentifier();
-			byte[] data = Data;
-			mapiIdentifier.Data = new byte[data.Length];
-			data.CopyTo(mapiIdentifier.Data, 0);
+			mapiIdentifier.Data = new byte[Data.Length];
+			Data.CopyTo(mapiIdentifier.Data, 0);
 			return mapiIdentifier;
 		}
 	}
