@@ -8,15 +8,15 @@ namespace JaltaTia.MAPI
 	{
 		[DllImport("MAPI32.DLL", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "UlRelease")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern uint UlRelease(void* p0);
+		public unsafe static extern uint UlRelease(void* lpUnknown);
 
 		[DllImport("MAPI32.DLL", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "MAPILogonEx")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern int MAPILogonEx(uint p0, sbyte* p1, sbyte* p2, uint p3, IMAPISession** p4);
+		public unsafe static extern int MAPILogonEx(uint ulUIParam, sbyte* lpszProfileName, sbyte* lpszPassword, uint flFlags, IMAPISession** lppSession);
 
 		[DllImport("MAPI32.DLL", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "HrQueryAllRows")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern int HrQueryAllRows(IMAPITable* p0, _SPropTagArray* p1, _SRestriction* p2, _SSortOrderSet* p3, int p4, _SRowSet** p5);
+		public unsafe static extern int HrQueryAllRows(IMAPITable* lpTable, _SPropTagArray* lpPropTags, _SRestriction* lpRestriction, _SSortOrderSet* lpSortOrderSet, int crowsMax, _SRowSet** lppRows);
 
 		[DllImport("MAPI32.DLL", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "MAPIUninitialize")]
 		[SuppressUnmanagedCodeSecurity]
@@ -24,65 +24,65 @@ namespace JaltaTia.MAPI
 
 		[DllImport("MAPI32.DLL", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "MAPIInitialize")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern int MAPIInitialize(void* p0);
+		public unsafe static extern int MAPIInitialize(void* lpMapiInit);
 
 		[DllImport("MAPI32.DLL", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "MAPIAllocateBuffer")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern int MAPIAllocateBuffer(uint p0, void** p1);
+		public unsafe static extern int MAPIAllocateBuffer(uint cbSize, void** lppBuffer);
 
 		[DllImport("MAPI32.DLL", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "FreeProws")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern void FreeProws(_SRowSet* p0);
+		public unsafe static extern void FreeProws(_SRowSet* prows);
 
 		[DllImport("MAPI32.DLL", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "MAPIFreeBuffer")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern uint MAPIFreeBuffer(void* p0);
+		public unsafe static extern uint MAPIFreeBuffer(void* lpBuffer);
 
 		[DllImport("MSVCP140_ATOMIC_WAIT.dll", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = "??3@YAXPAX@Z")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern void delete(void* p0);
+		public unsafe static extern void delete(void* p);
 
 		[DllImport("MSVCP140_ATOMIC_WAIT.dll", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = "??2@YAPAXI@Z")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern void* @new(uint p0);
+		public unsafe static extern void* @new(uint size);
 
 		[DllImport("MAPI32.DLL", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "HrGetOneProp")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern int HrGetOneProp(IMAPIProp* p0, uint p1, _SPropValue** p2);
+		public unsafe static extern int HrGetOneProp(IMAPIProp* lpMapiProp, uint ulPropTag, _SPropValue** lppProp);
 
 		[DllImport("MAPI32.DLL", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "MAPIAdminProfiles")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern int MAPIAdminProfiles(uint p0, IProfAdmin** p1);
+		public unsafe static extern int MAPIAdminProfiles(uint ulFlags, IProfAdmin** lppProfAdmin);
 
 		[DllImport("MAPI32.DLL", ExactSpelling = true, PreserveSig = true, SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "HrSetOneProp")]
 		[SuppressUnmanagedCodeSecurity]
-		public unsafe static extern int HrSetOneProp(IMAPIProp* p0, _SPropValue* p1);
+		public unsafe static extern int HrSetOneProp(IMAPIProp* lpMapiProp, _SPropValue* lpProp);
 
 		/// <summary>
 		/// Frees the blob buffer held at offset 4 of the wrapper. The length word at offset 0 is
 		/// left unchanged.
 		/// </summary>
-		internal unsafe static void DestroySBinary(RAII_SBinary* p0)
+		internal unsafe static void DestroySBinary(RAII_SBinary* holder)
 		{
-			void* value = *(void**)((nint)p0 + 4);
+			void* value = *(void**)((nint)holder + 4);
 			if (value != null)
 			{
 				MAPIFreeBuffer(value);
 			}
 		}
 
-		internal unsafe static void DestroyRows(RAII_DBRows* p0)
+		internal unsafe static void DestroyRows(RAII_DBRows* holder)
 		{
-			_SRowSet* value = *(_SRowSet**)p0;
+			_SRowSet* value = *(_SRowSet**)holder;
 			if (value != null)
 			{
 				FreeProws(value);
 			}
 		}
 
-		internal unsafe static void DestroyNativeString(RAII_NativeString* p0)
+		internal unsafe static void DestroyNativeString(RAII_NativeString* holder)
 		{
-			void* value = *(void**)p0;
+			void* value = *(void**)holder;
 			if (value != null)
 			{
 				nint handle = new IntPtr(value);
@@ -97,14 +97,14 @@ namespace JaltaTia.MAPI
 		/// </summary>
 		internal unsafe static void IdToSbin(MapiIdentifier mi, _SBinary* sbin)
 		{
-			int num = mi.Data.Length;
-			*(int*)sbin = num;
-			if (num != 0)
+			int count = mi.Data.Length;
+			*(int*)sbin = count;
+			if (count != 0)
 			{
 				_SBinary* ptr = (_SBinary*)((nint)sbin + 4);
 				// Allocation runs before the copy, so a failed HRESULT throws before any bytes are
 				// written.
-				TestHResult(MAPIAllocateBuffer((uint)num, (void**)ptr));
+				TestHResult(MAPIAllocateBuffer((uint)count, (void**)ptr));
 				// Reads the pointer back as a 32-bit int, so this layout assumes a 32-bit process.
 				nint destination = new IntPtr(*(int*)ptr);
 				Marshal.Copy(mi.Data, 0, destination, *(int*)sbin);
@@ -116,10 +116,10 @@ namespace JaltaTia.MAPI
 		/// </summary>
 		internal unsafe static void SbinToId(_SBinary* sbin, MapiIdentifier mi)
 		{
-			uint num = (uint)(*(int*)sbin);
-			if (num != 0)
+			uint count = (uint)(*(int*)sbin);
+			if (count != 0)
 			{
-				mi.Data = new byte[num];
+				mi.Data = new byte[count];
 				nint source = new IntPtr(*(int*)((nint)sbin + 4));
 				Marshal.Copy(source, mi.Data, 0, *(int*)sbin);
 			}
@@ -127,12 +127,12 @@ namespace JaltaTia.MAPI
 
 		internal unsafe static void BytesToSbin(byte[] b, _SBinary* sbin)
 		{
-			int num = b.Length;
-			*(int*)sbin = num;
-			if (num != 0)
+			int count = b.Length;
+			*(int*)sbin = count;
+			if (count != 0)
 			{
 				_SBinary* ptr = (_SBinary*)((nint)sbin + 4);
-				TestHResult(MAPIAllocateBuffer((uint)num, (void**)ptr));
+				TestHResult(MAPIAllocateBuffer((uint)count, (void**)ptr));
 				nint destination = new IntPtr(*(int*)ptr);
 				Marshal.Copy(b, 0, destination, *(int*)sbin);
 			}
@@ -144,10 +144,10 @@ namespace JaltaTia.MAPI
 		/// </summary>
 		internal unsafe static byte[] SbinToBytes(_SBinary* sbin)
 		{
-			uint num = (uint)(*(int*)sbin);
-			if (num != 0)
+			uint count = (uint)(*(int*)sbin);
+			if (count != 0)
 			{
-				byte[] array = new byte[num];
+				byte[] array = new byte[count];
 				nint source = new IntPtr(*(void**)((nint)sbin + sizeof(nint)));
 				Marshal.Copy(source, array, 0, *(int*)sbin);
 				return array;
@@ -175,45 +175,45 @@ namespace JaltaTia.MAPI
 			TestHResult(hr, null);
 		}
 
-		internal unsafe static void DestroySession(RAII_Session* p0)
+		internal unsafe static void DestroySession(RAII_Session* holder)
 		{
-			void* value = *(void**)p0;
+			void* value = *(void**)holder;
 			if (value != null)
 			{
 				UlRelease(value);
 			}
 		}
 
-		internal unsafe static void DestroyRestriction(RAII_SRestriction* p0)
+		internal unsafe static void DestroyRestriction(RAII_SRestriction* holder)
 		{
-			void* value = *(void**)p0;
+			void* value = *(void**)holder;
 			if (value != null)
 			{
 				MAPIFreeBuffer(value);
 			}
 		}
 
-		internal unsafe static void DestroySortOrderSet(RAII_SSortOrderSet* p0)
+		internal unsafe static void DestroySortOrderSet(RAII_SSortOrderSet* holder)
 		{
-			void* value = *(void**)p0;
+			void* value = *(void**)holder;
 			if (value != null)
 			{
 				MAPIFreeBuffer(value);
 			}
 		}
 
-		internal unsafe static void DestroyTable(RAII_Table* p0)
+		internal unsafe static void DestroyTable(RAII_Table* holder)
 		{
-			void* value = *(void**)p0;
+			void* value = *(void**)holder;
 			if (value != null)
 			{
 				UlRelease(value);
 			}
 		}
 
-		internal unsafe static void DestroyFolder(RAII_Folder* p0)
+		internal unsafe static void DestroyFolder(RAII_Folder* holder)
 		{
-			void* value = *(void**)p0;
+			void* value = *(void**)holder;
 			if (value != null)
 			{
 				UlRelease(value);
@@ -226,58 +226,57 @@ namespace JaltaTia.MAPI
 		/// </summary>
 		internal static bool ByteArrayCompare(byte[] ba1, byte[] ba2)
 		{
-			int num = ba1.Length;
-			if (num != ba2.Length)
+			int length = ba1.Length;
+			if (length != ba2.Length)
 			{
 				return false;
 			}
-			int num2 = 0;
-			int num3 = num;
-			if (0 < num3)
+			int i = 0;
+			if (0 < length)
 			{
 				do
 				{
-					if (ba1[num2] != ba2[num2])
+					if (ba1[i] != ba2[i])
 					{
 						return false;
 					}
-					num2++;
+					i++;
 				}
-				while (num2 < num3);
+				while (i < length);
 			}
 			return true;
 		}
 
-		internal unsafe static void DestroyMessageList(RAII_MessageList* p0)
+		internal unsafe static void DestroyMessageList(RAII_MessageList* holder)
 		{
-			void* value = *(void**)p0;
+			void* value = *(void**)holder;
 			if (value != null)
 			{
 				UlRelease(value);
 			}
 		}
 
-		internal unsafe static void DestroyMessage(RAII_MDMessage* p0)
+		internal unsafe static void DestroyMessage(RAII_MDMessage* holder)
 		{
-			void* value = *(void**)p0;
+			void* value = *(void**)holder;
 			if (value != null)
 			{
 				UlRelease(value);
 			}
 		}
 
-		internal unsafe static void DestroyAttach(RAII_MDAttach* p0)
+		internal unsafe static void DestroyAttach(RAII_MDAttach* holder)
 		{
-			void* value = *(void**)p0;
+			void* value = *(void**)holder;
 			if (value != null)
 			{
 				UlRelease(value);
 			}
 		}
 
-		internal unsafe static void DestroyAttachTag(RAII_AttachTag* p0)
+		internal unsafe static void DestroyAttachTag(RAII_AttachTag* holder)
 		{
-			void* value = *(void**)p0;
+			void* value = *(void**)holder;
 			if (value != null)
 			{
 				MAPIFreeBuffer(value);
@@ -303,23 +302,23 @@ namespace JaltaTia.MAPI
 		/// </summary>
 		internal unsafe static _SPropTagArray* PropTagArrayFromProperties(MapiProperty[] props)
 		{
-			int num = 0;
-			int num2;
+			int index = 0;
+			int offset;
 			// The result of new is used without a null check.
-			byte* intPtr = (byte*)@new(4u * (uint)props.Length + 4u);
-			WriteUInt32(intPtr, 0, (uint)props.Length);
+			byte* ppta = (byte*)@new(4u * (uint)props.Length + 4u);
+			WriteUInt32(ppta, 0, (uint)props.Length);
 			if (0 < props.Length)
 			{
-				num2 = 4;
+				offset = 4;
 				do
 				{
-					WriteUInt32(intPtr, num2, (uint)props[num]);
-					num++;
-					num2 += 4;
+					WriteUInt32(ppta, offset, (uint)props[index]);
+					index++;
+					offset += 4;
 				}
-				while (num < props.Length);
+				while (index < props.Length);
 			}
-			return (_SPropTagArray*)intPtr;
+			return (_SPropTagArray*)ppta;
 		}
 
 		/// <summary>
@@ -339,9 +338,9 @@ namespace JaltaTia.MAPI
 		/// </summary>
 		internal unsafe static void DateTimeToFileTime(ref DateTime dt, _FILETIME* ft)
 		{
-			long num = dt.ToFileTime();
-			*(int*)ft = (int)num;
-			*(uint*)((nint)ft + 4) = (uint)(num >>> 32);
+			long fileTime = dt.ToFileTime();
+			*(int*)ft = (int)fileTime;
+			*(uint*)((nint)ft + 4) = (uint)(fileTime >>> 32);
 		}
 
 		/// <summary>
@@ -353,9 +352,9 @@ namespace JaltaTia.MAPI
 			return DateTime.FromFileTime((long)(uint)(*(int*)((nint)ft + 4)) << 32 | (uint)(*(int*)ft));
 		}
 
-		internal unsafe static void DestroyBuffer(RAII_MAPIBuffer* p0)
+		internal unsafe static void DestroyBuffer(RAII_MAPIBuffer* holder)
 		{
-			void* value = *(void**)p0;
+			void* value = *(void**)holder;
 			if (value != null)
 			{
 				MAPIFreeBuffer(value);
