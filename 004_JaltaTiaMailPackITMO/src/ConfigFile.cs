@@ -114,8 +114,7 @@ namespace JaltaTia.MailPackITMO
 			{
 				// Parses with the current culture. Unparsable or out-of-range text falls back to
 				// the default.
-				int val = int.Parse(number);
-				return val;
+				return int.Parse(number);
 			}
 			catch 
 			{ 
@@ -132,8 +131,7 @@ namespace JaltaTia.MailPackITMO
 
 			try 
 			{
-				float val = float.Parse(number);
-				return val;
+				return float.Parse(number);
 			}
 			catch 
 			{ 
