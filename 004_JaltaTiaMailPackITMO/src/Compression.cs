@@ -427,7 +427,7 @@ namespace JaltaTia.MailPackITMO
                     // The flag is written under this GUID and id pair, and IsAlreadyCompressed
                     // reads the same pair. Both must change together. A failed write is swallowed,
                     // yet the success line below is still logged.
-                    message.SetNamedProperty(this.compressedGuid, this.compressedId, JaltaTia.MAPI.MapiPropertyType.Boolean, (object)true);
+                    message.SetNamedProperty(this.compressedGuid, this.compressedId, JaltaTia.MAPI.MapiPropertyType.Boolean, true);
                 }
                 catch { }
                 App.WriteCompLog("Email marked as compressed");
