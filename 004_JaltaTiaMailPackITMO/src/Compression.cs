@@ -1092,7 +1092,7 @@ namespace JaltaTia.MailPackITMO
             // Zip the files if we need to
             if (App.CompressionMode == CompressionMode.OptimiseAndZip || App.CompressionMode == CompressionMode.ZipOnly)
             {
-                App.CompressForm.Invoke(new EventHandler(SetGroupBoxString), new object[] { "Adding Attachments To Zip...", EventArgs.Empty });
+                App.CompressForm.Invoke(new EventHandler(SetGroupBoxString), new object[] { App.CompressFormZipTitle, EventArgs.Empty });
 
                 if (!this.CreateZip(this.outputPath + Path.DirectorySeparatorChar + "attachments.zip", this.zippath))
                 {
