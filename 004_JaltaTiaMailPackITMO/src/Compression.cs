@@ -960,19 +960,19 @@ namespace JaltaTia.MailPackITMO
                         // Add to the old size total
                         oldSize += attachment.Size;
 
-                        string zipedFilePath = String.Empty;
+                        string zippedFilePath = String.Empty;
                         if (App.CompressionMode == CompressionMode.OptimiseOnly)
                         {
-                            zipedFilePath = this.outputPath + Path.DirectorySeparatorChar + Path.GetFileName(attachment.LocalFilename);
+                            zippedFilePath = this.outputPath + Path.DirectorySeparatorChar + Path.GetFileName(attachment.LocalFilename);
                         }
                         else
                         {
-                            zipedFilePath = this.zippath + Path.DirectorySeparatorChar + Path.GetFileName(attachment.LocalFilename);
+                            zippedFilePath = this.zippath + Path.DirectorySeparatorChar + Path.GetFileName(attachment.LocalFilename);
                         }
 
                         // Handle the file and get the updated file path
                         CMLResultArgs cmlResult;
-                        FileHandled handleResult = this.HandleFile(attachment.LocalFilename, zipedFilePath, out cmlResult);
+                        FileHandled handleResult = this.HandleFile(attachment.LocalFilename, zippedFilePath, out cmlResult);
 
                         switch (handleResult)
                         {
@@ -996,7 +996,7 @@ namespace JaltaTia.MailPackITMO
                             // content now lives in attachments.zip. Ignored files stay attached
                             // and are never marked. Both keep their size in newSize.
                             case FileHandled.Zipped:
-                                resultsLog.AddFile(zipedFilePath);
+                                resultsLog.AddFile(zippedFilePath);
                                 newSize += attachment.Size;
                                 this.markedToBeDeletedAttachments.Add(attachment.Index);
                                 break;
