@@ -427,7 +427,7 @@ namespace JaltaTia.MailPackITMO
                     // The flag is written under this GUID and id pair, and IsAlreadyCompressed
                     // reads the same pair. Both must change together. A failed write is swallowed,
                     // yet the success line below is still logged.
-                    message.SetNamedProperty(this.compressedGuid, this.compressedId, JaltaTia.MAPI.MapiPropertyType.Boolean, (object)true);
+                    message.SetNamedProperty(this.compressedGuid, this.compressedId, JaltaTia.MAPI.MapiPropertyType.Boolean, true);
                 }
                 catch { }
                 App.WriteCompLog("Email marked as compressed");
@@ -960,19 +960,19 @@ namespace JaltaTia.MailPackITMO
                         // Add to the old size total
                         oldSize += attachment.Size;
 
-                        string zipedFilePath = String.Empty;
+                        string zippedFilePath = String.Empty;
                         if (App.CompressionMode == CompressionMode.OptimiseOnly)
                         {
-                            zipedFilePath = this.outputPath + Path.DirectorySeparatorChar + Path.GetFileName(attachment.LocalFilename);
+                            zippedFilePath = this.outputPath + Path.DirectorySeparatorChar + Path.GetFileName(attachment.LocalFilename);
                         }
                         else
                         {
-                            zipedFilePath = this.zippath + Path.DirectorySeparatorChar + Path.GetFileName(attachment.LocalFilename);
+                            zippedFilePath = this.zippath + Path.DirectorySeparatorChar + Path.GetFileName(attachment.LocalFilename);
                         }
 
                         // Handle the file and get the updated file path
                         CMLResultArgs cmlResult;
-                        FileHandled handleResult = this.HandleFile(attachment.LocalFilename, zipedFilePath, out cmlResult);
+                        FileHandled handleResult = this.HandleFile(attachment.LocalFilename, zippedFilePath, out cmlResult);
 
                         switch (handleResult)
                         {
@@ -996,7 +996,7 @@ namespace JaltaTia.MailPackITMO
                             // content now lives in attachments.zip. Ignored files stay attached
                             // and are never marked. Both keep their size in newSize.
                             case FileHandled.Zipped:
-                                resultsLog.AddFile(zipedFilePath);
+                                resultsLog.AddFile(zippedFilePath);
                                 newSize += attachment.Size;
                                 this.markedToBeDeletedAttachments.Add(attachment.Index);
                                 break;
@@ -1092,7 +1092,7 @@ namespace JaltaTia.MailPackITMO
             // Zip the files if we need to
             if (App.CompressionMode == CompressionMode.OptimiseAndZip || App.CompressionMode == CompressionMode.ZipOnly)
             {
-                App.CompressForm.Invoke(new EventHandler(SetGroupBoxString), new object[] { "Adding Attachments To Zip...", EventArgs.Empty });
+                App.CompressForm.Invoke(new EventHandler(SetGroupBoxString), new object[] { App.CompressFormZipTitle, EventArgs.Empty });
 
                 if (!this.CreateZip(this.outputPath + Path.DirectorySeparatorChar + "attachments.zip", this.zippath))
                 {
