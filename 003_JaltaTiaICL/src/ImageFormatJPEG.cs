@@ -13,7 +13,7 @@ namespace JaltaTia.ICL {
 		private delegate int MyGetJpegQualityDel([MarshalAs(UnmanagedType.LPStr)]
 				string filename, out int quality );
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate int MyStopReadJPEGQuailtyDel( );
+		private delegate int MyStopReadJPEGQualityDel( );
 		private bool blJpegLoaded = false;
 		private bool blJpegLoadFailed = false;
 		private int intJpegLoadCount = 0;
@@ -150,7 +150,7 @@ namespace JaltaTia.ICL {
                     // one instance share them.
                     blJpegLoaded = false;
                     blJpegLoadFailed = false;
-                    System.Threading.Thread th1 = new System.Threading.Thread(AbortJPEGQuailtyIfNeeded);
+                    System.Threading.Thread th1 = new System.Threading.Thread(AbortJPEGQualityIfNeeded);
                     th1.Name = "GetJpegQualty AbortThread";
                     // A background thread does not keep the process alive.
                     th1.IsBackground = true;
@@ -177,7 +177,7 @@ namespace JaltaTia.ICL {
             /// <summary>
             /// This thread aborts the Jpeg quality reading after 3 minutes.
             /// </summary>
-            private void AbortJPEGQuailtyIfNeeded(object loadNumber)
+            private void AbortJPEGQualityIfNeeded(object loadNumber)
             {
                 DateTime beginTime;
                 TimeSpan waitTimeSpan;
