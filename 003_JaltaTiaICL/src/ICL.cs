@@ -115,8 +115,7 @@ namespace JaltaTia.ICL
 		{
 			int res=-1;
 			IImageFormat format=GetImageFormatter(ImageFormatEnum.Wmz);
-			System.Drawing.Bitmap image=format.Load(filename, ref res, null);
-			return image;
+			return format.Load(filename, ref res, null);
 		}
 
 		/// <summary>
@@ -387,7 +386,7 @@ namespace JaltaTia.ICL
 					// in memory order.
 					for(int x=0; x<bmData.Width*4 && !lookingForNoPixel; x+=4)
 					{
-						byte alpha=(byte)*(row+(x+3));
+						byte alpha=*(row+(x+3));
 						if(alpha<255)
 						{
 							pixelNoCount++;
