@@ -113,9 +113,9 @@ namespace JaltaTia.ICL
 		/// <returns>Bitmap instance</returns>
 		public static System.Drawing.Bitmap LoadWMZFile(string filename)
 		{
-			int res=-1;
+			int previousQuality=-1;
 			IImageFormat format=GetImageFormatter(ImageFormatEnum.Wmz);
-			return format.Load(filename, ref res, null);
+			return format.Load(filename, ref previousQuality, null);
 		}
 
 		/// <summary>
@@ -918,13 +918,13 @@ namespace JaltaTia.ICL
 				throw new Exception("Could not determine input file format");
 
 			IImageFormat f=GetImageFormatter(format);
-			int temp=-1;
-			// The loader writes the previous compression quality into temp, which is kept in Tag
+			int previousQuality=-1;
+			// The loader writes the previous compression quality here, which is kept in Tag
 			// for Process to read.
-			Bitmap image=f.Load(filename, ref temp, new object[0]);
+			Bitmap image=f.Load(filename, ref previousQuality, new object[0]);
 			if(image!=null)
 			{
-				image.Tag=temp;
+				image.Tag=previousQuality;
 				// libgdiplus reports 0 DPI where the file gives no resolution, and for every BMP;
 				// GDI+ reports its default of 96 DPI there.
 				if(image.HorizontalResolution==0 || image.VerticalResolution==0)
