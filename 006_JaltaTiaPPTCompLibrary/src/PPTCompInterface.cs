@@ -852,7 +852,7 @@ namespace JaltaTia.PPTCompLibrary
 				resArgs.NewFileLength = CommonUtil.GetFileSizeBytes(strOutputFileName);
 				// Reduction is a percentage of the starting size, and a negative value means the
 				// file grew.
-				resArgs.Reduction = CommonUtil.GetCompressionRatio((float)lIntialSize,(float)resArgs.NewFileLength);
+				resArgs.Reduction = CommonUtil.GetCompressionRatio(lIntialSize,resArgs.NewFileLength);
 			
 				// A result up to 2.5 points below zero is still kept. Only growth beyond that is
 				// replaced by the input file.

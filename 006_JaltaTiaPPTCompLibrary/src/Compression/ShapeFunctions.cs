@@ -1722,7 +1722,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
                     if (aShape.Fill.Type == Office.MsoFillType.msoFillPicture)
                     {
                         //Only true if there  is no picfill on an autoshape.
-                        if ((int)aShape.Fill.Visible != (int)Office.MsoTriState.msoTrue)
+                        if (aShape.Fill.Visible != Office.MsoTriState.msoTrue)
                         {
                             //needed for 2007
                             aShape.Fill.Solid();
