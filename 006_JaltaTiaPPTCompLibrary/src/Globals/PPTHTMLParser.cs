@@ -259,8 +259,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             int intEndInt = strPresXMLPage.IndexOf(">", intStartInt);
             string theString = strPresXMLPage.Substring(intStartInt, intEndInt - intStartInt);
 
-            string strMasterFileName = CommonHTMLParser.GetValueFromIdentifier(theString, "xmlhref");
-            return strMasterFileName;
+            return CommonHTMLParser.GetValueFromIdentifier(theString, "xmlhref");
 
         }
      }

@@ -261,8 +261,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             string identStart = "GoToSld('";
             int loc3 = strOutlineHTMLPage.IndexOf(identStart, loc2) + identStart.Length;
             int loc4 = strOutlineHTMLPage.IndexOf("')", loc3);            
-            string summaryLink = strOutlineHTMLPage.Substring(loc3, loc4 - loc3);
-            return summaryLink;
+            return strOutlineHTMLPage.Substring(loc3, loc4 - loc3);
         }
         internal static void HandleSlide(string strSlideNumber, string strHTMLSlidePath, Shapes aryOrigShapes, ShapeRange slideBackground)
         {                        
@@ -605,8 +604,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             // WMF sources are left alone, and null is returned so ParseShape keeps the original.
             if (myType != ImageType.WMZ)
             {
-                retShape = ShapeFunctions.CompressImage(currentShape, shapeCollection);
-                return retShape;
+                return ShapeFunctions.CompressImage(currentShape, shapeCollection);
             }
             return retShape;
         }
