@@ -293,9 +293,9 @@ namespace JaltaTia.PPTCompLibrary
 					// The killer runs for the length of the HTML save, with a 5000 value. It is
 					// aborted in the finally block even when the save fails.
 					MsgBoxKiller killer = new MsgBoxKiller(5000);
-					MsgBoxDetails mB1 = new MsgBoxDetails(MsgBoxType.Native);
+					MsgBoxDetails aMsgBox = new MsgBoxDetails(MsgBoxType.Native);
 					
-					killer.AddMsgBox(mB1);
+					killer.AddMsgBox(aMsgBox);
 					killer.Start();
 					try
 					{
@@ -514,7 +514,7 @@ namespace JaltaTia.PPTCompLibrary
 			{
 				//Number of slides in the presentations
 
-				int intSlidesSlides = pptCurrentPres.Slides.Count;
+				int intNumberOfSlides = pptCurrentPres.Slides.Count;
 				string strHTMLIndicatorPath = CompressionConfig.OutputHTMLFolder + "Outline";
 				strHTMLIndicatorPath += ".htm";
 				// The ".htm" name is tried first. The extra "l" turns it into ".html", and if
@@ -825,9 +825,9 @@ namespace JaltaTia.PPTCompLibrary
 				
 				//Save Method
 				killer = new MsgBoxKiller(5000);
-				MsgBoxDetails mB1 = new MsgBoxDetails(MsgBoxType.Native);
+				MsgBoxDetails aMsgBox = new MsgBoxDetails(MsgBoxType.Native);
 				
-				killer.AddMsgBox(mB1);
+				killer.AddMsgBox(aMsgBox);
 				killer.Start();
 				// Open XML format is used only when the PowerPoint version is 12 or later and the
 				// input ends in ".pptx". Every other case saves in the binary presentation format.

@@ -255,13 +255,13 @@ namespace JaltaTia.PPTCompLibrary.Globals
         /// </summary>
         internal static string GetSlideLink(string strOutlineHTMLPage,Match aMatch, string ident, ref int slideNumber)
         {
-            int loc = aMatch.Index + ident.Length;
-            int loc2 = strOutlineHTMLPage.IndexOf(" ", loc);
-            slideNumber = int.Parse(strOutlineHTMLPage.Substring(loc, loc2 - loc));
+            int intNumberStart = aMatch.Index + ident.Length;
+            int intNumberEnd = strOutlineHTMLPage.IndexOf(" ", intNumberStart);
+            slideNumber = int.Parse(strOutlineHTMLPage.Substring(intNumberStart, intNumberEnd - intNumberStart));
             string identStart = "GoToSld('";
-            int loc3 = strOutlineHTMLPage.IndexOf(identStart, loc2) + identStart.Length;
-            int loc4 = strOutlineHTMLPage.IndexOf("')", loc3);            
-            return strOutlineHTMLPage.Substring(loc3, loc4 - loc3);
+            int intLinkStart = strOutlineHTMLPage.IndexOf(identStart, intNumberEnd) + identStart.Length;
+            int intLinkEnd = strOutlineHTMLPage.IndexOf("')", intLinkStart);            
+            return strOutlineHTMLPage.Substring(intLinkStart, intLinkEnd - intLinkStart);
         }
         internal static void HandleSlide(string strSlideNumber, string strHTMLSlidePath, Shapes aryOrigShapes, ShapeRange slideBackground)
         {                        
@@ -424,16 +424,16 @@ namespace JaltaTia.PPTCompLibrary.Globals
             if (backGround.Fill.Type == Office.MsoFillType.msoFillPicture)
             {
   
-                MatchCollection matchedpBackGrounds = Regex.Matches(strHTMLPage, "<v:background");
-                if (matchedpBackGrounds.Count > 0)
+                MatchCollection matchedBackGrounds = Regex.Matches(strHTMLPage, "<v:background");
+                if (matchedBackGrounds.Count > 0)
                 {
-                    Match foundPage = matchedpBackGrounds[0];
-                    int start = foundPage.Index;
+                    Match foundBackGround = matchedBackGrounds[0];
+                    int start = foundBackGround.Index;
                     int end = strHTMLPage.IndexOf("</v:background>", start);
                     
-                    int Pos1 = strHTMLPage.IndexOf("<v:fill", start);
-                    int Pos2 = strHTMLPage.IndexOf(">", Pos1);
-                    string aIdent = strHTMLPage.Substring(Pos1, Pos2 - Pos1);
+                    int intFillStart = strHTMLPage.IndexOf("<v:fill", start);
+                    int intFillEnd = strHTMLPage.IndexOf(">", intFillStart);
+                    string aIdent = strHTMLPage.Substring(intFillStart, intFillEnd - intFillStart);
 
                     string ImagePath = outputHTMLFolder + CommonHTMLParser.GetValueFromIdentifier(aIdent, "src");
                     ShapeFunctions.CompressBackground(backGround, ImagePath);
@@ -528,9 +528,9 @@ namespace JaltaTia.PPTCompLibrary.Globals
             // Builds the companion file name by swapping the extension for xml, then loads it only
             // if the page mentions that name.
             string xmlFileName = CommonUtil.GetFileNameFromPath(strHTMLSlidePath).Replace(strHTMLFileExt, "") + "xml";
-            MatchCollection foundlWine = Regex.Matches(strHTMLSlidePage, xmlFileName);
+            MatchCollection foundXMLLinks = Regex.Matches(strHTMLSlidePage, xmlFileName);
 
-            if (foundlWine.Count > 0)
+            if (foundXMLLinks.Count > 0)
             {
                 string aFolder = CommonUtil.GetFolderFromFilePath(strHTMLSlidePath);
                 string xmlPath = aFolder + xmlFileName;
