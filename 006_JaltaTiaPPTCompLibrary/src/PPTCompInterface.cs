@@ -257,7 +257,7 @@ namespace JaltaTia.PPTCompLibrary
 			{
 				#region Save as HTML and Handle Slides
 
-				SlideNumber(pptCurrentPres.Slides.Count);
+				SlideCounted(pptCurrentPres.Slides.Count);
 
                 CommonUtil.WriteCompressionMsg("\r\nChecking Compression History");
 				if(ContinueCompression(pptCurrentPres, CompressionConfig.CompressionQuailty, LibraryVersion)) // checks the compression level if greater than the function backs off 
@@ -1058,7 +1058,7 @@ namespace JaltaTia.PPTCompLibrary
         /// Fire an event when the number of slides has been determined
         /// </summary>
         public event myIntDel OnSlideCounted;
-        private void SlideNumber(int numberOfSlides)
+        private void SlideCounted(int numberOfSlides)
         {
             if (OnSlideCounted != null)
             {
