@@ -338,7 +338,7 @@ namespace JaltaTia.PPTCompLibrary
 					System.GC.WaitForPendingFinalizers();
 
 					//Reopen it
-					pptCurrentPres = PPTUtilFunctions.OpenPresenation(pptApp, strInputFileName);
+					pptCurrentPres = PPTUtilFunctions.OpenPresentation(pptApp, strInputFileName);
 					// The deck is saved right after reopening, before any slide is changed.
 					pptCurrentPres.Save();
 
@@ -834,12 +834,12 @@ namespace JaltaTia.PPTCompLibrary
 				if (CompressionConfig.fltPPTVersionNumber >= 12 && Path.GetExtension(CompressionConfig.InputPresentation).ToLower() == ".pptx")
 				{
 					pptCurrentPres.SaveAs(strOutputFileName, PowerPoint.PpSaveAsFileType.ppSaveAsOpenXMLPresentation,
-						CheckEmbededFonts());
+						CheckEmbeddedFonts());
 				}
 				else
 				{
 					pptCurrentPres.SaveAs(strOutputFileName, PowerPoint.PpSaveAsFileType.ppSaveAsPresentation,
-						CheckEmbededFonts());
+						CheckEmbeddedFonts());
 				}
 				killer.Abort();
 				killer = null;
@@ -882,7 +882,7 @@ namespace JaltaTia.PPTCompLibrary
 		/// Need to check whether fonts used in Presentation are embeded
 		/// </summary>
 		/// <returns></returns>
-		private MsoTriState CheckEmbededFonts()
+		private MsoTriState CheckEmbeddedFonts()
 		{
 			// there is possibility that this code causes problem for certain ppt versions
 

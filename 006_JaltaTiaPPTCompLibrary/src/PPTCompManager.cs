@@ -78,7 +78,7 @@ namespace JaltaTia.PPTCompLibrary
 
             // The user's web options must be captured before they are overwritten, so Dispose can
             // restore them.
-            webOptions = GetWeboptions(pptApp.DefaultWebOptions);
+            webOptions = GetWebOptions(pptApp.DefaultWebOptions);
             SetWebOptionsToValues(pptApp);
             
            
@@ -308,7 +308,7 @@ namespace JaltaTia.PPTCompLibrary
         internal struct WebOptions
         {
             internal Microsoft.Office.Core.MsoTriState ResizeGraphics;
-            internal Microsoft.Office.Core.MsoTriState ShowSlideAnimiation;
+            internal Microsoft.Office.Core.MsoTriState ShowSlideAnimation;
             internal Microsoft.Office.Core.MsoTriState IncludeNavigation;
             internal PowerPoint.PpHTMLVersion HTMLVersion;
             internal Microsoft.Office.Core.MsoTriState  AllowPNG;
@@ -323,12 +323,12 @@ namespace JaltaTia.PPTCompLibrary
             internal Microsoft.Office.Core.MsoEncoding Encoding;
         }
         WebOptions webOptions;
-        internal WebOptions GetWeboptions(PowerPoint.DefaultWebOptions myWebOptions)
+        internal WebOptions GetWebOptions(PowerPoint.DefaultWebOptions myWebOptions)
         {
             WebOptions webOptions = new WebOptions();
             webOptions.AllowPNG = myWebOptions.AllowPNG;
             webOptions.ResizeGraphics = myWebOptions.ResizeGraphics;
-            webOptions.ShowSlideAnimiation = myWebOptions.ShowSlideAnimation;
+            webOptions.ShowSlideAnimation = myWebOptions.ShowSlideAnimation;
             webOptions.IncludeNavigation = myWebOptions.IncludeNavigation;
             webOptions.HTMLVersion = myWebOptions.HTMLVersion;
             webOptions.AllowPNG = myWebOptions.AllowPNG;
@@ -349,7 +349,7 @@ namespace JaltaTia.PPTCompLibrary
         {
           
             myWebOptions.ResizeGraphics =WebOptions.ResizeGraphics;
-            myWebOptions.ShowSlideAnimation = WebOptions.ShowSlideAnimiation;
+            myWebOptions.ShowSlideAnimation = WebOptions.ShowSlideAnimation;
             myWebOptions.IncludeNavigation = WebOptions.IncludeNavigation;
             myWebOptions.HTMLVersion = WebOptions.HTMLVersion;
             myWebOptions.AllowPNG = WebOptions.AllowPNG;

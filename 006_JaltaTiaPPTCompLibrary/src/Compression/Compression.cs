@@ -233,7 +233,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
 
         internal MsoTriState HyperlinkShowAndReturn;
 
-        internal String HyperlinkSubAdress;
+        internal String HyperlinkSubAddress;
 
         internal String HyperlinkTextToDisplay;
 

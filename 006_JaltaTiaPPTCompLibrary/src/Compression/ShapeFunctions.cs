@@ -32,7 +32,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
         internal static PowerPoint.Shape CompressImage(PowerPoint.Shape aShape,
                                                        PowerPoint.Shapes shapeCollection)
         {
-            PowerPoint.Shape newShap = null;
+            PowerPoint.Shape newShape = null;
 
             string strImagePath = aShape.Tags.Item("ImagePath");
 
@@ -71,7 +71,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
 
                 Helpers.CommonUtil.WriteCompressionMsg("\tScaled (" + picResizeInfo.NewSize.Width + "," + picResizeInfo.NewSize.Height + ") ");
 
-                newShap = InsertNewImage(aShape, shapeCollection, newOriginalBitmap, strOriginalImage, picResizeInfo);
+                newShape = InsertNewImage(aShape, shapeCollection, newOriginalBitmap, strOriginalImage, picResizeInfo);
                 if (!Object.ReferenceEquals(newOriginalBitmap, null))
                     newOriginalBitmap.Dispose();
 
@@ -80,9 +80,9 @@ namespace JaltaTia.PPTCompLibrary.Compression
                 CompressionConfig.ImageCount++;
                 // The tag is written on the returned shape, which may be a new shape. Writing it
                 // on aShape would be lost, since that shape may have been deleted.
-                SetTagCompressionLevel(newShap, CompressionConfig.CompressionQuailty);
+                SetTagCompressionLevel(newShape, CompressionConfig.CompressionQuailty);
 
-                return newShap;
+                return newShape;
             }
             else
             {
@@ -1177,7 +1177,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
             catch { }
             try { myActionSetting.HyperlinkShowAndReturn = mySetting.Hyperlink.ShowAndReturn; }
             catch { }
-            try { myActionSetting.HyperlinkSubAdress = mySetting.Hyperlink.SubAddress; }
+            try { myActionSetting.HyperlinkSubAddress = mySetting.Hyperlink.SubAddress; }
             catch { }
             try { myActionSetting.HyperlinkTextToDisplay = mySetting.Hyperlink.TextToDisplay; }
             catch { }
@@ -1214,7 +1214,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
             catch { }
             try { mySetting.Hyperlink.ShowAndReturn = actionSetting.HyperlinkShowAndReturn; }
             catch { }
-            try { mySetting.Hyperlink.SubAddress = actionSetting.HyperlinkSubAdress; }
+            try { mySetting.Hyperlink.SubAddress = actionSetting.HyperlinkSubAddress; }
             catch { }
             try { mySetting.Hyperlink.TextToDisplay = actionSetting.HyperlinkTextToDisplay; }
             catch { }
@@ -1768,7 +1768,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
             return false;
         }
 
-        internal static bool IsAnnimated(PowerPoint.Shape aShape)
+        internal static bool IsAnimated(PowerPoint.Shape aShape)
         {
             if (aShape.AnimationSettings.Animate == Office.MsoTriState.msoTrue)
             {

@@ -88,7 +88,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
 
                 throw new PPTException(CEngineFatalExpType.FailedToInputCopyLocal, exp, newFileName);
             }
-            pptPres = OpenPresenation(pptApp, strInputFileName);
+            pptPres = OpenPresentation(pptApp, strInputFileName);
             // A read-only open would block saving the compressed result, so it is treated as
             // fatal.
             if (pptPres.ReadOnly == Office.MsoTriState.msoTrue)
@@ -102,7 +102,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
         /// Opens without a window and not read-only, while a message box killer answers any dialog
         /// so the Open call cannot hang waiting for input.
         /// </summary>
-        public static Presentation OpenPresenation(Microsoft.Office.Interop.PowerPoint.Application pptApp, string strInputPres)
+        public static Presentation OpenPresentation(Microsoft.Office.Interop.PowerPoint.Application pptApp, string strInputPres)
         {
             Presentation pptPres = null;
             MsgBoxKiller msgKiller = new MsgBoxKiller(5000);
@@ -181,14 +181,14 @@ namespace JaltaTia.PPTCompLibrary.Globals
                     {
                         aShape.AlternativeText = CommonUtil.AddCustomIdentiferToString(aShape.AlternativeText, aShape.Id.ToString());
                         aShape.Tags.Add("jaltatia_id_standard", aShape.Id.ToString());
-                        ClearPicAlteringPropeties(aShape);
+                        ClearPicAlteringProperties(aShape);
                     }
                 }
                 else if (ShapeFunctions.IsPicture(myShape))
                 {
                     myShape.AlternativeText = CommonUtil.AddCustomIdentiferToString(myShape.AlternativeText, myShape.Id.ToString());
                     myShape.Tags.Add("jaltatia_id_standard", myShape.Id.ToString());
-                    ClearPicAlteringPropeties(myShape);
+                    ClearPicAlteringProperties(myShape);
                 }
             }
         }
@@ -197,7 +197,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
         /// Hides line, fill, 3D and shadow so the exported image is the bare picture; each step is
         /// wrapped because some shape types throw on these properties.
         /// </summary>
-        private static void ClearPicAlteringPropeties(Microsoft.Office.Interop.PowerPoint.Shape myShape)
+        private static void ClearPicAlteringProperties(Microsoft.Office.Interop.PowerPoint.Shape myShape)
         {
             if (myShape.Line != null)
             {
@@ -271,7 +271,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             // markup.
             if (strHTMLFileExt.ToLower() != "xml")
             {
-                FindEmbededXMLLink(strHTMLSlidePath, strHTMLFileExt, ref  strHTMLSlidePage);
+                FindEmbeddedXMLLink(strHTMLSlidePath, strHTMLFileExt, ref  strHTMLSlidePage);
             }
             string aFileName = CommonUtil.GetFileOrFolderName(strHTMLSlidePath);
             CommonUtil.WriteCompressionMsg("\r\n\r\nSlideNumber : " + strSlideNumber + "\t" + aFileName);
@@ -523,7 +523,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
 
 
 
-        private static void FindEmbededXMLLink(string strHTMLSlidePath, string strHTMLFileExt, ref string strHTMLSlidePage)
+        private static void FindEmbeddedXMLLink(string strHTMLSlidePath, string strHTMLFileExt, ref string strHTMLSlidePage)
         {
             // Builds the companion file name by swapping the extension for xml, then loads it only
             // if the page mentions that name.
