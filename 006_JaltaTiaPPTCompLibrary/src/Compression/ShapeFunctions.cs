@@ -1758,7 +1758,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
             return false;
         }
 
-        // Added a new method to check if the shape is a grouped shape.
+        //Checks to see if the Shape is a grouped shape.
         internal static bool IsGroupedShape(PowerPoint.Shape aShape)
         {
             if (aShape.Type == Office.MsoShapeType.msoGroup)
@@ -1797,7 +1797,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
             return false;
         }
 
-        // Add a new method to check if the shape is a PicRect.
+        //Checks to see if the Shape is a PicRect.
         internal static bool IsPicRect(PowerPoint.Shape aShape)
         {
             try
