@@ -257,7 +257,7 @@ namespace JaltaTia.PPTCompLibrary
 			{
 				#region Save as HTML and Handle Slides
 
-				SlideNumber(pptCurrentPres.Slides.Count);
+				SlideCounted(pptCurrentPres.Slides.Count);
 
                 CommonUtil.WriteCompressionMsg("\r\nChecking Compression History");
 				if(ContinueCompression(pptCurrentPres, CompressionConfig.CompressionQuailty, LibraryVersion)) // checks the compression level if greater than the function backs off 
@@ -293,9 +293,9 @@ namespace JaltaTia.PPTCompLibrary
 					// The killer runs for the length of the HTML save, with a 5000 value. It is
 					// aborted in the finally block even when the save fails.
 					MsgBoxKiller killer = new MsgBoxKiller(5000);
-					MsgBoxDetails mB1 = new MsgBoxDetails(MsgBoxType.Native);
+					MsgBoxDetails aMsgBox = new MsgBoxDetails(MsgBoxType.Native);
 					
-					killer.AddMsgBox(mB1);
+					killer.AddMsgBox(aMsgBox);
 					killer.Start();
 					try
 					{
@@ -338,7 +338,7 @@ namespace JaltaTia.PPTCompLibrary
 					System.GC.WaitForPendingFinalizers();
 
 					//Reopen it
-					pptCurrentPres = PPTUtilFunctions.OpenPresenation(pptApp, strInputFileName);
+					pptCurrentPres = PPTUtilFunctions.OpenPresentation(pptApp, strInputFileName);
 					// The deck is saved right after reopening, before any slide is changed.
 					pptCurrentPres.Save();
 
@@ -514,7 +514,7 @@ namespace JaltaTia.PPTCompLibrary
 			{
 				//Number of slides in the presentations
 
-				int intSlidesSlides = pptCurrentPres.Slides.Count;
+				int intNumberOfSlides = pptCurrentPres.Slides.Count;
 				string strHTMLIndicatorPath = CompressionConfig.OutputHTMLFolder + "Outline";
 				strHTMLIndicatorPath += ".htm";
 				// The ".htm" name is tried first. The extra "l" turns it into ".html", and if
@@ -825,21 +825,21 @@ namespace JaltaTia.PPTCompLibrary
 				
 				//Save Method
 				killer = new MsgBoxKiller(5000);
-				MsgBoxDetails mB1 = new MsgBoxDetails(MsgBoxType.Native);
+				MsgBoxDetails aMsgBox = new MsgBoxDetails(MsgBoxType.Native);
 				
-				killer.AddMsgBox(mB1);
+				killer.AddMsgBox(aMsgBox);
 				killer.Start();
 				// Open XML format is used only when the PowerPoint version is 12 or later and the
 				// input ends in ".pptx". Every other case saves in the binary presentation format.
 				if (CompressionConfig.fltPPTVersionNumber >= 12 && Path.GetExtension(CompressionConfig.InputPresentation).ToLower() == ".pptx")
 				{
 					pptCurrentPres.SaveAs(strOutputFileName, PowerPoint.PpSaveAsFileType.ppSaveAsOpenXMLPresentation,
-						CheckEmbededFonts());
+						CheckEmbeddedFonts());
 				}
 				else
 				{
 					pptCurrentPres.SaveAs(strOutputFileName, PowerPoint.PpSaveAsFileType.ppSaveAsPresentation,
-						CheckEmbededFonts());
+						CheckEmbeddedFonts());
 				}
 				killer.Abort();
 				killer = null;
@@ -852,7 +852,7 @@ namespace JaltaTia.PPTCompLibrary
 				resArgs.NewFileLength = CommonUtil.GetFileSizeBytes(strOutputFileName);
 				// Reduction is a percentage of the starting size, and a negative value means the
 				// file grew.
-				resArgs.Reduction = CommonUtil.GetCompressionRatio((float)lIntialSize,(float)resArgs.NewFileLength);
+				resArgs.Reduction = CommonUtil.GetCompressionRatio(lIntialSize,resArgs.NewFileLength);
 			
 				// A result up to 2.5 points below zero is still kept. Only growth beyond that is
 				// replaced by the input file.
@@ -882,7 +882,7 @@ namespace JaltaTia.PPTCompLibrary
 		/// Need to check whether fonts used in Presentation are embeded
 		/// </summary>
 		/// <returns></returns>
-		private MsoTriState CheckEmbededFonts()
+		private MsoTriState CheckEmbeddedFonts()
 		{
 			// there is possibility that this code causes problem for certain ppt versions
 
@@ -1058,7 +1058,7 @@ namespace JaltaTia.PPTCompLibrary
         /// Fire an event when the number of slides has been determined
         /// </summary>
         public event myIntDel OnSlideCounted;
-        private void SlideNumber(int numberOfSlides)
+        private void SlideCounted(int numberOfSlides)
         {
             if (OnSlideCounted != null)
             {

@@ -88,7 +88,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
 
                 throw new PPTException(CEngineFatalExpType.FailedToInputCopyLocal, exp, newFileName);
             }
-            pptPres = OpenPresenation(pptApp, strInputFileName);
+            pptPres = OpenPresentation(pptApp, strInputFileName);
             // A read-only open would block saving the compressed result, so it is treated as
             // fatal.
             if (pptPres.ReadOnly == Office.MsoTriState.msoTrue)
@@ -102,7 +102,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
         /// Opens without a window and not read-only, while a message box killer answers any dialog
         /// so the Open call cannot hang waiting for input.
         /// </summary>
-        public static Presentation OpenPresenation(Microsoft.Office.Interop.PowerPoint.Application pptApp, string strInputPres)
+        public static Presentation OpenPresentation(Microsoft.Office.Interop.PowerPoint.Application pptApp, string strInputPres)
         {
             Presentation pptPres = null;
             MsgBoxKiller msgKiller = new MsgBoxKiller(5000);
@@ -181,14 +181,14 @@ namespace JaltaTia.PPTCompLibrary.Globals
                     {
                         aShape.AlternativeText = CommonUtil.AddCustomIdentiferToString(aShape.AlternativeText, aShape.Id.ToString());
                         aShape.Tags.Add("jaltatia_id_standard", aShape.Id.ToString());
-                        ClearPicAlteringPropeties(aShape);
+                        ClearPicAlteringProperties(aShape);
                     }
                 }
                 else if (ShapeFunctions.IsPicture(myShape))
                 {
                     myShape.AlternativeText = CommonUtil.AddCustomIdentiferToString(myShape.AlternativeText, myShape.Id.ToString());
                     myShape.Tags.Add("jaltatia_id_standard", myShape.Id.ToString());
-                    ClearPicAlteringPropeties(myShape);
+                    ClearPicAlteringProperties(myShape);
                 }
             }
         }
@@ -197,7 +197,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
         /// Hides line, fill, 3D and shadow so the exported image is the bare picture; each step is
         /// wrapped because some shape types throw on these properties.
         /// </summary>
-        private static void ClearPicAlteringPropeties(Microsoft.Office.Interop.PowerPoint.Shape myShape)
+        private static void ClearPicAlteringProperties(Microsoft.Office.Interop.PowerPoint.Shape myShape)
         {
             if (myShape.Line != null)
             {
@@ -255,14 +255,13 @@ namespace JaltaTia.PPTCompLibrary.Globals
         /// </summary>
         internal static string GetSlideLink(string strOutlineHTMLPage,Match aMatch, string ident, ref int slideNumber)
         {
-            int loc = aMatch.Index + ident.Length;
-            int loc2 = strOutlineHTMLPage.IndexOf(" ", loc);
-            slideNumber = int.Parse(strOutlineHTMLPage.Substring(loc, loc2 - loc));
+            int intNumberStart = aMatch.Index + ident.Length;
+            int intNumberEnd = strOutlineHTMLPage.IndexOf(" ", intNumberStart);
+            slideNumber = int.Parse(strOutlineHTMLPage.Substring(intNumberStart, intNumberEnd - intNumberStart));
             string identStart = "GoToSld('";
-            int loc3 = strOutlineHTMLPage.IndexOf(identStart, loc2) + identStart.Length;
-            int loc4 = strOutlineHTMLPage.IndexOf("')", loc3);            
-            string summaryLink = strOutlineHTMLPage.Substring(loc3, loc4 - loc3);
-            return summaryLink;
+            int intLinkStart = strOutlineHTMLPage.IndexOf(identStart, intNumberEnd) + identStart.Length;
+            int intLinkEnd = strOutlineHTMLPage.IndexOf("')", intLinkStart);            
+            return strOutlineHTMLPage.Substring(intLinkStart, intLinkEnd - intLinkStart);
         }
         internal static void HandleSlide(string strSlideNumber, string strHTMLSlidePath, Shapes aryOrigShapes, ShapeRange slideBackground)
         {                        
@@ -272,7 +271,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             // markup.
             if (strHTMLFileExt.ToLower() != "xml")
             {
-                FindEmbededXMLLink(strHTMLSlidePath, strHTMLFileExt, ref  strHTMLSlidePage);
+                FindEmbeddedXMLLink(strHTMLSlidePath, strHTMLFileExt, ref  strHTMLSlidePage);
             }
             string aFileName = CommonUtil.GetFileOrFolderName(strHTMLSlidePath);
             CommonUtil.WriteCompressionMsg("\r\n\r\nSlideNumber : " + strSlideNumber + "\t" + aFileName);
@@ -425,16 +424,16 @@ namespace JaltaTia.PPTCompLibrary.Globals
             if (backGround.Fill.Type == Office.MsoFillType.msoFillPicture)
             {
   
-                MatchCollection matchedpBackGrounds = Regex.Matches(strHTMLPage, "<v:background");
-                if (matchedpBackGrounds.Count > 0)
+                MatchCollection matchedBackGrounds = Regex.Matches(strHTMLPage, "<v:background");
+                if (matchedBackGrounds.Count > 0)
                 {
-                    Match foundPage = matchedpBackGrounds[0];
-                    int start = foundPage.Index;
+                    Match foundBackGround = matchedBackGrounds[0];
+                    int start = foundBackGround.Index;
                     int end = strHTMLPage.IndexOf("</v:background>", start);
                     
-                    int Pos1 = strHTMLPage.IndexOf("<v:fill", start);
-                    int Pos2 = strHTMLPage.IndexOf(">", Pos1);
-                    string aIdent = strHTMLPage.Substring(Pos1, Pos2 - Pos1);
+                    int intFillStart = strHTMLPage.IndexOf("<v:fill", start);
+                    int intFillEnd = strHTMLPage.IndexOf(">", intFillStart);
+                    string aIdent = strHTMLPage.Substring(intFillStart, intFillEnd - intFillStart);
 
                     string ImagePath = outputHTMLFolder + CommonHTMLParser.GetValueFromIdentifier(aIdent, "src");
                     ShapeFunctions.CompressBackground(backGround, ImagePath);
@@ -524,14 +523,14 @@ namespace JaltaTia.PPTCompLibrary.Globals
 
 
 
-        private static void FindEmbededXMLLink(string strHTMLSlidePath, string strHTMLFileExt, ref string strHTMLSlidePage)
+        private static void FindEmbeddedXMLLink(string strHTMLSlidePath, string strHTMLFileExt, ref string strHTMLSlidePage)
         {
             // Builds the companion file name by swapping the extension for xml, then loads it only
             // if the page mentions that name.
             string xmlFileName = CommonUtil.GetFileNameFromPath(strHTMLSlidePath).Replace(strHTMLFileExt, "") + "xml";
-            MatchCollection foundlWine = Regex.Matches(strHTMLSlidePage, xmlFileName);
+            MatchCollection foundXMLLinks = Regex.Matches(strHTMLSlidePage, xmlFileName);
 
-            if (foundlWine.Count > 0)
+            if (foundXMLLinks.Count > 0)
             {
                 string aFolder = CommonUtil.GetFolderFromFilePath(strHTMLSlidePath);
                 string xmlPath = aFolder + xmlFileName;
@@ -605,8 +604,7 @@ namespace JaltaTia.PPTCompLibrary.Globals
             // WMF sources are left alone, and null is returned so ParseShape keeps the original.
             if (myType != ImageType.WMZ)
             {
-                retShape = ShapeFunctions.CompressImage(currentShape, shapeCollection);
-                return retShape;
+                return ShapeFunctions.CompressImage(currentShape, shapeCollection);
             }
             return retShape;
         }
