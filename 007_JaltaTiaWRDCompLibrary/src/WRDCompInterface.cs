@@ -307,7 +307,7 @@ namespace JaltaTia.WRDCompLibrary
 
                     // The dialog killer runs only on Word 12, which shows the key compatibility
                     // box during the HTML save.
-                    if (CompressionConfig.fltWRDVersionNumber == 12)
+                    if (CompressionConfig.fltWRDVersionNumber == WORD_2007_VERSION)
                     {
                         WRDUtilFunctions.AddDocumentIDs(wrdCurrentDoc);
                         objMK = new JaltaTia.CommonLibrary.Compression.MsgBoxKiller(5000);
@@ -910,7 +910,7 @@ namespace JaltaTia.WRDCompLibrary
                 object objFormat = WdSaveFormat.wdFormatDocument;
 
                 // Word 12 and later can write DOCX; older versions always save as .doc.
-                if (CompressionConfig.fltWRDVersionNumber >= 12)//testing for post 12
+                if (CompressionConfig.fltWRDVersionNumber >= WORD_2007_VERSION)//testing for post 12
                 {
                     //If Input is docx, ensure output is DOCX:
                     if (System.IO.Path.GetExtension(CompressionConfig.InputDocument).ToLower() == ".docx")
@@ -1042,7 +1042,7 @@ namespace JaltaTia.WRDCompLibrary
             object asTemplate = false;
 
             CompressionConfig.wrdTempDocument = wrdApp.Documents.Add(ref objNew, ref objVisible, ref objNewType, ref asTemplate);
-            if (CompressionConfig.fltWRDVersionNumber >= 12)
+            if (CompressionConfig.fltWRDVersionNumber >= WORD_2007_VERSION)
             {
                 CompressionConfig.wrdTempDocumentGroupedShapes = wrdApp.Documents.Add(ref objNew, ref objVisible, ref objNewType, ref asTemplate);
             }
@@ -1060,7 +1060,7 @@ namespace JaltaTia.WRDCompLibrary
                 CompressionConfig.wrdTempDocument = null;
             }
 
-            if (CompressionConfig.fltWRDVersionNumber >= 12 && CompressionConfig.wrdTempDocumentGroupedShapes != null)
+            if (CompressionConfig.fltWRDVersionNumber >= WORD_2007_VERSION && CompressionConfig.wrdTempDocumentGroupedShapes != null)
             {
                 CompressionConfig.wrdTempDocumentGroupedShapes.Close(ref objOption,ref objMissing,ref objMissing);
                 CompressionConfig.wrdTempDocumentGroupedShapes = null;

@@ -355,7 +355,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             oldShape.Delete();
             Word.Shape newShape;
             newShape = oldCollection.AddPicture(strFinalPath, ref linkToFile, ref saveWithDocument, ref left, ref top, ref width, ref height, ref anchorRange);
-            if (CompressionConfig.fltWRDVersionNumber >= 12.0 && vwCurrentLocation == Word.WdSeekView.wdSeekMainDocument)
+            if (CompressionConfig.fltWRDVersionNumber >= WRDCompInterface.WORD_2007_VERSION && vwCurrentLocation == Word.WdSeekView.wdSeekMainDocument)
             {
                 try
                 {
@@ -885,7 +885,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 // Before Word 12, when the worked-out full size differs by more than 5% from the
                 // file's pixels, the crop shown in the dialog is read from the original picture.
                 // The API crop values are not used in that case.
-                if (IsInlineDimLimited(origShapeWidth, origShapeHeight, origImage) && CompressionConfig.fltWRDVersionNumber < 12)
+                if (IsInlineDimLimited(origShapeWidth, origShapeHeight, origImage) && CompressionConfig.fltWRDVersionNumber < WRDCompInterface.WORD_2007_VERSION)
                 {
                     CommonUtil.WriteCompressionMsg("\tLimited");
                     croppingUsed = GetLimitedCropData(aShapeToScale);
@@ -1010,7 +1010,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
         /// <returns>Bool - Is a value within the 2007 Range</returns>
         private static bool IsCropData2007Compatible(PictureFormatProperties myCroppedData)
         {
-            if (CompressionConfig.fltWRDVersionNumber >= 12)
+            if (CompressionConfig.fltWRDVersionNumber >= WRDCompInterface.WORD_2007_VERSION)
             {
                 if (!IsCropValueAllowed(myCroppedData.CropBottom))
                 {
@@ -3077,7 +3077,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             {
                 if (aShape is Word.InlineShape)
                 {
-                    if (CompressionConfig.fltWRDVersionNumber >= 12.0)
+                    if (CompressionConfig.fltWRDVersionNumber >= WRDCompInterface.WORD_2007_VERSION)
                     {
                         Word.InlineShape ilsShape = (Word.InlineShape)aShape;
                         Object objThreeD = CommonUtil.GetPropertyFromObject(ilsShape, "ThreeD");
@@ -3107,7 +3107,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             {
                 if (aShape is Word.InlineShape)
                 {
-                    if (CompressionConfig.fltWRDVersionNumber >= 12.0)
+                    if (CompressionConfig.fltWRDVersionNumber >= WRDCompInterface.WORD_2007_VERSION)
                     {
                         Word.InlineShape ilsShape = (Word.InlineShape)aShape;
                         Object objShadow = CommonUtil.GetPropertyFromObject(ilsShape, "Shadow");

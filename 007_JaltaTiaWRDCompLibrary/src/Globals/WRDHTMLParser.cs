@@ -35,7 +35,7 @@
                 strHTMLContent = strHTMLResult.Replace(" ", "");
                 strHTMLFolder = strHTMLF;
                 blIsHeaderFooterMode = blIsHeaderFooter;
-                if (CompressionConfig.fltWRDVersionNumber >= 12f)
+                if (CompressionConfig.fltWRDVersionNumber >= WRDCompInterface.WORD_2007_VERSION)
                 {
                    // WRD12 Changed the way MSO HTML is generated and so the new modified alt text extraction method is used.
                    blUseAltTextIdExtraction = true;
@@ -289,7 +289,7 @@
                 {
                    // From Word 12 on, in header/footer mode, only tags carrying the "!!!!" end
                    // marker are kept.
-                   if (blIsHeaderFooterMode && CompressionConfig.fltWRDVersionNumber >= 12)
+                   if (blIsHeaderFooterMode && CompressionConfig.fltWRDVersionNumber >= WRDCompInterface.WORD_2007_VERSION)
                    {
                       if (strShapeTag.Contains("!!!!"))
                       {
