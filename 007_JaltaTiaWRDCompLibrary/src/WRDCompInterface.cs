@@ -589,7 +589,7 @@ namespace JaltaTia.WRDCompLibrary
 
             //NOTE : SETTING INDEXES FOR HEADER/FOOTERS IS MAGIC HERE, AS THE ORDER HTML GENERATION HAS TO BE IN THESE FOLLOW PATTERNS.
 
-            ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+            CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
             bool blFirstHeaderShow = false;
             bool blPrimaryHeaderShow = false;
 
@@ -615,7 +615,7 @@ namespace JaltaTia.WRDCompLibrary
                 // Selecting the range and switching to print view puts Word's seek view into that
                 // header/footer before its shapes are touched.
                 wrdFirstHeader.Range.Select();
-                ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                 HandleHeaderFooter(wrdFirstHeader,
                                     strHFPath,
                                     "First Page Header",
@@ -625,7 +625,7 @@ namespace JaltaTia.WRDCompLibrary
                 //work on first page footer
                 Word.HeaderFooter wrdFirstFooter = myFooter[Word.WdHeaderFooterIndex.wdHeaderFooterFirstPage];
                 wrdFirstFooter.Range.Select();
-                ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                 HandleHeaderFooter(wrdFirstFooter,
                                     strHFPath,
                                     "First Page Footer",
@@ -636,7 +636,7 @@ namespace JaltaTia.WRDCompLibrary
                 // done.
                 try
                 {
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.NextHeaderFooter();
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.NextHeaderFooter();
                 }
                 catch { }
             }
@@ -656,7 +656,7 @@ namespace JaltaTia.WRDCompLibrary
             {
                 Word.HeaderFooter wrdPrimaryHeader = myHeader[Word.WdHeaderFooterIndex.wdHeaderFooterPrimary];
                 wrdPrimaryHeader.Range.Select();
-                ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                 HandleHeaderFooter(wrdPrimaryHeader,
                                     strHFPath,
                                     "Primary Header",
@@ -666,7 +666,7 @@ namespace JaltaTia.WRDCompLibrary
                 //work on primary footer
                 Word.HeaderFooter wrdPrimaryFooter = myFooter[Word.WdHeaderFooterIndex.wdHeaderFooterPrimary];
                 wrdPrimaryFooter.Range.Select();
-                ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                 HandleHeaderFooter(wrdPrimaryFooter,
                                     strHFPath,
                                     "Primary Footer",
@@ -678,20 +678,20 @@ namespace JaltaTia.WRDCompLibrary
                 bool blNextHeaderFooterFound = true;
                 try
                 {
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.NextHeaderFooter();
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.NextHeaderFooter();
                 }
                 catch { blNextHeaderFooterFound = false; }
 
                 //EP Header : eg :  <div style="mso-element:alt-header" id=eh1> + document header 3
                 if (blNextHeaderFooterFound &&
-                    (((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.SeekView == Word.WdSeekView.wdSeekEvenPagesHeader ||
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.SeekView == Word.WdSeekView.wdSeekEvenPagesFooter))
+                    (CompressionConfig.wrdActiveDocument.ActiveWindow.View.SeekView == Word.WdSeekView.wdSeekEvenPagesHeader ||
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.SeekView == Word.WdSeekView.wdSeekEvenPagesFooter))
                 {
                     //work on even page header
                     Word.HeaderFooter wrdEvenHeader = myHeader[Word.WdHeaderFooterIndex.wdHeaderFooterEvenPages];
                     wrdEvenHeader.Range.Select();
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                     HandleHeaderFooter(wrdEvenHeader,
                                             strHFPath,
                                             "Even Page Header",
@@ -701,7 +701,7 @@ namespace JaltaTia.WRDCompLibrary
                     //work on even page footer
                     Word.HeaderFooter wrdEventFooter = myFooter[Word.WdHeaderFooterIndex.wdHeaderFooterEvenPages];
                     wrdEventFooter.Range.Select();
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                     HandleHeaderFooter(wrdEventFooter,
                                             strHFPath,
                                             "Even Page Footer",
@@ -714,8 +714,8 @@ namespace JaltaTia.WRDCompLibrary
             // Toggling normal then print view leaves the window in print view after header/footer
             // work.
             System.GC.Collect();
-            ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdNormalView;
-            ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+            CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdNormalView;
+            CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
         }
 
         /// <summary>

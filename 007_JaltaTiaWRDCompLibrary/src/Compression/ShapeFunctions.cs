@@ -569,8 +569,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             float fullSizeHeight = shapeToScale.Height * 10;      // points
 
             // decide if will be scaled, based on current compression level wire
-            float widthRatio = (float)Math.Round((double)(currentShapeWidth / fullSizeWidth), 2);
-            float heightRatio = (float)Math.Round((double)(currentShapeHeight / fullSizeHeight), 2);
+            float widthRatio = (float)Math.Round(currentShapeWidth / fullSizeWidth, 2);
+            float heightRatio = (float)Math.Round(currentShapeHeight / fullSizeHeight, 2);
             // A displayed size over 350 times the measured full size means the measurement failed,
             // so the picture is left as it is.
             if (widthRatio > 350 || heightRatio > 350)
@@ -587,8 +587,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             float transformedWidth = fullSizeWidth * transformHeight;
             float transformedHeight = fullSizeHeight * transformHeight;
 
-            widthRatio = (float)Math.Round((double)(currentShapeWidth / transformedWidth), 2);
-            heightRatio = (float)Math.Round((double)(currentShapeHeight / transformedHeight), 2);
+            widthRatio = (float)Math.Round(currentShapeWidth / transformedWidth, 2);
+            heightRatio = (float)Math.Round(currentShapeHeight / transformedHeight, 2);
             float newShapeWidth = 0f;
             float newShapeHeight = 0f;
             // Threshold: Standard 0.60, High 0.75, Extreme 1.0. Example: a picture shown at 144 pt
@@ -635,8 +635,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
             // Rounding to whole pixels comes after the crop maths, so the crop uses the unrounded
             // scale ratios.
-            newShapeWidth = (float)Math.Round((double)newShapeWidth, 0);
-            newShapeHeight = (float)Math.Round((double)newShapeHeight, 0);
+            newShapeWidth = (float)Math.Round(newShapeWidth, 0);
+            newShapeHeight = (float)Math.Round(newShapeHeight, 0);
             myResizeInfo.NewSize = new Size((int)newShapeWidth, (int)newShapeHeight);
 
             TidyUpShapeScaling(shapeToScale);
@@ -760,7 +760,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
 
             // use DPI ratio to calculate full size
 
-            float origDPI = (float)origImage.HorizontalResolution;
+            float origDPI = origImage.HorizontalResolution;
             float fullPointSize = 72f;
             float currentShapeWidth = newShape.Width;     // points
             float currentShapeHeight = newShape.Height;   // points
@@ -833,8 +833,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
 
             // check the full size is plausible
-            float widthRatio = (float)Math.Round((double)(currentShapeWidth / origShapeWidth), 2);
-            float heightRatio = (float)Math.Round((double)(currentShapeHeight / origShapeHeight), 2);
+            float widthRatio = (float)Math.Round(currentShapeWidth / origShapeWidth, 2);
+            float heightRatio = (float)Math.Round(currentShapeHeight / origShapeHeight, 2);
             if (widthRatio > 350 || heightRatio > 350)
             {
                 CommonUtil.WriteCompressionMsg("\tInvalid Full Size");
@@ -850,8 +850,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             // decide if will be scaled, based on current compression level
 
             // check percentages and settings levels
-            widthRatio = (float)Math.Round((double)(currentShapeWidth / origShapeWidth), 2);
-            heightRatio = (float)Math.Round((double)(currentShapeHeight / origShapeHeight), 2);
+            widthRatio = (float)Math.Round(currentShapeWidth / origShapeWidth, 2);
+            heightRatio = (float)Math.Round(currentShapeHeight / origShapeHeight, 2);
             float newShapeWidth = 0f;
             float newShapeHeight = 0f;
             float levelThreshold = GetScalingThreshold(CompressionConfig.CompressionLevel);
@@ -921,8 +921,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 myResizeInfo.intOriginalImageDPI = origDPI;
             }
 
-            newShapeWidth = (float)Math.Round((double)newShapeWidth, 0);
-            newShapeHeight = (float)Math.Round((double)newShapeHeight, 0);
+            newShapeWidth = (float)Math.Round(newShapeWidth, 0);
+            newShapeHeight = (float)Math.Round(newShapeHeight, 0);
 
             myResizeInfo.NewSize = new Size((int)newShapeWidth, (int)newShapeHeight);
             TidyUpInlineScaling(newShape);
@@ -1076,8 +1076,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             // Height over width of the image. Used so that the new height keeps the image's shape,
             // not the frame's.
             float origRatio = origHeight / origWidth;
-            float widthRatio = (float)Math.Round((double)(currentWidth / origWidth), 2);
-            float heightRatio = (float)Math.Round((double)(currentHeight / origHeight), 2);
+            float widthRatio = (float)Math.Round(currentWidth / origWidth, 2);
+            float heightRatio = (float)Math.Round(currentHeight / origHeight, 2);
             // decide if will be scaled, based on current compression level wire
             float newWidth = 0f;
             float newHeight = 0f;
@@ -1095,8 +1095,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
             // Side effect: sets the shared output DPI to 72 for this and all later processing.
             CompressionConfig.OutputImageDPI = 72;
-            newWidth = (float)Math.Round((double)newWidth, 0);
-            newHeight = (float)Math.Round((double)newHeight, 0);
+            newWidth = (float)Math.Round(newWidth, 0);
+            newHeight = (float)Math.Round(newHeight, 0);
             return new Size((int)newWidth, (int)newHeight);
         }
 
@@ -1114,8 +1114,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             float origWidth = origImage.Width;
             float origHeight = origImage.Height;
             float origRatio = origHeight / origWidth;
-            float widthRatio = (float)Math.Round((double)(currentWidth / origWidth), 2);
-            float heightRatio = (float)Math.Round((double)(currentHeight / origHeight), 2);
+            float widthRatio = (float)Math.Round(currentWidth / origWidth, 2);
+            float heightRatio = (float)Math.Round(currentHeight / origHeight, 2);
             // decide if will be scaled, based on current compression level wire
             float newWidth = 0f;
             float newHeight = 0f;
@@ -1132,8 +1132,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 newHeight = origHeight;
             }
             CompressionConfig.OutputImageDPI = 72;
-            newWidth = (float)Math.Round((double)newWidth, 0);
-            newHeight = (float)Math.Round((double)newHeight, 0);
+            newWidth = (float)Math.Round(newWidth, 0);
+            newHeight = (float)Math.Round(newHeight, 0);
             return new Size((int)newWidth, (int)newHeight);
         }
 
@@ -1175,8 +1175,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
 
             // Rounded to 2 places and then truncated by the int cast, so 1019.99 becomes 1019.
-            newWidth = (float)Math.Round((double)newWidth, 2);
-            newHeight = (float)Math.Round((double)newHeight, 2);
+            newWidth = (float)Math.Round(newWidth, 2);
+            newHeight = (float)Math.Round(newHeight, 2);
             return new Size((int)newWidth, (int)newHeight);
         }
 
@@ -1636,7 +1636,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
 
         private static float GetLowerFloatValue(float fltOriginal)
         {
-            return (float)Math.Floor((double)fltOriginal);
+            return (float)Math.Floor(fltOriginal);
         }
 
         /// <summary>
@@ -2257,19 +2257,19 @@ namespace JaltaTia.WRDCompLibrary.Compression
 
             if (aShape.Width != myShapePosInfo.width)
             {
-                aShape.Width = (float)myShapePosInfo.width;
+                aShape.Width = myShapePosInfo.width;
             }
             if (aShape.Height != myShapePosInfo.height)
             {
-                aShape.Height = (float)myShapePosInfo.height;
+                aShape.Height = myShapePosInfo.height;
             }
             if (aShape.Top != myShapePosInfo.topPos)
             {
-                aShape.Top = (float)myShapePosInfo.topPos;
+                aShape.Top = myShapePosInfo.topPos;
             }
             if (aShape.Left != myShapePosInfo.leftPos)
             {
-                aShape.Left = (float)myShapePosInfo.leftPos;
+                aShape.Left = myShapePosInfo.leftPos;
             }
 
             aShape.LockAspectRatio = Microsoft.Office.Core.MsoTriState.msoTrue;

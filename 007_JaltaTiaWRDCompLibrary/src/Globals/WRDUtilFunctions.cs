@@ -622,7 +622,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
                     object f = 1;
                     // The pasted text frame is assumed to be the first shape in the temp document.
                     // The temp document is expected to be empty apart from this paste.
-                    myTextFrameParentTemp = (Word.Shape)CompressionConfig.wrdTempDocument.Content.ShapeRange.Item(ref f);
+                    myTextFrameParentTemp = CompressionConfig.wrdTempDocument.Content.ShapeRange.Item(ref f);
                     // A trailing space is added to the frame's text range. After this, each inline
                     // picture is found again by its stored ID and is not reused from the earlier
                     // loop.
@@ -818,7 +818,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         myClipboardWrap = null;
 
                         object o = 1;
-                        Word.Shape myCopyedShape = (Word.Shape)CompressionConfig.wrdTempDocumentGroupedShapes.Content.ShapeRange.Item(ref o);
+                        Word.Shape myCopyedShape = CompressionConfig.wrdTempDocumentGroupedShapes.Content.ShapeRange.Item(ref o);
                         // The parser matches shapes to HTML images by shape ID. The pasted copy
                         // and each of its parts get new IDs, so those matches are moved onto the
                         // copy before the copy is processed. The parts are paired by index in
@@ -839,7 +839,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         CompressionConfig.wrdActiveDocument = CompressionConfig.wrdTempDocumentGroupedShapes;
                         try
                         {
-                            myCopyedShape = (Word.Shape)UngroupCompressRegroupGroupedShape((Word.Shape)myCopyedShape, CompressionConfig.wrdTempDocumentGroupedShapes.Shapes, myWRDParser);
+                            myCopyedShape = (Word.Shape)UngroupCompressRegroupGroupedShape(myCopyedShape, CompressionConfig.wrdTempDocumentGroupedShapes.Shapes, myWRDParser);
                             // A copy that CheckGroupBehavior's undo has left stale throws here,
                             // while the original group is still in place.
                             myCopyedShape.Select(ref missing);
