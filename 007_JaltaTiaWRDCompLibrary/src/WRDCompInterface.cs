@@ -755,16 +755,14 @@ namespace JaltaTia.WRDCompLibrary
         {
             CommonUtil.WriteCompressionMsg("\r\n\r\n" + strHeaderFooterName);
 
-            string strIdentStart = strHFSectionStartIdent;
-
             string strFullHTML = CommonUtil.ReadHTMLFile(strHTMLIndexPath);
             // A missing ident gives -1 and the header/footer is skipped with no shape work and no
             // error.
-            int intStartHFIndex = strFullHTML.IndexOf(strIdentStart);
+            int intStartHFIndex = strFullHTML.IndexOf(strHFSectionStartIdent);
 
             if (intStartHFIndex != -1)
             {
-                intStartHFIndex += strIdentStart.Length;
+                intStartHFIndex += strHFSectionStartIdent.Length;
                 int intEndHFIndex = FindHFEnd(strFullHTML, intStartHFIndex);
 
                 // The opening ident is skipped, so the extracted fragment holds only the inner
@@ -977,10 +975,7 @@ namespace JaltaTia.WRDCompLibrary
         {
             string splProperty = "WordPacKIT_CompDate";
 
-            string strOutput;
-
-            strOutput = CommonUtil.GetCustomProperty(docCurrentDoc.CustomDocumentProperties, splProperty);
-            return strOutput;
+            return CommonUtil.GetCustomProperty(docCurrentDoc.CustomDocumentProperties, splProperty);
         }
         /// <summary>
         /// Stores the current time as an OLE date number string; ContinueCompression parses it back
@@ -1006,10 +1001,7 @@ namespace JaltaTia.WRDCompLibrary
         {
             string splProperty = "WordPacKIT_CompLevel";
 
-            string strOutput;
-
-            strOutput = CommonUtil.GetCustomProperty(docCurrentDoc.CustomDocumentProperties, splProperty);
-            return strOutput;
+            return CommonUtil.GetCustomProperty(docCurrentDoc.CustomDocumentProperties, splProperty);
         }
 
         private void SetCompLevel(Word.Document docCurrentDoc, int cLevel, String strVersion)

@@ -282,8 +282,6 @@ namespace JaltaTia.WRDCompLibrary.Compression
                     }
                     else
                     {
-                        // This assignment is overwritten by the next line.
-                        myReturnShape = aShape;
                         myReturnShape = InsertInlineShape(aShape, myShapeColl, myProperties, strFinalPath);
                     }
 
@@ -1512,24 +1510,20 @@ namespace JaltaTia.WRDCompLibrary.Compression
         {
             float[] HeightRange;
             HeightRange = new float[] { flt500Height, flt250Height, flt100Height, flt50Height, flt25Height, flt10Height };
-            float tempVal;
             foreach (float hRange in HeightRange)
             {
-                tempVal = hRange;
-                if (tempVal < fltLowestHeight)
+                if (hRange < fltLowestHeight)
                 {
-                    fltLowestHeight = tempVal;
+                    fltLowestHeight = hRange;
                 }
             }
             float[] WidthRange;
             WidthRange = new float[] { flt500Width, flt250Width, flt100Width, flt50Width, flt25Width, flt10Width };
-            float tempWVal;
             foreach (float wRange in WidthRange)
             {
-                tempWVal = wRange;
-                if (tempWVal < fltLowestWidth)
+                if (wRange < fltLowestWidth)
                 {
-                    fltLowestWidth = tempWVal;
+                    fltLowestWidth = wRange;
                 }
             }
             // The zoom only follows the height. The width may come from a different zoom.
@@ -3188,8 +3182,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
         public static Object SetPropertyFromDialog(Word.Dialog dlg, string memberName, Object[] args)
         {
             Type info = dlg.GetType();
-            Object outObj = info.InvokeMember(memberName, BindingFlags.SetProperty, null, dlg, args);
-            return outObj;
+            return info.InvokeMember(memberName, BindingFlags.SetProperty, null, dlg, args);
         }
 
         /// <summary>
@@ -3198,8 +3191,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
         public static object SetPropertyFromDialog(Word.Dialog dlg, string memberName, string strValue)
         {
             Type type = dlg.GetType();
-            object res = type.InvokeMember(memberName, BindingFlags.SetProperty, null, dlg, new object[] { strValue });
-            return res;
+            return type.InvokeMember(memberName, BindingFlags.SetProperty, null, dlg, new object[] { strValue });
         }
         #endregion
 

@@ -36,11 +36,9 @@ namespace JaltaTia.WRDCompLibrary.Globals
 			// Common engine types are checked before the WRD types and delegate to the shared
 			// message builders, which fill the struct themselves.
 			if(myExpTypeObj is CEngineFatalExpType) {
-				CEngineFatalExpType myExpType = (CEngineFatalExpType) myExpTypeObj;
 				strExpDetails = CEngineException.GetFatalCommonExpMessage(myExpTypeObj, "Document", ref expDetailStruct);
 			}
 			else if(myExpTypeObj is CEngineRecoverableExpType) {
-				CEngineRecoverableExpType myExpType = (CEngineRecoverableExpType) myExpTypeObj;
 				strExpDetails = CEngineException.GetRecoverableCommonExpMessage(myExpTypeObj, "Document", ref expDetailStruct);
 			}
 			else if(myExpTypeObj is WRDRecoverableExpType) {

@@ -546,9 +546,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
         /// </summary>
         static Word.WdSeekView SetView(Word.WdSeekView wdSeekView)
         {
-            Word.WdSeekView CurrentSeekView = wdSeekView;
-
-            switch (CurrentSeekView)
+            switch (wdSeekView)
             {
                 case Word.WdSeekView.wdSeekPrimaryHeader:
                 case Word.WdSeekView.wdSeekFirstPageHeader:
