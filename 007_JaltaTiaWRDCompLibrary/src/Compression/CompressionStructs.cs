@@ -153,7 +153,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
         /// <summary>
         /// The original image horizontal and vertical DPI (Dots Per Inch)
         /// </summary>
-        internal float intOriginalImageDPI;
+        internal float fltOriginalImageDPI;
     }
 
     #endregion

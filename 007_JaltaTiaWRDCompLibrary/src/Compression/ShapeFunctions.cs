@@ -579,11 +579,11 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 return;
             }
 
-            // Despite its name, this is the points-to-pixels factor for both axes. Example: 96 dpi
+            // The points-to-pixels factor for both axes. Example: 96 dpi
             // / 72 = 1.333, so 720 pt becomes 960 px.
-            float transformHeight = origDPI / 72f;
-            float transformedWidth = fullSizeWidth * transformHeight;
-            float transformedHeight = fullSizeHeight * transformHeight;
+            float dpiConst = origDPI / 72f;
+            float transformedWidth = fullSizeWidth * dpiConst;
+            float transformedHeight = fullSizeHeight * dpiConst;
 
             widthRatio = (float)Math.Round(currentShapeWidth / transformedWidth, 2);
             heightRatio = (float)Math.Round(currentShapeHeight / transformedHeight, 2);
@@ -623,10 +623,10 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 // get cropped picture format
                 float resizeRatioWidth = newShapeWidth / transformedWidth;
                 float resizeRatioHeight = newShapeHeight / transformedHeight;
-                int imgCropLeft = (int)Math.Round(currentCroppedData.CropLeft * transformHeight * resizeRatioWidth);
-                int imgCropTop = (int)Math.Round(currentCroppedData.CropTop * transformHeight * resizeRatioHeight);
-                int imgCropWidth = (int)Math.Round((transformedWidth - (currentCroppedData.CropLeft * transformHeight + currentCroppedData.CropRight * transformHeight)) * resizeRatioWidth);
-                int imgCropHeight = (int)Math.Round((transformedHeight - (currentCroppedData.CropTop * transformHeight + currentCroppedData.CropBottom * transformHeight)) * resizeRatioHeight);
+                int imgCropLeft = (int)Math.Round(currentCroppedData.CropLeft * dpiConst * resizeRatioWidth);
+                int imgCropTop = (int)Math.Round(currentCroppedData.CropTop * dpiConst * resizeRatioHeight);
+                int imgCropWidth = (int)Math.Round((transformedWidth - (currentCroppedData.CropLeft * dpiConst + currentCroppedData.CropRight * dpiConst)) * resizeRatioWidth);
+                int imgCropHeight = (int)Math.Round((transformedHeight - (currentCroppedData.CropTop * dpiConst + currentCroppedData.CropBottom * dpiConst)) * resizeRatioHeight);
 
                 myResizeInfo.UnCroppedRegion = new Rectangle(imgCropLeft, imgCropTop, imgCropWidth, imgCropHeight);
 
@@ -916,7 +916,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 // these ratios and the image DPI.
                 myResizeInfo.fltHeightScaleRatio = heightScaleRatio;
                 myResizeInfo.fltWidthScaleRatio = widthScaleRatio;
-                myResizeInfo.intOriginalImageDPI = origDPI;
+                myResizeInfo.fltOriginalImageDPI = origDPI;
             }
 
             newShapeWidth = (float)Math.Round(newShapeWidth, 0);
@@ -2193,7 +2193,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
             else if (!myResizeInfo.IsEmpty)
             {
-                float w = myResizeInfo.intOriginalImageDPI / args.OutputDPI;
+                float w = myResizeInfo.fltOriginalImageDPI / args.OutputDPI;
                 myPicFormat.CropLeft = myPicFormat.CropLeft * w * myResizeInfo.fltWidthScaleRatio;
             }
             if (myPicFormat.CropBottom >= 0)
@@ -2202,7 +2202,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
             else if (!myResizeInfo.IsEmpty)
             {
-                float h = myResizeInfo.intOriginalImageDPI / args.OutputDPI;
+                float h = myResizeInfo.fltOriginalImageDPI / args.OutputDPI;
                 myPicFormat.CropBottom = myPicFormat.CropBottom * h * myResizeInfo.fltHeightScaleRatio;
             }
             if (myPicFormat.CropRight >= 0)
@@ -2211,7 +2211,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
             else if (!myResizeInfo.IsEmpty)
             {
-                float w = myResizeInfo.intOriginalImageDPI / args.OutputDPI;
+                float w = myResizeInfo.fltOriginalImageDPI / args.OutputDPI;
                 myPicFormat.CropRight = myPicFormat.CropRight * w * myResizeInfo.fltWidthScaleRatio;
             }
             if (myPicFormat.CropTop >= 0)
@@ -2220,7 +2220,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
             else if (!myResizeInfo.IsEmpty)
             {
-                float h = myResizeInfo.intOriginalImageDPI / args.OutputDPI;
+                float h = myResizeInfo.fltOriginalImageDPI / args.OutputDPI;
                 myPicFormat.CropTop = myPicFormat.CropTop * h * myResizeInfo.fltHeightScaleRatio;
             }
         }
