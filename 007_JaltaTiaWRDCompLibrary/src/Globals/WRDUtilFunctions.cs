@@ -617,10 +617,10 @@ namespace JaltaTia.WRDCompLibrary.Globals
                     // Put clipboard back the way it was.
                     myClipboardWrap.SetData();
 
-                    object f = 1;
+                    object index = 1;
                     // The pasted text frame is assumed to be the first shape in the temp document.
                     // The temp document is expected to be empty apart from this paste.
-                    myTextFrameParentTemp = CompressionConfig.wrdTempDocument.Content.ShapeRange.Item(ref f);
+                    myTextFrameParentTemp = CompressionConfig.wrdTempDocument.Content.ShapeRange.Item(ref index);
                     // A trailing space is added to the frame's text range. After this, each inline
                     // picture is found again by its stored ID and is not reused from the earlier
                     // loop.
@@ -815,8 +815,8 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         myClipboardWrap.SetData();
                         myClipboardWrap = null;
 
-                        object o = 1;
-                        Word.Shape myCopyedShape = CompressionConfig.wrdTempDocumentGroupedShapes.Content.ShapeRange.Item(ref o);
+                        object index = 1;
+                        Word.Shape myCopyedShape = CompressionConfig.wrdTempDocumentGroupedShapes.Content.ShapeRange.Item(ref index);
                         // The parser matches shapes to HTML images by shape ID. The pasted copy
                         // and each of its parts get new IDs, so those matches are moved onto the
                         // copy before the copy is processed. The parts are paired by index in
@@ -828,10 +828,10 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         CompressionConfig.wrdTempDocumentGroupedShapes.UndoClear();
                         CompressionConfig.wrdTempDocumentGroupedShapes.Activate();
 
-                        Word.Document temp = CompressionConfig.wrdActiveDocument;
+                        Word.Document wrdMainDocument = CompressionConfig.wrdActiveDocument;
                         // wrdActiveDocument is swapped to the temp document for the duration of
                         // the ungroup. Helpers read it to call UndoClear, Repaginate and Undo, so
-                        // those calls must land on the temp document. It is restored from temp
+                        // those calls must land on the temp document. It is restored from wrdMainDocument
                         // right after, and the main document's window is made active again, also
                         // when an exception ends the ungroup.
                         CompressionConfig.wrdActiveDocument = CompressionConfig.wrdTempDocumentGroupedShapes;
@@ -849,8 +849,8 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         }
                         finally
                         {
-                            CompressionConfig.wrdActiveDocument = temp;
-                            temp.ActiveWindow.Activate();
+                            CompressionConfig.wrdActiveDocument = wrdMainDocument;
+                            wrdMainDocument.ActiveWindow.Activate();
                         }
 
                         CommonUtil.WriteCompressionMsg("\tCutting");
@@ -869,7 +869,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         // The pasted group becomes the current selection, so its first shape is
                         // taken from there. Its position is then restored from the values captured
                         // before the copy.
-                        myGroupedShape = CompressionConfig.wrdActiveDocument.Application.Selection.ShapeRange.Item(ref o);
+                        myGroupedShape = CompressionConfig.wrdActiveDocument.Application.Selection.ShapeRange.Item(ref index);
                         ShapeFunctions.SetShapePosition(myGroupedShape, myShapePosInfo);
                         CompressionConfig.wrdTempDocumentGroupedShapes.UndoClear();
                         CompressionConfig.wrdActiveDocument.UndoClear();
@@ -1009,9 +1009,9 @@ namespace JaltaTia.WRDCompLibrary.Globals
             myWRDParser.ReplaceShapeMatchID(origShape, copyedShape);
             for (int i = 1; i <= origShape.GroupItems.Count; i++)
             {
-                object a = i;
-                Word.Shape origShapePart = origShape.GroupItems.Item(ref a);
-                Word.Shape copyedShapePart = copyedShape.GroupItems.Item(ref a);
+                object index = i;
+                Word.Shape origShapePart = origShape.GroupItems.Item(ref index);
+                Word.Shape copyedShapePart = copyedShape.GroupItems.Item(ref index);
                 myWRDParser.ReplaceShapeMatchID(origShapePart, copyedShapePart);
             }
         }
@@ -1029,8 +1029,8 @@ namespace JaltaTia.WRDCompLibrary.Globals
             // those undos can reach.
             if (myGroupedShape.Width != myGroupedProp.PosInfo.width || myGroupedShape.Height != myGroupedProp.PosInfo.height)
             {
-                object one = 100;
-                CompressionConfig.wrdActiveDocument.Undo(ref one);
+                object undoTimes = 100;
+                CompressionConfig.wrdActiveDocument.Undo(ref undoTimes);
                 return false;
             }
 
@@ -1045,8 +1045,8 @@ namespace JaltaTia.WRDCompLibrary.Globals
             {
                 for (int pos = 0; pos < myShape.CanvasItems.Count; pos++)
                 {
-                    object e = pos + 1;
-                    Word.Shape tempShape = myShape.CanvasItems.Item(ref e);
+                    object index = pos + 1;
+                    Word.Shape tempShape = myShape.CanvasItems.Item(ref index);
                     CommonUtil.WriteCompressionMsg("\r\n\t" + tempShape.Name);
                     if (ShapeFunctions.IsPicture(tempShape) && myWRDParser.SetNormalShapePath(tempShape))
                     {
