@@ -312,8 +312,8 @@ namespace JaltaTia.WRDCompLibrary
                         WRDUtilFunctions.AddDocumentIDs(wrdCurrentDoc);
                         objMK = new JaltaTia.CommonLibrary.Compression.MsgBoxKiller(5000);
 
-                        JaltaTia.CommonLibrary.Compression.MsgBoxDetails objMK1 = new JaltaTia.CommonLibrary.Compression.MsgBoxDetails(JaltaTia.CommonLibrary.Compression.MsgBoxType.Key_Compatibility_Check_Box);
-                        objMK.AddMsgBox(objMK1);
+                        JaltaTia.CommonLibrary.Compression.MsgBoxDetails objMKDetails = new JaltaTia.CommonLibrary.Compression.MsgBoxDetails(JaltaTia.CommonLibrary.Compression.MsgBoxType.Key_Compatibility_Check_Box);
+                        objMK.AddMsgBox(objMKDetails);
                         objMK.Start();
                     }
                     #endregion
@@ -533,7 +533,7 @@ namespace JaltaTia.WRDCompLibrary
             // indexable collection limited to the main story is used.
             object objEnd = wrdCurrentDoc.Characters.Last.End;
 
-            Word.Range temp = wrdCurrentDoc.Range(ref objStart, ref objEnd);
+            Word.Range wrdRange = wrdCurrentDoc.Range(ref objStart, ref objEnd);
             int numberOfShapes = 0;
 
             if (wrdCurrentDoc.Shapes.Count > 0)
@@ -542,9 +542,9 @@ namespace JaltaTia.WRDCompLibrary
                 numberOfShapes += wrdCurrentDoc.Shapes.Count;
             }
 
-            if (temp.InlineShapes.Count > 0)
+            if (wrdRange.InlineShapes.Count > 0)
             {
-                aryInlineShapes = temp.InlineShapes;
+                aryInlineShapes = wrdRange.InlineShapes;
             }
 
             if (aryInlineShapes != null)
