@@ -26,10 +26,10 @@ namespace JaltaTia.WRDCompLibrary
         private Word.Document wrdCurrentDoc;
         private string strInputFileName;
         private string strOutputFileName;
-        private long lIntialSize;
+        private long lInitialSize;
         private static object missingValue = Type.Missing;
         private static bool stopExecution;
-        private bool inputEqualsOuput;
+        private bool inputEqualsOutput;
         private string strDocName;
         private string strAppDir;
         private int intCurrentCompShapeCount;
@@ -39,7 +39,7 @@ namespace JaltaTia.WRDCompLibrary
         private Word.WdViewType myViewType;
         private int intViewPercentage;
         private bool blShowPicturePlaceHolders;
-        private bool blInCompatibiltyMode;
+        private bool blInCompatibilityMode;
         #endregion
 
         #region Private Properties
@@ -62,7 +62,7 @@ namespace JaltaTia.WRDCompLibrary
 
         internal const float WORD_2007_VERSION = 12;
         internal static bool blAllowKillOfWord = false;
-        internal static bool AllowKillOFWord
+        internal static bool AllowKillOfWord
         {
             set
             {
@@ -138,7 +138,7 @@ namespace JaltaTia.WRDCompLibrary
 
                 // This compares the paths before the copy; strInputFileName is changed by ref in
                 // the next step.
-                inputEqualsOuput = strInputFileName.Equals(strOutputFileName);
+                inputEqualsOutput = strInputFileName.Equals(strOutputFileName);
                 CommonUtil.MakeNotReadOnly(strOutputFileName);
                 #endregion
 
@@ -191,7 +191,7 @@ namespace JaltaTia.WRDCompLibrary
 
                 // This size is taken from the local copy and is the baseline for the reduction
                 // ratio.
-                lIntialSize = CommonUtil.GetFileSizeBytes(strInputFileName);
+                lInitialSize = CommonUtil.GetFileSizeBytes(strInputFileName);
                 strDocName = wrdCurrentDoc.Name;
                 strAppDir = CommonUtil.GetApplicationPath();
                 intCurrentCompShapeCount = 0;
@@ -209,11 +209,11 @@ namespace JaltaTia.WRDCompLibrary
                 // the English caption.
                 if (wrdCurrentDoc.ActiveWindow.Caption.ToLower().Contains("[compatibility mode]"))
                 {
-                    blInCompatibiltyMode = true;
+                    blInCompatibilityMode = true;
                 }
                 else
                 {
-                    blInCompatibiltyMode = false;
+                    blInCompatibilityMode = false;
                 }
 
                 KillIfRequired();
@@ -239,7 +239,7 @@ namespace JaltaTia.WRDCompLibrary
         /// </summary>
         internal WRDCompLibraryResultArgs CompressDocument()
         {
-            if (AllowKillOFWord)
+            if (AllowKillOfWord)
             {
                 CommonUtil.SetProcessPriorityLevel("winword", ProcessPriorityClass.Idle);
             }
@@ -279,8 +279,8 @@ namespace JaltaTia.WRDCompLibrary
                             System.IO.File.Delete(strNewInputInDOC);
                         }
                         object objNewDOCLOC = strNewInputInDOC;
-                        object objSaveFomart = Word.WdSaveFormat.wdFormatDocument;
-                        wrdCurrentDoc.SaveAs(ref objNewDOCLOC, ref objSaveFomart, ref missingValue, ref missingValue,
+                        object objSaveFormat = Word.WdSaveFormat.wdFormatDocument;
+                        wrdCurrentDoc.SaveAs(ref objNewDOCLOC, ref objSaveFormat, ref missingValue, ref missingValue,
                             ref missingValue, ref missingValue, ref missingValue, ref missingValue, ref missingValue,
                             ref missingValue, ref missingValue, ref missingValue, ref missingValue,
                             ref missingValue, ref missingValue, ref missingValue);
@@ -922,7 +922,7 @@ namespace JaltaTia.WRDCompLibrary
 
                         // A document in compatibility mode is not converted, but is still saved in
                         // the default (DOCX) format.
-                        if (blInCompatibiltyMode == false)
+                        if (blInCompatibilityMode == false)
                         {
                             CommonUtil.InvokeMethodOnObject(wrdCurrentDoc, "Convert");
                         }
@@ -942,9 +942,9 @@ namespace JaltaTia.WRDCompLibrary
                     ref missingValue, ref missingValue, ref missingValue, ref missingValue,
                     ref missingValue, ref missingValue, ref missingValue);
 
-                resArgs.OldFileLength = lIntialSize;
+                resArgs.OldFileLength = lInitialSize;
                 resArgs.NewFileLength = CommonUtil.GetFileSizeBytes(strOutputFileName);
-                resArgs.Reduction = CommonUtil.GetCompressionRatio(lIntialSize, resArgs.NewFileLength);
+                resArgs.Reduction = CommonUtil.GetCompressionRatio(lInitialSize, resArgs.NewFileLength);
 
                 // Example: 1000 bytes in and 1030 bytes out is about -3, which falls back to the
                 // original; 1020 bytes out is about -2 and is kept. This assumes

@@ -57,7 +57,7 @@ namespace JaltaTia.WRDCompLibrary
 			string strNewFileDir = strTempDir.Substring(0, strTempDir.Length - CommonUtil.GetFileOrFolderName(strTempDir).Length);
 			CommonUtil.DeleteAllSubFoldersContainingIdent(strNewFileDir, strOldFileName);
 
-			WRDCompInterface.AllowKillOFWord = blAllowKillOfOfficeApps;
+			WRDCompInterface.AllowKillOfWord = blAllowKillOfOfficeApps;
 			
 		}
 

@@ -978,10 +978,10 @@ namespace JaltaTia.WRDCompLibrary.Compression
             Word.Dialog dlg = ((Word._Application)aShape.Application).Dialogs.Item(Word.WdWordDialog.wdDialogFormatPicture);
             dlg.Update();
 
-            visiblePictureFormat.CropBottom = ExtractDimenstionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropBottom"));
-            visiblePictureFormat.CropTop = ExtractDimenstionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropTop"));
-            visiblePictureFormat.CropRight = ExtractDimenstionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropRight"));
-            visiblePictureFormat.CropLeft = ExtractDimenstionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropLeft"));
+            visiblePictureFormat.CropBottom = ExtractDimensionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropBottom"));
+            visiblePictureFormat.CropTop = ExtractDimensionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropTop"));
+            visiblePictureFormat.CropRight = ExtractDimensionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropRight"));
+            visiblePictureFormat.CropLeft = ExtractDimensionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropLeft"));
             return visiblePictureFormat;
         }
 
@@ -990,7 +990,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
         /// </summary>
         /// <param name="aCroppedAmount">Object returned from dialog - Measured in Points</param>
         /// <returns>float of cropped amount</returns>
-        private static float ExtractDimenstionsFromObject(Object aCroppedAmount)
+        private static float ExtractDimensionsFromObject(Object aCroppedAmount)
         {
             string strMeasureUnit = " pt";
             string strObj = aCroppedAmount.ToString();

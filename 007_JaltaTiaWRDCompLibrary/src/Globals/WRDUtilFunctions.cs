@@ -816,12 +816,12 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         myClipboardWrap = null;
 
                         object index = 1;
-                        Word.Shape myCopyedShape = CompressionConfig.wrdTempDocumentGroupedShapes.Content.ShapeRange.Item(ref index);
+                        Word.Shape myCopiedShape = CompressionConfig.wrdTempDocumentGroupedShapes.Content.ShapeRange.Item(ref index);
                         // The parser matches shapes to HTML images by shape ID. The pasted copy
                         // and each of its parts get new IDs, so those matches are moved onto the
                         // copy before the copy is processed. The parts are paired by index in
                         // GroupItems, which relies on the paste keeping the item order.
-                        SwapHTMLParserIDs(myWRDParser, myGroupedShape, myCopyedShape);
+                        SwapHTMLParserIDs(myWRDParser, myGroupedShape, myCopiedShape);
                         
                         CommonUtil.WriteCompressionMsg("\tUngrouping");
                         CompressionConfig.wrdActiveDocument.UndoClear();
@@ -837,10 +837,10 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         CompressionConfig.wrdActiveDocument = CompressionConfig.wrdTempDocumentGroupedShapes;
                         try
                         {
-                            myCopyedShape = (Word.Shape)UngroupCompressRegroupGroupedShape(myCopyedShape, CompressionConfig.wrdTempDocumentGroupedShapes.Shapes, myWRDParser);
+                            myCopiedShape = (Word.Shape)UngroupCompressRegroupGroupedShape(myCopiedShape, CompressionConfig.wrdTempDocumentGroupedShapes.Shapes, myWRDParser);
                             // A copy that CheckGroupBehavior's undo has left stale throws here,
                             // while the original group is still in place.
-                            myCopyedShape.Select(ref missing);
+                            myCopiedShape.Select(ref missing);
                             // The original group is deleted from the main document only after the
                             // copy has been compressed. If compression throws before this line,
                             // the original stays in place.
@@ -859,7 +859,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         myClipboardWrap = new ClipboardWrapper();
                         myClipboardWrap.GetData();
 
-                        myCopyedShape.Select(ref missing);
+                        myCopiedShape.Select(ref missing);
                         CompressionConfig.wrdTempDocumentGroupedShapes.Application.Selection.Copy();
                         CompressionConfig.wrdActiveDocument.ActiveWindow.Activate();
                         CompressionConfig.wrdActiveDocument.Application.Selection.Paste();
@@ -1004,15 +1004,15 @@ namespace JaltaTia.WRDCompLibrary.Globals
             return myGroupedShape;
         }
 
-        static void SwapHTMLParserIDs(WRDHTMLParser myWRDParser, Word.Shape origShape, Word.Shape copyedShape)
+        static void SwapHTMLParserIDs(WRDHTMLParser myWRDParser, Word.Shape origShape, Word.Shape copiedShape)
         {
-            myWRDParser.ReplaceShapeMatchID(origShape, copyedShape);
+            myWRDParser.ReplaceShapeMatchID(origShape, copiedShape);
             for (int i = 1; i <= origShape.GroupItems.Count; i++)
             {
                 object index = i;
                 Word.Shape origShapePart = origShape.GroupItems.Item(ref index);
-                Word.Shape copyedShapePart = copyedShape.GroupItems.Item(ref index);
-                myWRDParser.ReplaceShapeMatchID(origShapePart, copyedShapePart);
+                Word.Shape copiedShapePart = copiedShape.GroupItems.Item(ref index);
+                myWRDParser.ReplaceShapeMatchID(origShapePart, copiedShapePart);
             }
         }
 
@@ -1194,7 +1194,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
 
         private static object ParseShape(object myShape, object myShapeColl)
         {
-            if (WRDCompInterface.AllowKillOFWord)
+            if (WRDCompInterface.AllowKillOfWord)
             {
                 // While shapes are processed, Word is dropped to idle priority, but only when
                 // killing Word is allowed.
