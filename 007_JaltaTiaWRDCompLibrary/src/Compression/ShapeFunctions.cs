@@ -104,16 +104,16 @@ namespace JaltaTia.WRDCompLibrary.Compression
         /// <summary>
         /// Compresses Background Images using ICL Wrapper
         /// </summary>
-        /// <param name="slideBack">Office Shape object that represents the background picture</param>
+        /// <param name="docBackground">Office Shape object that represents the background picture</param>
         /// <param name="currentDoc">Office active Document</param>
-        internal static void CompressBackground(Word.Shape slideBack, Word.Document currentDoc)
+        internal static void CompressBackground(Word.Shape docBackground, Word.Document currentDoc)
         {
-            if (slideBack.Fill.Type == Microsoft.Office.Core.MsoFillType.msoFillPicture)
+            if (docBackground.Fill.Type == Microsoft.Office.Core.MsoFillType.msoFillPicture)
             {
                 // get orginal image path
                 string strOriginalImagePath;
 
-                strOriginalImagePath = GetTagInfo(slideBack);
+                strOriginalImagePath = GetTagInfo(docBackground);
 
                 if (strOriginalImagePath != "")
                 {
@@ -143,8 +143,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
                     {
                         // The fill is reset to solid before the new picture is loaded, so the
                         // picture fill starts from a clean state.
-                        slideBack.Fill.Solid();
-                        slideBack.Fill.UserPicture(resultArgs.OutputFilename);
+                        docBackground.Fill.Solid();
+                        docBackground.Fill.UserPicture(resultArgs.OutputFilename);
                         CommonUtil.WriteCompressionMsg("\tInserting Comp");
                     }
                     else
@@ -1139,21 +1139,21 @@ namespace JaltaTia.WRDCompLibrary.Compression
         /// Method to scale background images
         /// </summary>
         /// <param name="strOriginalImagePath">Original path to image stored on disk</param>
-        /// <param name="slideBack">Office Shape object</param>
+        /// <param name="docBackground">Office Shape object</param>
         /// <param name="currentDoc">Office active Document</param>
         /// <returns></returns>
-        private static Size ScaleBackground(string strOriginalImagePath, Word.Shape slideBack, Word.Document currentDoc)
+        private static Size ScaleBackground(string strOriginalImagePath, Word.Shape docBackground, Word.Document currentDoc)
         {
             Bitmap origImage = ICL.ICL.LoadImageFromFile(strOriginalImagePath);
 
             CompressionConfig.OutputImageDPI = 72;
             float imgWidth = origImage.Width;
             float imgHeight = origImage.Height;
-            float slideWidth = currentDoc.PageSetup.PageWidth;        // points
-            float slideHeight = currentDoc.PageSetup.PageHeight;      // points
+            float pageWidth = currentDoc.PageSetup.PageWidth;        // points
+            float pageHeight = currentDoc.PageSetup.PageHeight;      // points
 
-            float widthRatio = slideWidth / imgWidth;
-            float heightRatio = slideHeight / imgHeight;
+            float widthRatio = pageWidth / imgWidth;
+            float heightRatio = pageHeight / imgHeight;
             float levelThreshold = GetScalingThreshold(CompressionConfig.CompressionLevel);
             float reductionConst = 1 / levelThreshold;
 
@@ -1163,8 +1163,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             // decide if will be scaled, based on current compression level
             if (widthRatio < levelThreshold && heightRatio < levelThreshold)
             {
-                newWidth = slideWidth * reductionConst;
-                newHeight = slideHeight * reductionConst;
+                newWidth = pageWidth * reductionConst;
+                newHeight = pageHeight * reductionConst;
             }
             else
             {

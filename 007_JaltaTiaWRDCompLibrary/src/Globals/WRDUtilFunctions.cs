@@ -258,12 +258,12 @@ namespace JaltaTia.WRDCompLibrary.Globals
 
         #region Compression Functions
 
-        internal static void ScanHTMLAndCompressDocument(string strHTMLSlidePath, object aryOriginalShapes, Word.Shapes shapesCollection, Word.InlineShapes inlineShapesCollection,
+        internal static void ScanHTMLAndCompressDocument(string strHTMLPagePath, object aryOriginalShapes, Word.Shapes shapesCollection, Word.InlineShapes inlineShapesCollection,
                                 Word.Document docCurrentDoc, ShapeIntEventDelegate mtdShapeCountEvent, ShapeEventDelegate mtdShapeCompEvent, Word.WdSeekView vwCurrentLocation)
         {
             string strHtmlFolderPath = CompressionConfig.OutputHTMLFolder;
-            string strHTMLPage = CommonUtil.ReadHTMLFile(strHTMLSlidePath);
-            string strSlideFolder = CommonUtil.GetFileOrFolderName(strHTMLSlidePath);
+            string strHTMLPage = CommonUtil.ReadHTMLFile(strHTMLPagePath);
+            string strPageFolder = CommonUtil.GetFileOrFolderName(strHTMLPagePath);
 
             int intShapePictureCount = 0;
             int intInlinePictureCount = 0;
