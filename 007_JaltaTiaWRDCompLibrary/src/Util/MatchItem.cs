@@ -10,11 +10,11 @@
            /// Sorting is by Match.Index, so a sorted list of MatchItem objects follows the order in
            /// which the matches occur in the searched text.
            /// </summary>
-           public Match match1;
+           public Match match;
 
            public MatchItem(Match aMatch)
            {
-              match1 = aMatch;
+              match = aMatch;
            }
 
            #region IComparable Members
@@ -23,14 +23,14 @@
            {
               // The argument must be a MatchItem. Any other object, or null, throws instead of
               // comparing.
-              Match x = ((MatchItem)y).match1;
+              Match x = ((MatchItem)y).match;
 
               int returnVal = 0;
-              if (match1.Index < x.Index)
+              if (match.Index < x.Index)
                  returnVal = -1;
-              else if (match1.Index == x.Index)
+              else if (match.Index == x.Index)
                  returnVal = 0;
-              else if (match1.Index > x.Index)
+              else if (match.Index > x.Index)
                  returnVal = 1;
 
               return returnVal;
