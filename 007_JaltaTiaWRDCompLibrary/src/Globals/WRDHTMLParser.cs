@@ -346,54 +346,54 @@
              string strTextBoxIShapeID = "_x0000_s" + intParentID.ToString();
              string strShapePattern = "v:shape=\"" + strTextBoxIShapeID + "\"";
              // The ID is numeric, so the pattern contains no regex metacharacters.
-             MatchCollection strShapeMatches = Regex.Matches(base.strHTMLPage, strShapePattern);
+             MatchCollection shapeMatches = Regex.Matches(base.strHTMLPage, strShapePattern);
 
              string strIDPattern = "id=\"" + strTextBoxIShapeID + "\"";
-             MatchCollection strIDMatches = Regex.Matches(base.strHTMLPage, strIDPattern);
+             MatchCollection idMatches = Regex.Matches(base.strHTMLPage, strIDPattern);
 
-             if (strShapeMatches.Count > 0)
+             if (shapeMatches.Count > 0)
              {
 
                 // Only a single match is accepted. More than one would make the owning div
                 // ambiguous.
-                if (strShapeMatches.Count == 1) //only if one match found
+                if (shapeMatches.Count == 1) //only if one match found
                 {
-                   int shapeMatchStart = strShapeMatches[0].Index;
+                   int shapeMatchStart = shapeMatches[0].Index;
                    int divEnd = strHTMLPage.IndexOf("</div>", shapeMatchStart);
                    string strDIVTag = strHTMLPage.Substring(shapeMatchStart, divEnd - shapeMatchStart);
-                   int strImageTagStart = strDIVTag.IndexOf("<v:imagedata");
-                   string strDivImage = GetShapeTagFromInternalMatch(shapeMatchStart + strImageTagStart);
+                   int intImageTagStart = strDIVTag.IndexOf("<v:imagedata");
+                   string strDivImage = GetShapeTagFromInternalMatch(shapeMatchStart + intImageTagStart);
                    // The whole div text is passed, and SetShapeImagePath finds the first image or
                    // fill tag in it.
                    SetShapeImagePath(myInlineShape, strDIVTag);
                 }
                 else
                 {
-                   CommonUtil.WriteCompressionMsg("\tInvalid TextFrame Div match count. = " + strShapeMatches.Count);
+                   CommonUtil.WriteCompressionMsg("\tInvalid TextFrame Div match count. = " + shapeMatches.Count);
                    WRDException divCountFail = new WRDException(WRDRecoverableExpType.InvalidTextFrameDivMatchCount,
-                      "Count = " + strShapeMatches.Count.ToString());
+                      "Count = " + shapeMatches.Count.ToString());
                    divCountFail.ThrowAndLogIfRequired();
                    return false;
                 }
              }
-             else if (strIDMatches.Count > 0)
+             else if (idMatches.Count > 0)
              {
-                if (strIDMatches.Count == 1)
+                if (idMatches.Count == 1)
                 {
-                   int shapeStart = strIDMatches[0].Index;
+                   int shapeStart = idMatches[0].Index;
                    int shapeEnd = strHTMLPage.IndexOf("</v:shape>", shapeStart);
                    string strShapeTag = strHTMLPage.Substring(shapeStart, shapeEnd - shapeStart);
-                   int strImageTagStart = strShapeTag.IndexOf("<v:imagedata");
-                   string strShapeImage = GetShapeTagFromInternalMatch(shapeStart + strImageTagStart);
+                   int intImageTagStart = strShapeTag.IndexOf("<v:imagedata");
+                   string strShapeImage = GetShapeTagFromInternalMatch(shapeStart + intImageTagStart);
                    // The text runs from the id attribute to the next "</v:shape>". That closing
                    // tag must exist, or Substring throws.
                    SetShapeImagePath(myInlineShape, strShapeTag);
                 }
                 else
                 {
-                   CommonUtil.WriteCompressionMsg("\tInvalid TextFrame VShape match count. = " + strIDMatches.Count);
+                   CommonUtil.WriteCompressionMsg("\tInvalid TextFrame VShape match count. = " + idMatches.Count);
                    WRDException divCountFail = new WRDException(WRDRecoverableExpType.InvalidTextFrameVShapeMatchCount,
-                      "Count = " + strIDMatches.Count.ToString());
+                      "Count = " + idMatches.Count.ToString());
                    divCountFail.ThrowAndLogIfRequired();
                    return false;
                 }
