@@ -26,10 +26,10 @@ namespace JaltaTia.WRDCompLibrary
         private Word.Document wrdCurrentDoc;
         private string strInputFileName;
         private string strOutputFileName;
-        private long lIntialSize;
+        private long lInitialSize;
         private static object missingValue = Type.Missing;
         private static bool stopExecution;
-        private bool inputEqualsOuput;
+        private bool inputEqualsOutput;
         private string strDocName;
         private string strAppDir;
         private int intCurrentCompShapeCount;
@@ -39,7 +39,7 @@ namespace JaltaTia.WRDCompLibrary
         private Word.WdViewType myViewType;
         private int intViewPercentage;
         private bool blShowPicturePlaceHolders;
-        private bool blInCompatibiltyMode;
+        private bool blInCompatibilityMode;
         #endregion
 
         #region Private Properties
@@ -62,7 +62,7 @@ namespace JaltaTia.WRDCompLibrary
 
         internal const float WORD_2007_VERSION = 12;
         internal static bool blAllowKillOfWord = false;
-        internal static bool AllowKillOFWord
+        internal static bool AllowKillOfWord
         {
             set
             {
@@ -138,7 +138,7 @@ namespace JaltaTia.WRDCompLibrary
 
                 // This compares the paths before the copy; strInputFileName is changed by ref in
                 // the next step.
-                inputEqualsOuput = strInputFileName.Equals(strOutputFileName);
+                inputEqualsOutput = strInputFileName.Equals(strOutputFileName);
                 CommonUtil.MakeNotReadOnly(strOutputFileName);
                 #endregion
 
@@ -191,7 +191,7 @@ namespace JaltaTia.WRDCompLibrary
 
                 // This size is taken from the local copy and is the baseline for the reduction
                 // ratio.
-                lIntialSize = CommonUtil.GetFileSizeBytes(strInputFileName);
+                lInitialSize = CommonUtil.GetFileSizeBytes(strInputFileName);
                 strDocName = wrdCurrentDoc.Name;
                 strAppDir = CommonUtil.GetApplicationPath();
                 intCurrentCompShapeCount = 0;
@@ -209,11 +209,11 @@ namespace JaltaTia.WRDCompLibrary
                 // the English caption.
                 if (wrdCurrentDoc.ActiveWindow.Caption.ToLower().Contains("[compatibility mode]"))
                 {
-                    blInCompatibiltyMode = true;
+                    blInCompatibilityMode = true;
                 }
                 else
                 {
-                    blInCompatibiltyMode = false;
+                    blInCompatibilityMode = false;
                 }
 
                 KillIfRequired();
@@ -239,7 +239,7 @@ namespace JaltaTia.WRDCompLibrary
         /// </summary>
         internal WRDCompLibraryResultArgs CompressDocument()
         {
-            if (AllowKillOFWord)
+            if (AllowKillOfWord)
             {
                 CommonUtil.SetProcessPriorityLevel("winword", ProcessPriorityClass.Idle);
             }
@@ -279,8 +279,8 @@ namespace JaltaTia.WRDCompLibrary
                             System.IO.File.Delete(strNewInputInDOC);
                         }
                         object objNewDOCLOC = strNewInputInDOC;
-                        object objSaveFomart = Word.WdSaveFormat.wdFormatDocument;
-                        wrdCurrentDoc.SaveAs(ref objNewDOCLOC, ref objSaveFomart, ref missingValue, ref missingValue,
+                        object objSaveFormat = Word.WdSaveFormat.wdFormatDocument;
+                        wrdCurrentDoc.SaveAs(ref objNewDOCLOC, ref objSaveFormat, ref missingValue, ref missingValue,
                             ref missingValue, ref missingValue, ref missingValue, ref missingValue, ref missingValue,
                             ref missingValue, ref missingValue, ref missingValue, ref missingValue,
                             ref missingValue, ref missingValue, ref missingValue);
@@ -307,13 +307,13 @@ namespace JaltaTia.WRDCompLibrary
 
                     // The dialog killer runs only on Word 12, which shows the key compatibility
                     // box during the HTML save.
-                    if (CompressionConfig.fltWRDVersionNumber == 12)
+                    if (CompressionConfig.fltWRDVersionNumber == WORD_2007_VERSION)
                     {
                         WRDUtilFunctions.AddDocumentIDs(wrdCurrentDoc);
                         objMK = new JaltaTia.CommonLibrary.Compression.MsgBoxKiller(5000);
 
-                        JaltaTia.CommonLibrary.Compression.MsgBoxDetails objMK1 = new JaltaTia.CommonLibrary.Compression.MsgBoxDetails(JaltaTia.CommonLibrary.Compression.MsgBoxType.Key_Compatibility_Check_Box);
-                        objMK.AddMsgBox(objMK1);
+                        JaltaTia.CommonLibrary.Compression.MsgBoxDetails objMKDetails = new JaltaTia.CommonLibrary.Compression.MsgBoxDetails(JaltaTia.CommonLibrary.Compression.MsgBoxType.Key_Compatibility_Check_Box);
+                        objMK.AddMsgBox(objMKDetails);
                         objMK.Start();
                     }
                     #endregion
@@ -533,7 +533,7 @@ namespace JaltaTia.WRDCompLibrary
             // indexable collection limited to the main story is used.
             object objEnd = wrdCurrentDoc.Characters.Last.End;
 
-            Word.Range temp = wrdCurrentDoc.Range(ref objStart, ref objEnd);
+            Word.Range wrdRange = wrdCurrentDoc.Range(ref objStart, ref objEnd);
             int numberOfShapes = 0;
 
             if (wrdCurrentDoc.Shapes.Count > 0)
@@ -542,9 +542,9 @@ namespace JaltaTia.WRDCompLibrary
                 numberOfShapes += wrdCurrentDoc.Shapes.Count;
             }
 
-            if (temp.InlineShapes.Count > 0)
+            if (wrdRange.InlineShapes.Count > 0)
             {
-                aryInlineShapes = temp.InlineShapes;
+                aryInlineShapes = wrdRange.InlineShapes;
             }
 
             if (aryInlineShapes != null)
@@ -589,7 +589,7 @@ namespace JaltaTia.WRDCompLibrary
 
             //NOTE : SETTING INDEXES FOR HEADER/FOOTERS IS MAGIC HERE, AS THE ORDER HTML GENERATION HAS TO BE IN THESE FOLLOW PATTERNS.
 
-            ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+            CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
             bool blFirstHeaderShow = false;
             bool blPrimaryHeaderShow = false;
 
@@ -615,7 +615,7 @@ namespace JaltaTia.WRDCompLibrary
                 // Selecting the range and switching to print view puts Word's seek view into that
                 // header/footer before its shapes are touched.
                 wrdFirstHeader.Range.Select();
-                ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                 HandleHeaderFooter(wrdFirstHeader,
                                     strHFPath,
                                     "First Page Header",
@@ -625,7 +625,7 @@ namespace JaltaTia.WRDCompLibrary
                 //work on first page footer
                 Word.HeaderFooter wrdFirstFooter = myFooter[Word.WdHeaderFooterIndex.wdHeaderFooterFirstPage];
                 wrdFirstFooter.Range.Select();
-                ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                 HandleHeaderFooter(wrdFirstFooter,
                                     strHFPath,
                                     "First Page Footer",
@@ -636,7 +636,7 @@ namespace JaltaTia.WRDCompLibrary
                 // done.
                 try
                 {
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.NextHeaderFooter();
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.NextHeaderFooter();
                 }
                 catch { }
             }
@@ -656,7 +656,7 @@ namespace JaltaTia.WRDCompLibrary
             {
                 Word.HeaderFooter wrdPrimaryHeader = myHeader[Word.WdHeaderFooterIndex.wdHeaderFooterPrimary];
                 wrdPrimaryHeader.Range.Select();
-                ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                 HandleHeaderFooter(wrdPrimaryHeader,
                                     strHFPath,
                                     "Primary Header",
@@ -666,7 +666,7 @@ namespace JaltaTia.WRDCompLibrary
                 //work on primary footer
                 Word.HeaderFooter wrdPrimaryFooter = myFooter[Word.WdHeaderFooterIndex.wdHeaderFooterPrimary];
                 wrdPrimaryFooter.Range.Select();
-                ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                 HandleHeaderFooter(wrdPrimaryFooter,
                                     strHFPath,
                                     "Primary Footer",
@@ -678,20 +678,20 @@ namespace JaltaTia.WRDCompLibrary
                 bool blNextHeaderFooterFound = true;
                 try
                 {
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.NextHeaderFooter();
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.NextHeaderFooter();
                 }
                 catch { blNextHeaderFooterFound = false; }
 
                 //EP Header : eg :  <div style="mso-element:alt-header" id=eh1> + document header 3
                 if (blNextHeaderFooterFound &&
-                    (((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.SeekView == Word.WdSeekView.wdSeekEvenPagesHeader ||
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.SeekView == Word.WdSeekView.wdSeekEvenPagesFooter))
+                    (CompressionConfig.wrdActiveDocument.ActiveWindow.View.SeekView == Word.WdSeekView.wdSeekEvenPagesHeader ||
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.SeekView == Word.WdSeekView.wdSeekEvenPagesFooter))
                 {
                     //work on even page header
                     Word.HeaderFooter wrdEvenHeader = myHeader[Word.WdHeaderFooterIndex.wdHeaderFooterEvenPages];
                     wrdEvenHeader.Range.Select();
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                     HandleHeaderFooter(wrdEvenHeader,
                                             strHFPath,
                                             "Even Page Header",
@@ -701,7 +701,7 @@ namespace JaltaTia.WRDCompLibrary
                     //work on even page footer
                     Word.HeaderFooter wrdEventFooter = myFooter[Word.WdHeaderFooterIndex.wdHeaderFooterEvenPages];
                     wrdEventFooter.Range.Select();
-                    ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+                    CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
                     HandleHeaderFooter(wrdEventFooter,
                                             strHFPath,
                                             "Even Page Footer",
@@ -714,8 +714,8 @@ namespace JaltaTia.WRDCompLibrary
             // Toggling normal then print view leaves the window in print view after header/footer
             // work.
             System.GC.Collect();
-            ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdNormalView;
-            ((Word.Document)CompressionConfig.wrdActiveDocument).ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
+            CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdNormalView;
+            CompressionConfig.wrdActiveDocument.ActiveWindow.View.Type = Word.WdViewType.wdPrintView;
         }
 
         /// <summary>
@@ -755,16 +755,14 @@ namespace JaltaTia.WRDCompLibrary
         {
             CommonUtil.WriteCompressionMsg("\r\n\r\n" + strHeaderFooterName);
 
-            string strIdentStart = strHFSectionStartIdent;
-
             string strFullHTML = CommonUtil.ReadHTMLFile(strHTMLIndexPath);
             // A missing ident gives -1 and the header/footer is skipped with no shape work and no
             // error.
-            int intStartHFIndex = strFullHTML.IndexOf(strIdentStart);
+            int intStartHFIndex = strFullHTML.IndexOf(strHFSectionStartIdent);
 
             if (intStartHFIndex != -1)
             {
-                intStartHFIndex += strIdentStart.Length;
+                intStartHFIndex += strHFSectionStartIdent.Length;
                 int intEndHFIndex = FindHFEnd(strFullHTML, intStartHFIndex);
 
                 // The opening ident is skipped, so the extracted fragment holds only the inner
@@ -910,7 +908,7 @@ namespace JaltaTia.WRDCompLibrary
                 object objFormat = WdSaveFormat.wdFormatDocument;
 
                 // Word 12 and later can write DOCX; older versions always save as .doc.
-                if (CompressionConfig.fltWRDVersionNumber >= 12)//testing for post 12
+                if (CompressionConfig.fltWRDVersionNumber >= WORD_2007_VERSION)//testing for post 12
                 {
                     //If Input is docx, ensure output is DOCX:
                     if (System.IO.Path.GetExtension(CompressionConfig.InputDocument).ToLower() == ".docx")
@@ -924,7 +922,7 @@ namespace JaltaTia.WRDCompLibrary
 
                         // A document in compatibility mode is not converted, but is still saved in
                         // the default (DOCX) format.
-                        if (blInCompatibiltyMode == false)
+                        if (blInCompatibilityMode == false)
                         {
                             CommonUtil.InvokeMethodOnObject(wrdCurrentDoc, "Convert");
                         }
@@ -944,9 +942,9 @@ namespace JaltaTia.WRDCompLibrary
                     ref missingValue, ref missingValue, ref missingValue, ref missingValue,
                     ref missingValue, ref missingValue, ref missingValue);
 
-                resArgs.OldFileLength = lIntialSize;
+                resArgs.OldFileLength = lInitialSize;
                 resArgs.NewFileLength = CommonUtil.GetFileSizeBytes(strOutputFileName);
-                resArgs.Reduction = CommonUtil.GetCompressionRatio(lIntialSize, resArgs.NewFileLength);
+                resArgs.Reduction = CommonUtil.GetCompressionRatio(lInitialSize, resArgs.NewFileLength);
 
                 // Example: 1000 bytes in and 1030 bytes out is about -3, which falls back to the
                 // original; 1020 bytes out is about -2 and is kept. This assumes
@@ -977,10 +975,7 @@ namespace JaltaTia.WRDCompLibrary
         {
             string splProperty = "WordPacKIT_CompDate";
 
-            string strOutput;
-
-            strOutput = CommonUtil.GetCustomProperty(docCurrentDoc.CustomDocumentProperties, splProperty);
-            return strOutput;
+            return CommonUtil.GetCustomProperty(docCurrentDoc.CustomDocumentProperties, splProperty);
         }
         /// <summary>
         /// Stores the current time as an OLE date number string; ContinueCompression parses it back
@@ -1006,10 +1001,7 @@ namespace JaltaTia.WRDCompLibrary
         {
             string splProperty = "WordPacKIT_CompLevel";
 
-            string strOutput;
-
-            strOutput = CommonUtil.GetCustomProperty(docCurrentDoc.CustomDocumentProperties, splProperty);
-            return strOutput;
+            return CommonUtil.GetCustomProperty(docCurrentDoc.CustomDocumentProperties, splProperty);
         }
 
         private void SetCompLevel(Word.Document docCurrentDoc, int cLevel, String strVersion)
@@ -1042,7 +1034,7 @@ namespace JaltaTia.WRDCompLibrary
             object asTemplate = false;
 
             CompressionConfig.wrdTempDocument = wrdApp.Documents.Add(ref objNew, ref objVisible, ref objNewType, ref asTemplate);
-            if (CompressionConfig.fltWRDVersionNumber >= 12)
+            if (CompressionConfig.fltWRDVersionNumber >= WORD_2007_VERSION)
             {
                 CompressionConfig.wrdTempDocumentGroupedShapes = wrdApp.Documents.Add(ref objNew, ref objVisible, ref objNewType, ref asTemplate);
             }
@@ -1060,7 +1052,7 @@ namespace JaltaTia.WRDCompLibrary
                 CompressionConfig.wrdTempDocument = null;
             }
 
-            if (CompressionConfig.fltWRDVersionNumber >= 12 && CompressionConfig.wrdTempDocumentGroupedShapes != null)
+            if (CompressionConfig.fltWRDVersionNumber >= WORD_2007_VERSION && CompressionConfig.wrdTempDocumentGroupedShapes != null)
             {
                 CompressionConfig.wrdTempDocumentGroupedShapes.Close(ref objOption,ref objMissing,ref objMissing);
                 CompressionConfig.wrdTempDocumentGroupedShapes = null;

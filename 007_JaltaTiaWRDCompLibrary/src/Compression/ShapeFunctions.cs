@@ -104,16 +104,16 @@ namespace JaltaTia.WRDCompLibrary.Compression
         /// <summary>
         /// Compresses Background Images using ICL Wrapper
         /// </summary>
-        /// <param name="slideBack">Office Shape object that represents the background picture</param>
+        /// <param name="docBackground">Office Shape object that represents the background picture</param>
         /// <param name="currentDoc">Office active Document</param>
-        internal static void CompressBackground(Word.Shape slideBack, Word.Document currentDoc)
+        internal static void CompressBackground(Word.Shape docBackground, Word.Document currentDoc)
         {
-            if (slideBack.Fill.Type == Microsoft.Office.Core.MsoFillType.msoFillPicture)
+            if (docBackground.Fill.Type == Microsoft.Office.Core.MsoFillType.msoFillPicture)
             {
                 // get orginal image path
                 string strOriginalImagePath;
 
-                strOriginalImagePath = GetTagInfo(slideBack);
+                strOriginalImagePath = GetTagInfo(docBackground);
 
                 if (strOriginalImagePath != "")
                 {
@@ -143,8 +143,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
                     {
                         // The fill is reset to solid before the new picture is loaded, so the
                         // picture fill starts from a clean state.
-                        slideBack.Fill.Solid();
-                        slideBack.Fill.UserPicture(resultArgs.OutputFilename);
+                        docBackground.Fill.Solid();
+                        docBackground.Fill.UserPicture(resultArgs.OutputFilename);
                         CommonUtil.WriteCompressionMsg("\tInserting Comp");
                     }
                     else
@@ -282,8 +282,6 @@ namespace JaltaTia.WRDCompLibrary.Compression
                     }
                     else
                     {
-                        // This assignment is overwritten by the next line.
-                        myReturnShape = aShape;
                         myReturnShape = InsertInlineShape(aShape, myShapeColl, myProperties, strFinalPath);
                     }
 
@@ -355,7 +353,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             oldShape.Delete();
             Word.Shape newShape;
             newShape = oldCollection.AddPicture(strFinalPath, ref linkToFile, ref saveWithDocument, ref left, ref top, ref width, ref height, ref anchorRange);
-            if (CompressionConfig.fltWRDVersionNumber >= 12.0 && vwCurrentLocation == Word.WdSeekView.wdSeekMainDocument)
+            if (CompressionConfig.fltWRDVersionNumber >= WRDCompInterface.WORD_2007_VERSION && vwCurrentLocation == Word.WdSeekView.wdSeekMainDocument)
             {
                 try
                 {
@@ -569,8 +567,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             float fullSizeHeight = shapeToScale.Height * 10;      // points
 
             // decide if will be scaled, based on current compression level wire
-            float widthRatio = (float)Math.Round((double)(currentShapeWidth / fullSizeWidth), 2);
-            float heightRatio = (float)Math.Round((double)(currentShapeHeight / fullSizeHeight), 2);
+            float widthRatio = (float)Math.Round(currentShapeWidth / fullSizeWidth, 2);
+            float heightRatio = (float)Math.Round(currentShapeHeight / fullSizeHeight, 2);
             // A displayed size over 350 times the measured full size means the measurement failed,
             // so the picture is left as it is.
             if (widthRatio > 350 || heightRatio > 350)
@@ -581,14 +579,14 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 return;
             }
 
-            // Despite its name, this is the points-to-pixels factor for both axes. Example: 96 dpi
+            // The points-to-pixels factor for both axes. Example: 96 dpi
             // / 72 = 1.333, so 720 pt becomes 960 px.
-            float transformHeight = origDPI / 72f;
-            float transformedWidth = fullSizeWidth * transformHeight;
-            float transformedHeight = fullSizeHeight * transformHeight;
+            float dpiConst = origDPI / 72f;
+            float transformedWidth = fullSizeWidth * dpiConst;
+            float transformedHeight = fullSizeHeight * dpiConst;
 
-            widthRatio = (float)Math.Round((double)(currentShapeWidth / transformedWidth), 2);
-            heightRatio = (float)Math.Round((double)(currentShapeHeight / transformedHeight), 2);
+            widthRatio = (float)Math.Round(currentShapeWidth / transformedWidth, 2);
+            heightRatio = (float)Math.Round(currentShapeHeight / transformedHeight, 2);
             float newShapeWidth = 0f;
             float newShapeHeight = 0f;
             // Threshold: Standard 0.60, High 0.75, Extreme 1.0. Example: a picture shown at 144 pt
@@ -625,18 +623,18 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 // get cropped picture format
                 float resizeRatioWidth = newShapeWidth / transformedWidth;
                 float resizeRatioHeight = newShapeHeight / transformedHeight;
-                int imgCropLeft = (int)Math.Round(currentCroppedData.CropLeft * transformHeight * resizeRatioWidth);
-                int imgCropTop = (int)Math.Round(currentCroppedData.CropTop * transformHeight * resizeRatioHeight);
-                int imgCropWidth = (int)Math.Round((transformedWidth - (currentCroppedData.CropLeft * transformHeight + currentCroppedData.CropRight * transformHeight)) * resizeRatioWidth);
-                int imgCropHeight = (int)Math.Round((transformedHeight - (currentCroppedData.CropTop * transformHeight + currentCroppedData.CropBottom * transformHeight)) * resizeRatioHeight);
+                int imgCropLeft = (int)Math.Round(currentCroppedData.CropLeft * dpiConst * resizeRatioWidth);
+                int imgCropTop = (int)Math.Round(currentCroppedData.CropTop * dpiConst * resizeRatioHeight);
+                int imgCropWidth = (int)Math.Round((transformedWidth - (currentCroppedData.CropLeft * dpiConst + currentCroppedData.CropRight * dpiConst)) * resizeRatioWidth);
+                int imgCropHeight = (int)Math.Round((transformedHeight - (currentCroppedData.CropTop * dpiConst + currentCroppedData.CropBottom * dpiConst)) * resizeRatioHeight);
 
                 myResizeInfo.UnCroppedRegion = new Rectangle(imgCropLeft, imgCropTop, imgCropWidth, imgCropHeight);
 
             }
             // Rounding to whole pixels comes after the crop maths, so the crop uses the unrounded
             // scale ratios.
-            newShapeWidth = (float)Math.Round((double)newShapeWidth, 0);
-            newShapeHeight = (float)Math.Round((double)newShapeHeight, 0);
+            newShapeWidth = (float)Math.Round(newShapeWidth, 0);
+            newShapeHeight = (float)Math.Round(newShapeHeight, 0);
             myResizeInfo.NewSize = new Size((int)newShapeWidth, (int)newShapeHeight);
 
             TidyUpShapeScaling(shapeToScale);
@@ -760,7 +758,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
 
             // use DPI ratio to calculate full size
 
-            float origDPI = (float)origImage.HorizontalResolution;
+            float origDPI = origImage.HorizontalResolution;
             float fullPointSize = 72f;
             float currentShapeWidth = newShape.Width;     // points
             float currentShapeHeight = newShape.Height;   // points
@@ -833,8 +831,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
 
             // check the full size is plausible
-            float widthRatio = (float)Math.Round((double)(currentShapeWidth / origShapeWidth), 2);
-            float heightRatio = (float)Math.Round((double)(currentShapeHeight / origShapeHeight), 2);
+            float widthRatio = (float)Math.Round(currentShapeWidth / origShapeWidth, 2);
+            float heightRatio = (float)Math.Round(currentShapeHeight / origShapeHeight, 2);
             if (widthRatio > 350 || heightRatio > 350)
             {
                 CommonUtil.WriteCompressionMsg("\tInvalid Full Size");
@@ -850,8 +848,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             // decide if will be scaled, based on current compression level
 
             // check percentages and settings levels
-            widthRatio = (float)Math.Round((double)(currentShapeWidth / origShapeWidth), 2);
-            heightRatio = (float)Math.Round((double)(currentShapeHeight / origShapeHeight), 2);
+            widthRatio = (float)Math.Round(currentShapeWidth / origShapeWidth, 2);
+            heightRatio = (float)Math.Round(currentShapeHeight / origShapeHeight, 2);
             float newShapeWidth = 0f;
             float newShapeHeight = 0f;
             float levelThreshold = GetScalingThreshold(CompressionConfig.CompressionLevel);
@@ -885,7 +883,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 // Before Word 12, when the worked-out full size differs by more than 5% from the
                 // file's pixels, the crop shown in the dialog is read from the original picture.
                 // The API crop values are not used in that case.
-                if (IsInlineDimLimited(origShapeWidth, origShapeHeight, origImage) && CompressionConfig.fltWRDVersionNumber < 12)
+                if (IsInlineDimLimited(origShapeWidth, origShapeHeight, origImage) && CompressionConfig.fltWRDVersionNumber < WRDCompInterface.WORD_2007_VERSION)
                 {
                     CommonUtil.WriteCompressionMsg("\tLimited");
                     croppingUsed = GetLimitedCropData(aShapeToScale);
@@ -918,11 +916,11 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 // these ratios and the image DPI.
                 myResizeInfo.fltHeightScaleRatio = heightScaleRatio;
                 myResizeInfo.fltWidthScaleRatio = widthScaleRatio;
-                myResizeInfo.intOriginalImageDPI = origDPI;
+                myResizeInfo.fltOriginalImageDPI = origDPI;
             }
 
-            newShapeWidth = (float)Math.Round((double)newShapeWidth, 0);
-            newShapeHeight = (float)Math.Round((double)newShapeHeight, 0);
+            newShapeWidth = (float)Math.Round(newShapeWidth, 0);
+            newShapeHeight = (float)Math.Round(newShapeHeight, 0);
 
             myResizeInfo.NewSize = new Size((int)newShapeWidth, (int)newShapeHeight);
             TidyUpInlineScaling(newShape);
@@ -980,10 +978,10 @@ namespace JaltaTia.WRDCompLibrary.Compression
             Word.Dialog dlg = ((Word._Application)aShape.Application).Dialogs.Item(Word.WdWordDialog.wdDialogFormatPicture);
             dlg.Update();
 
-            visiblePictureFormat.CropBottom = ExtractDimenstionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropBottom"));
-            visiblePictureFormat.CropTop = ExtractDimenstionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropTop"));
-            visiblePictureFormat.CropRight = ExtractDimenstionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropRight"));
-            visiblePictureFormat.CropLeft = ExtractDimenstionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropLeft"));
+            visiblePictureFormat.CropBottom = ExtractDimensionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropBottom"));
+            visiblePictureFormat.CropTop = ExtractDimensionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropTop"));
+            visiblePictureFormat.CropRight = ExtractDimensionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropRight"));
+            visiblePictureFormat.CropLeft = ExtractDimensionsFromObject(ShapeFunctions.GetPropertyFromDialog(dlg, "CropLeft"));
             return visiblePictureFormat;
         }
 
@@ -992,7 +990,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
         /// </summary>
         /// <param name="aCroppedAmount">Object returned from dialog - Measured in Points</param>
         /// <returns>float of cropped amount</returns>
-        private static float ExtractDimenstionsFromObject(Object aCroppedAmount)
+        private static float ExtractDimensionsFromObject(Object aCroppedAmount)
         {
             string strMeasureUnit = " pt";
             string strObj = aCroppedAmount.ToString();
@@ -1010,7 +1008,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
         /// <returns>Bool - Is a value within the 2007 Range</returns>
         private static bool IsCropData2007Compatible(PictureFormatProperties myCroppedData)
         {
-            if (CompressionConfig.fltWRDVersionNumber >= 12)
+            if (CompressionConfig.fltWRDVersionNumber >= WRDCompInterface.WORD_2007_VERSION)
             {
                 if (!IsCropValueAllowed(myCroppedData.CropBottom))
                 {
@@ -1076,8 +1074,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             // Height over width of the image. Used so that the new height keeps the image's shape,
             // not the frame's.
             float origRatio = origHeight / origWidth;
-            float widthRatio = (float)Math.Round((double)(currentWidth / origWidth), 2);
-            float heightRatio = (float)Math.Round((double)(currentHeight / origHeight), 2);
+            float widthRatio = (float)Math.Round(currentWidth / origWidth, 2);
+            float heightRatio = (float)Math.Round(currentHeight / origHeight, 2);
             // decide if will be scaled, based on current compression level wire
             float newWidth = 0f;
             float newHeight = 0f;
@@ -1095,8 +1093,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
             // Side effect: sets the shared output DPI to 72 for this and all later processing.
             CompressionConfig.OutputImageDPI = 72;
-            newWidth = (float)Math.Round((double)newWidth, 0);
-            newHeight = (float)Math.Round((double)newHeight, 0);
+            newWidth = (float)Math.Round(newWidth, 0);
+            newHeight = (float)Math.Round(newHeight, 0);
             return new Size((int)newWidth, (int)newHeight);
         }
 
@@ -1114,8 +1112,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             float origWidth = origImage.Width;
             float origHeight = origImage.Height;
             float origRatio = origHeight / origWidth;
-            float widthRatio = (float)Math.Round((double)(currentWidth / origWidth), 2);
-            float heightRatio = (float)Math.Round((double)(currentHeight / origHeight), 2);
+            float widthRatio = (float)Math.Round(currentWidth / origWidth, 2);
+            float heightRatio = (float)Math.Round(currentHeight / origHeight, 2);
             // decide if will be scaled, based on current compression level wire
             float newWidth = 0f;
             float newHeight = 0f;
@@ -1132,8 +1130,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 newHeight = origHeight;
             }
             CompressionConfig.OutputImageDPI = 72;
-            newWidth = (float)Math.Round((double)newWidth, 0);
-            newHeight = (float)Math.Round((double)newHeight, 0);
+            newWidth = (float)Math.Round(newWidth, 0);
+            newHeight = (float)Math.Round(newHeight, 0);
             return new Size((int)newWidth, (int)newHeight);
         }
 
@@ -1141,21 +1139,21 @@ namespace JaltaTia.WRDCompLibrary.Compression
         /// Method to scale background images
         /// </summary>
         /// <param name="strOriginalImagePath">Original path to image stored on disk</param>
-        /// <param name="slideBack">Office Shape object</param>
+        /// <param name="docBackground">Office Shape object</param>
         /// <param name="currentDoc">Office active Document</param>
         /// <returns></returns>
-        private static Size ScaleBackground(string strOriginalImagePath, Word.Shape slideBack, Word.Document currentDoc)
+        private static Size ScaleBackground(string strOriginalImagePath, Word.Shape docBackground, Word.Document currentDoc)
         {
             Bitmap origImage = ICL.ICL.LoadImageFromFile(strOriginalImagePath);
 
             CompressionConfig.OutputImageDPI = 72;
             float imgWidth = origImage.Width;
             float imgHeight = origImage.Height;
-            float slideWidth = currentDoc.PageSetup.PageWidth;        // points
-            float slideHeight = currentDoc.PageSetup.PageHeight;      // points
+            float pageWidth = currentDoc.PageSetup.PageWidth;        // points
+            float pageHeight = currentDoc.PageSetup.PageHeight;      // points
 
-            float widthRatio = slideWidth / imgWidth;
-            float heightRatio = slideHeight / imgHeight;
+            float widthRatio = pageWidth / imgWidth;
+            float heightRatio = pageHeight / imgHeight;
             float levelThreshold = GetScalingThreshold(CompressionConfig.CompressionLevel);
             float reductionConst = 1 / levelThreshold;
 
@@ -1165,8 +1163,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             // decide if will be scaled, based on current compression level
             if (widthRatio < levelThreshold && heightRatio < levelThreshold)
             {
-                newWidth = slideWidth * reductionConst;
-                newHeight = slideHeight * reductionConst;
+                newWidth = pageWidth * reductionConst;
+                newHeight = pageHeight * reductionConst;
             }
             else
             {
@@ -1175,8 +1173,8 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
 
             // Rounded to 2 places and then truncated by the int cast, so 1019.99 becomes 1019.
-            newWidth = (float)Math.Round((double)newWidth, 2);
-            newHeight = (float)Math.Round((double)newHeight, 2);
+            newWidth = (float)Math.Round(newWidth, 2);
+            newHeight = (float)Math.Round(newHeight, 2);
             return new Size((int)newWidth, (int)newHeight);
         }
 
@@ -1512,24 +1510,20 @@ namespace JaltaTia.WRDCompLibrary.Compression
         {
             float[] HeightRange;
             HeightRange = new float[] { flt500Height, flt250Height, flt100Height, flt50Height, flt25Height, flt10Height };
-            float tempVal;
             foreach (float hRange in HeightRange)
             {
-                tempVal = hRange;
-                if (tempVal < fltLowestHeight)
+                if (hRange < fltLowestHeight)
                 {
-                    fltLowestHeight = tempVal;
+                    fltLowestHeight = hRange;
                 }
             }
             float[] WidthRange;
             WidthRange = new float[] { flt500Width, flt250Width, flt100Width, flt50Width, flt25Width, flt10Width };
-            float tempWVal;
             foreach (float wRange in WidthRange)
             {
-                tempWVal = wRange;
-                if (tempWVal < fltLowestWidth)
+                if (wRange < fltLowestWidth)
                 {
-                    fltLowestWidth = tempWVal;
+                    fltLowestWidth = wRange;
                 }
             }
             // The zoom only follows the height. The width may come from a different zoom.
@@ -1636,7 +1630,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
 
         private static float GetLowerFloatValue(float fltOriginal)
         {
-            return (float)Math.Floor((double)fltOriginal);
+            return (float)Math.Floor(fltOriginal);
         }
 
         /// <summary>
@@ -2199,7 +2193,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
             else if (!myResizeInfo.IsEmpty)
             {
-                float w = myResizeInfo.intOriginalImageDPI / args.OutputDPI;
+                float w = myResizeInfo.fltOriginalImageDPI / args.OutputDPI;
                 myPicFormat.CropLeft = myPicFormat.CropLeft * w * myResizeInfo.fltWidthScaleRatio;
             }
             if (myPicFormat.CropBottom >= 0)
@@ -2208,7 +2202,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
             else if (!myResizeInfo.IsEmpty)
             {
-                float h = myResizeInfo.intOriginalImageDPI / args.OutputDPI;
+                float h = myResizeInfo.fltOriginalImageDPI / args.OutputDPI;
                 myPicFormat.CropBottom = myPicFormat.CropBottom * h * myResizeInfo.fltHeightScaleRatio;
             }
             if (myPicFormat.CropRight >= 0)
@@ -2217,7 +2211,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
             else if (!myResizeInfo.IsEmpty)
             {
-                float w = myResizeInfo.intOriginalImageDPI / args.OutputDPI;
+                float w = myResizeInfo.fltOriginalImageDPI / args.OutputDPI;
                 myPicFormat.CropRight = myPicFormat.CropRight * w * myResizeInfo.fltWidthScaleRatio;
             }
             if (myPicFormat.CropTop >= 0)
@@ -2226,7 +2220,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             }
             else if (!myResizeInfo.IsEmpty)
             {
-                float h = myResizeInfo.intOriginalImageDPI / args.OutputDPI;
+                float h = myResizeInfo.fltOriginalImageDPI / args.OutputDPI;
                 myPicFormat.CropTop = myPicFormat.CropTop * h * myResizeInfo.fltHeightScaleRatio;
             }
         }
@@ -2257,19 +2251,19 @@ namespace JaltaTia.WRDCompLibrary.Compression
 
             if (aShape.Width != myShapePosInfo.width)
             {
-                aShape.Width = (float)myShapePosInfo.width;
+                aShape.Width = myShapePosInfo.width;
             }
             if (aShape.Height != myShapePosInfo.height)
             {
-                aShape.Height = (float)myShapePosInfo.height;
+                aShape.Height = myShapePosInfo.height;
             }
             if (aShape.Top != myShapePosInfo.topPos)
             {
-                aShape.Top = (float)myShapePosInfo.topPos;
+                aShape.Top = myShapePosInfo.topPos;
             }
             if (aShape.Left != myShapePosInfo.leftPos)
             {
-                aShape.Left = (float)myShapePosInfo.leftPos;
+                aShape.Left = myShapePosInfo.leftPos;
             }
 
             aShape.LockAspectRatio = Microsoft.Office.Core.MsoTriState.msoTrue;
@@ -3077,7 +3071,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             {
                 if (aShape is Word.InlineShape)
                 {
-                    if (CompressionConfig.fltWRDVersionNumber >= 12.0)
+                    if (CompressionConfig.fltWRDVersionNumber >= WRDCompInterface.WORD_2007_VERSION)
                     {
                         Word.InlineShape ilsShape = (Word.InlineShape)aShape;
                         Object objThreeD = CommonUtil.GetPropertyFromObject(ilsShape, "ThreeD");
@@ -3107,7 +3101,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
             {
                 if (aShape is Word.InlineShape)
                 {
-                    if (CompressionConfig.fltWRDVersionNumber >= 12.0)
+                    if (CompressionConfig.fltWRDVersionNumber >= WRDCompInterface.WORD_2007_VERSION)
                     {
                         Word.InlineShape ilsShape = (Word.InlineShape)aShape;
                         Object objShadow = CommonUtil.GetPropertyFromObject(ilsShape, "Shadow");
@@ -3188,8 +3182,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
         public static Object SetPropertyFromDialog(Word.Dialog dlg, string memberName, Object[] args)
         {
             Type info = dlg.GetType();
-            Object outObj = info.InvokeMember(memberName, BindingFlags.SetProperty, null, dlg, args);
-            return outObj;
+            return info.InvokeMember(memberName, BindingFlags.SetProperty, null, dlg, args);
         }
 
         /// <summary>
@@ -3198,8 +3191,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
         public static object SetPropertyFromDialog(Word.Dialog dlg, string memberName, string strValue)
         {
             Type type = dlg.GetType();
-            object res = type.InvokeMember(memberName, BindingFlags.SetProperty, null, dlg, new object[] { strValue });
-            return res;
+            return type.InvokeMember(memberName, BindingFlags.SetProperty, null, dlg, new object[] { strValue });
         }
         #endregion
 

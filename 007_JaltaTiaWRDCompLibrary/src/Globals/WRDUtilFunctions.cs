@@ -258,12 +258,12 @@ namespace JaltaTia.WRDCompLibrary.Globals
 
         #region Compression Functions
 
-        internal static void ScanHTMLAndCompressDocument(string strHTMLSlidePath, object aryOriginalShapes, Word.Shapes shapesCollection, Word.InlineShapes inlineShapesCollection,
+        internal static void ScanHTMLAndCompressDocument(string strHTMLPagePath, object aryOriginalShapes, Word.Shapes shapesCollection, Word.InlineShapes inlineShapesCollection,
                                 Word.Document docCurrentDoc, ShapeIntEventDelegate mtdShapeCountEvent, ShapeEventDelegate mtdShapeCompEvent, Word.WdSeekView vwCurrentLocation)
         {
             string strHtmlFolderPath = CompressionConfig.OutputHTMLFolder;
-            string strHTMLPage = CommonUtil.ReadHTMLFile(strHTMLSlidePath);
-            string strSlideFolder = CommonUtil.GetFileOrFolderName(strHTMLSlidePath);
+            string strHTMLPage = CommonUtil.ReadHTMLFile(strHTMLPagePath);
+            string strPageFolder = CommonUtil.GetFileOrFolderName(strHTMLPagePath);
 
             int intShapePictureCount = 0;
             int intInlinePictureCount = 0;
@@ -546,9 +546,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
         /// </summary>
         static Word.WdSeekView SetView(Word.WdSeekView wdSeekView)
         {
-            Word.WdSeekView CurrentSeekView = wdSeekView;
-
-            switch (CurrentSeekView)
+            switch (wdSeekView)
             {
                 case Word.WdSeekView.wdSeekPrimaryHeader:
                 case Word.WdSeekView.wdSeekFirstPageHeader:
@@ -619,10 +617,10 @@ namespace JaltaTia.WRDCompLibrary.Globals
                     // Put clipboard back the way it was.
                     myClipboardWrap.SetData();
 
-                    object f = 1;
+                    object index = 1;
                     // The pasted text frame is assumed to be the first shape in the temp document.
                     // The temp document is expected to be empty apart from this paste.
-                    myTextFrameParentTemp = (Word.Shape)CompressionConfig.wrdTempDocument.Content.ShapeRange.Item(ref f);
+                    myTextFrameParentTemp = CompressionConfig.wrdTempDocument.Content.ShapeRange.Item(ref index);
                     // A trailing space is added to the frame's text range. After this, each inline
                     // picture is found again by its stored ID and is not reused from the earlier
                     // loop.
@@ -817,32 +815,32 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         myClipboardWrap.SetData();
                         myClipboardWrap = null;
 
-                        object o = 1;
-                        Word.Shape myCopyedShape = (Word.Shape)CompressionConfig.wrdTempDocumentGroupedShapes.Content.ShapeRange.Item(ref o);
+                        object index = 1;
+                        Word.Shape myCopiedShape = CompressionConfig.wrdTempDocumentGroupedShapes.Content.ShapeRange.Item(ref index);
                         // The parser matches shapes to HTML images by shape ID. The pasted copy
                         // and each of its parts get new IDs, so those matches are moved onto the
                         // copy before the copy is processed. The parts are paired by index in
                         // GroupItems, which relies on the paste keeping the item order.
-                        SwapHTMLParserIDs(myWRDParser, myGroupedShape, myCopyedShape);
+                        SwapHTMLParserIDs(myWRDParser, myGroupedShape, myCopiedShape);
                         
                         CommonUtil.WriteCompressionMsg("\tUngrouping");
                         CompressionConfig.wrdActiveDocument.UndoClear();
                         CompressionConfig.wrdTempDocumentGroupedShapes.UndoClear();
                         CompressionConfig.wrdTempDocumentGroupedShapes.Activate();
 
-                        Word.Document temp = CompressionConfig.wrdActiveDocument;
+                        Word.Document wrdMainDocument = CompressionConfig.wrdActiveDocument;
                         // wrdActiveDocument is swapped to the temp document for the duration of
                         // the ungroup. Helpers read it to call UndoClear, Repaginate and Undo, so
-                        // those calls must land on the temp document. It is restored from temp
+                        // those calls must land on the temp document. It is restored from wrdMainDocument
                         // right after, and the main document's window is made active again, also
                         // when an exception ends the ungroup.
                         CompressionConfig.wrdActiveDocument = CompressionConfig.wrdTempDocumentGroupedShapes;
                         try
                         {
-                            myCopyedShape = (Word.Shape)UngroupCompressRegroupGroupedShape((Word.Shape)myCopyedShape, CompressionConfig.wrdTempDocumentGroupedShapes.Shapes, myWRDParser);
+                            myCopiedShape = (Word.Shape)UngroupCompressRegroupGroupedShape(myCopiedShape, CompressionConfig.wrdTempDocumentGroupedShapes.Shapes, myWRDParser);
                             // A copy that CheckGroupBehavior's undo has left stale throws here,
                             // while the original group is still in place.
-                            myCopyedShape.Select(ref missing);
+                            myCopiedShape.Select(ref missing);
                             // The original group is deleted from the main document only after the
                             // copy has been compressed. If compression throws before this line,
                             // the original stays in place.
@@ -851,8 +849,8 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         }
                         finally
                         {
-                            CompressionConfig.wrdActiveDocument = temp;
-                            temp.ActiveWindow.Activate();
+                            CompressionConfig.wrdActiveDocument = wrdMainDocument;
+                            wrdMainDocument.ActiveWindow.Activate();
                         }
 
                         CommonUtil.WriteCompressionMsg("\tCutting");
@@ -861,7 +859,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         myClipboardWrap = new ClipboardWrapper();
                         myClipboardWrap.GetData();
 
-                        myCopyedShape.Select(ref missing);
+                        myCopiedShape.Select(ref missing);
                         CompressionConfig.wrdTempDocumentGroupedShapes.Application.Selection.Copy();
                         CompressionConfig.wrdActiveDocument.ActiveWindow.Activate();
                         CompressionConfig.wrdActiveDocument.Application.Selection.Paste();
@@ -871,7 +869,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
                         // The pasted group becomes the current selection, so its first shape is
                         // taken from there. Its position is then restored from the values captured
                         // before the copy.
-                        myGroupedShape = CompressionConfig.wrdActiveDocument.Application.Selection.ShapeRange.Item(ref o);
+                        myGroupedShape = CompressionConfig.wrdActiveDocument.Application.Selection.ShapeRange.Item(ref index);
                         ShapeFunctions.SetShapePosition(myGroupedShape, myShapePosInfo);
                         CompressionConfig.wrdTempDocumentGroupedShapes.UndoClear();
                         CompressionConfig.wrdActiveDocument.UndoClear();
@@ -1006,15 +1004,15 @@ namespace JaltaTia.WRDCompLibrary.Globals
             return myGroupedShape;
         }
 
-        static void SwapHTMLParserIDs(WRDHTMLParser myWRDParser, Word.Shape origShape, Word.Shape copyedShape)
+        static void SwapHTMLParserIDs(WRDHTMLParser myWRDParser, Word.Shape origShape, Word.Shape copiedShape)
         {
-            myWRDParser.ReplaceShapeMatchID(origShape, copyedShape);
+            myWRDParser.ReplaceShapeMatchID(origShape, copiedShape);
             for (int i = 1; i <= origShape.GroupItems.Count; i++)
             {
-                object a = i;
-                Word.Shape origShapePart = origShape.GroupItems.Item(ref a);
-                Word.Shape copyedShapePart = copyedShape.GroupItems.Item(ref a);
-                myWRDParser.ReplaceShapeMatchID(origShapePart, copyedShapePart);
+                object index = i;
+                Word.Shape origShapePart = origShape.GroupItems.Item(ref index);
+                Word.Shape copiedShapePart = copiedShape.GroupItems.Item(ref index);
+                myWRDParser.ReplaceShapeMatchID(origShapePart, copiedShapePart);
             }
         }
 
@@ -1031,8 +1029,8 @@ namespace JaltaTia.WRDCompLibrary.Globals
             // those undos can reach.
             if (myGroupedShape.Width != myGroupedProp.PosInfo.width || myGroupedShape.Height != myGroupedProp.PosInfo.height)
             {
-                object one = 100;
-                CompressionConfig.wrdActiveDocument.Undo(ref one);
+                object undoTimes = 100;
+                CompressionConfig.wrdActiveDocument.Undo(ref undoTimes);
                 return false;
             }
 
@@ -1047,8 +1045,8 @@ namespace JaltaTia.WRDCompLibrary.Globals
             {
                 for (int pos = 0; pos < myShape.CanvasItems.Count; pos++)
                 {
-                    object e = pos + 1;
-                    Word.Shape tempShape = myShape.CanvasItems.Item(ref e);
+                    object index = pos + 1;
+                    Word.Shape tempShape = myShape.CanvasItems.Item(ref index);
                     CommonUtil.WriteCompressionMsg("\r\n\t" + tempShape.Name);
                     if (ShapeFunctions.IsPicture(tempShape) && myWRDParser.SetNormalShapePath(tempShape))
                     {
@@ -1196,7 +1194,7 @@ namespace JaltaTia.WRDCompLibrary.Globals
 
         private static object ParseShape(object myShape, object myShapeColl)
         {
-            if (WRDCompInterface.AllowKillOFWord)
+            if (WRDCompInterface.AllowKillOfWord)
             {
                 // While shapes are processed, Word is dropped to idle priority, but only when
                 // killing Word is allowed.
