@@ -64,7 +64,7 @@ namespace JaltaTia.PPTCompLibrary
 		/// <summary>
 		/// Initial Size of Input Presentation
 		/// </summary>
-		private long lIntialSize;
+		private long lInitialSize;
 
 		/// <summary>
 		/// Stop Execution flag set by external classes
@@ -74,7 +74,7 @@ namespace JaltaTia.PPTCompLibrary
 		/// <summary>
 		/// Checksing if input == output
 		/// </summary>
-		private bool inputEqualsOuput;
+		private bool inputEqualsOutput;
 
 		/// <summary>
 		/// Hidden slides collection
@@ -178,7 +178,7 @@ namespace JaltaTia.PPTCompLibrary
 				#endregion Create Temp Folder
 				
 				// This is compared before the open call below rewrites strInputFileName.
-				inputEqualsOuput = strInputFileName.Equals(strOutputFileName);
+				inputEqualsOutput = strInputFileName.Equals(strOutputFileName);
 
                 CommonUtil.WriteCompressionMsg("\r\n\r\nCopy and Open");
 				// The file name is passed by ref and replaced with the path of the opened copy.
@@ -190,7 +190,7 @@ namespace JaltaTia.PPTCompLibrary
 				//Assign the values of setttings that would be used for compression i.e. CL, FT etc.
 				SetCompConfig(myConfig);
 				//Assign Presentation related members variables
-				lIntialSize = CommonUtil.GetFileSizeBytes(strInputFileName);
+				lInitialSize = CommonUtil.GetFileSizeBytes(strInputFileName);
 				intSlideCount = pptCurrentPres.Slides.Count;
 				strPresName = pptCurrentPres.Name;
 
@@ -848,11 +848,11 @@ namespace JaltaTia.PPTCompLibrary
 				File.SetLastWriteTime(strOutputFileName, DateTime.FromOADate(double.Parse(pptCurrentPres.Tags.Item("PointPackIT_CompDate"))));
 
 				//Compression Res Info
-				resArgs.OldFileLength = lIntialSize;
+				resArgs.OldFileLength = lInitialSize;
 				resArgs.NewFileLength = CommonUtil.GetFileSizeBytes(strOutputFileName);
 				// Reduction is a percentage of the starting size, and a negative value means the
 				// file grew.
-				resArgs.Reduction = CommonUtil.GetCompressionRatio(lIntialSize,resArgs.NewFileLength);
+				resArgs.Reduction = CommonUtil.GetCompressionRatio(lInitialSize,resArgs.NewFileLength);
 			
 				// A result up to 2.5 points below zero is still kept. Only growth beyond that is
 				// replaced by the input file.
