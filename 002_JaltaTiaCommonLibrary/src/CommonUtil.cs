@@ -631,7 +631,7 @@ namespace JaltaTia.CommonLibrary
         /// <param name="pWindow">Owner window</param>
         /// <param name="strAppName">Caption of the message box</param>
         /// <returns>false if the user chose not to continue</returns>
-        public static bool CE_RCheckContinueCompression(Form pWindow, string strAppName)
+        public static bool WRDCheckContinueCompression(Form pWindow, string strAppName)
         {
             Process[] aryProcesses = Process.GetProcessesByName("winword");
 
