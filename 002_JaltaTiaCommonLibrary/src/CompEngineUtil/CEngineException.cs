@@ -342,16 +342,16 @@ namespace JaltaTia.CommonLibrary.CompEngineUtil
 		/// errors always go to the known log. Known Recoverable errors go there only when
 		/// compression debugging is on. Any other level is not logged.
 		/// </summary>
-		private void	LogIfRequired(CEngineException myCE_RExp)
+		private void	LogIfRequired(CEngineException ceExp)
 		{
 			if (ExceptionType == ExceptionType.Unknown)
 			{
-				CommonUtil.LogError(myCE_RExp, strErrorLogDir, strUnknownErrorLogPath);
+				CommonUtil.LogError(ceExp, strErrorLogDir, strUnknownErrorLogPath);
 			}
 			// Known errors : Are they Fatal or Debugging on
 			else if(this.ExceptionLevel == ExceptionLevel.Fatal || (this.ExceptionLevel == ExceptionLevel.Recoverable && CommonUtil.PerformCompressionDebugging))
 			{
-				CommonUtil.LogError(myCE_RExp, strErrorLogDir, strKnownErrorLogPath);
+				CommonUtil.LogError(ceExp, strErrorLogDir, strKnownErrorLogPath);
 			}
 		}
 		/// <summary>
