@@ -381,11 +381,9 @@ namespace JaltaTia.CommonLibrary
         /// <returns></returns>
         public static string GetApplicationPath()
         {
-            string strPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath) + Path.DirectorySeparatorChar;
-
             // The returned folder ends with a separator. Callers rely on this when they append
             // "Log\\" or "userconfig.xml" directly.
-            return strPath;
+            return Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath) + Path.DirectorySeparatorChar;
         }
 
         public static string GetFolderFromFilePath(string strFilePath)
@@ -1564,13 +1562,12 @@ namespace JaltaTia.CommonLibrary
                 myHttpWebRequest.Method = "POST";
                 myHttpWebRequest.ContentType = "application/x-www-form-urlencoded";
                 myHttpWebRequest.ContentLength = byte1.Length;
-                System.Net.HttpWebRequest request = myHttpWebRequest;
 
                 // Hands the request off asynchronously. The state is nested as [body bytes,
                 // [request, finishedDelegate, state]], and each callback below unpacks that
                 // layout. Exceptions thrown before this point are only logged, and
                 // finishedDelegate is not called for them.
-                request.BeginGetRequestStream(new AsyncCallback(OnGetRequestStreamCallback), new object[] { byte1, new object[] { request, finishedDelegate, state } });
+                myHttpWebRequest.BeginGetRequestStream(new AsyncCallback(OnGetRequestStreamCallback), new object[] { byte1, new object[] { myHttpWebRequest, finishedDelegate, state } });
 
             }
             catch (Exception ex)
@@ -1814,7 +1811,7 @@ namespace JaltaTia.CommonLibrary
         {
             object[] CArgs ={ strIndex, false, objType, strValue };
 
-            object retVal = pptCustomProps.GetType().InvokeMember("Add",
+            pptCustomProps.GetType().InvokeMember("Add",
                                                    BindingFlags.InvokeMethod,
                                                    null, pptCustomProps, CArgs);
         }
@@ -1861,9 +1858,8 @@ namespace JaltaTia.CommonLibrary
             {
                 // Any failure returns null, so a missing member and a property whose value is null
                 // look the same to the caller.
-                object retVal = objToInvokeMemberOf.GetType().InvokeMember(strMemberName, BindingFlags.GetProperty,
+                return objToInvokeMemberOf.GetType().InvokeMember(strMemberName, BindingFlags.GetProperty,
                    null, objToInvokeMemberOf, null);
-                return retVal;
             }
             catch
             {
@@ -1873,10 +1869,8 @@ namespace JaltaTia.CommonLibrary
 
         public static object InvokeMethodOnObject(object objToInvokeMethodOf, string strMethodName)
         {
-            object retVal = objToInvokeMethodOf.GetType().InvokeMember(strMethodName, BindingFlags.InvokeMethod,
+            return objToInvokeMethodOf.GetType().InvokeMember(strMethodName, BindingFlags.InvokeMethod,
                null, objToInvokeMethodOf, null);
-
-            return retVal;
         }
 
         /// <summary>
