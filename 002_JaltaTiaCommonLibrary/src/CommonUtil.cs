@@ -2046,8 +2046,8 @@ namespace JaltaTia.CommonLibrary
 
         public static bool CheckOutlookIsInstalled(int version)
         {
-            Type Type = GetTypeFromProgID("Outlook.Application." + version);
-            return (Type != null);
+            Type typeOutlook = GetTypeFromProgID("Outlook.Application." + version);
+            return (typeOutlook != null);
            
         }
 
