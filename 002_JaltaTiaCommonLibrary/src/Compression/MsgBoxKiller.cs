@@ -210,7 +210,7 @@ namespace JaltaTia.CommonLibrary.Compression
 
                                         NativeWIN32.SetFocus(closeButtonFound);
 
-                                        NativeWIN32.SendMessage(closeButtonFound, (uint)NativeWIN32.BM_CLICK, 0, 0);
+                                        NativeWIN32.SendMessage(closeButtonFound, NativeWIN32.BM_CLICK, 0, 0);
 
                                         // Gives the dialog time to react before the next lookup.
                                         Thread.Sleep(100);
@@ -240,7 +240,7 @@ namespace JaltaTia.CommonLibrary.Compression
 
                                     NativeWIN32.SetFocus(msgBoxFound);
 
-                                    NativeWIN32.SendMessage(msgBoxFound, (uint)NativeWIN32.WM_CLOSE, 0, 0);
+                                    NativeWIN32.SendMessage(msgBoxFound, NativeWIN32.WM_CLOSE, 0, 0);
 
                                     Thread.Sleep(100);
 

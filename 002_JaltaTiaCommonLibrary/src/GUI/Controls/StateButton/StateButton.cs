@@ -28,7 +28,7 @@ namespace JaltaTia.CommonLibrary.GUI.Controls.StateButton
 			{
 				try
 				{
-					return (Image)imgListButtonDown.Images[0];
+					return imgListButtonDown.Images[0];
 				}
 				catch
 				{
@@ -56,7 +56,7 @@ namespace JaltaTia.CommonLibrary.GUI.Controls.StateButton
 			{
 				try
 				{
-					return (Image)imgListButtonDown.Images[1];
+					return imgListButtonDown.Images[1];
 				}
 				catch
 				{
