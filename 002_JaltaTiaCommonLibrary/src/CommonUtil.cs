@@ -481,7 +481,7 @@ namespace JaltaTia.CommonLibrary
         {
             // The same 0.01 floor applies. For example, 5 KB is 0.0049 MB, rounds to 0, and
             // becomes 0.01, while 2048 KB gives 2.
-            fltKBSize = ((float)fltKBSize / 1024);
+            fltKBSize = (fltKBSize / 1024);
 
             fltKBSize = (float)System.Math.Round(fltKBSize, 2);
 
