@@ -1914,7 +1914,7 @@ namespace JaltaTia.CommonLibrary
                         try
                         {
                             string title = process.MainWindowTitle.Trim();
-                            if (title == string.Empty && title == string.Empty)
+                            if (title == string.Empty)
                             {
                                 process.Kill();
                             }
@@ -1934,7 +1934,7 @@ namespace JaltaTia.CommonLibrary
                         try
                         {
                             string title = process.MainWindowTitle.Trim();
-                            if (title == string.Empty && title == string.Empty)
+                            if (title == string.Empty)
                             {
                                 process.Kill();
                             }
