@@ -1396,7 +1396,7 @@ namespace JaltaTia.CommonLibrary
                 {
                     //Save Errors Using the innner exception, as these are the ones that have the detailed information about the error.
 
-                    string exceptioName = Exp.GetType().Name;
+                    string exceptionName = Exp.GetType().Name;
                     string exceptionMessage = Exp.Message;
                     string exceptionStackTrace = "";
                     string strErrorCode = "";
@@ -1404,7 +1404,7 @@ namespace JaltaTia.CommonLibrary
                     {
                         // When there is an inner exception, its type name replaces the outer one
                         // in the header, and its stack trace is written before the outer one.
-                        exceptioName = Exp.InnerException.GetType().Name;
+                        exceptionName = Exp.InnerException.GetType().Name;
                         exceptionStackTrace += Exp.InnerException.StackTrace + "\r\n";
                         exceptionMessage += "\r\nError : " + Exp.InnerException.Message;
                     }
@@ -1422,7 +1422,7 @@ namespace JaltaTia.CommonLibrary
                     string strExpText = strDetails + exceptionMessage;
 
                     fileWriter.WriteLine("----------------------------------------------------");
-                    fileWriter.WriteLine(strTimeStamp + strErrorCode + " - " + exceptioName);
+                    fileWriter.WriteLine(strTimeStamp + strErrorCode + " - " + exceptionName);
                     fileWriter.WriteLine(strExpText);
                     fileWriter.WriteLine("-----------------------");
                     fileWriter.WriteLine(exceptionStackTrace);
