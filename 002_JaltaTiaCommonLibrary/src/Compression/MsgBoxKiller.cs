@@ -277,12 +277,12 @@ namespace JaltaTia.CommonLibrary.Compression
             aryCaptions = new StringCollection();
             strCloseButtonName = "";
 
-            // The lists must exist before this call fills them. Calling SetMessageBoxAtributes
+            // The lists must exist before this call fills them. Calling SetMessageBoxAttributes
             // again appends to them rather than replacing them.
-            SetMessageBoxAtributes(myMsgBoxType);
+            SetMessageBoxAttributes(myMsgBoxType);
         }
 
-        public void SetMessageBoxAtributes(MsgBoxType myMsgBoxType)
+        public void SetMessageBoxAttributes(MsgBoxType myMsgBoxType)
         {
             // A type not listed here leaves both lists empty, so that dialog is never matched.
             switch (myMsgBoxType)
