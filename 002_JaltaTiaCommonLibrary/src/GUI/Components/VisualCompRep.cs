@@ -151,7 +151,7 @@ namespace JaltaTia.CommonLibrary.GUI.Components
 			this.Location = new System.Drawing.Point(10, 18);
 			this.Name = "VisualCompRep";
 			this.Size = new System.Drawing.Size(290, 64);
-			this.Paint += new System.Windows.Forms.PaintEventHandler(this.UserControl1_Paint);
+			this.Paint += new System.Windows.Forms.PaintEventHandler(this.VisualCompRep_Paint);
 			this.ResumeLayout(false);
 
 		}
@@ -243,7 +243,7 @@ namespace JaltaTia.CommonLibrary.GUI.Components
 			}
 		}
 
-		private void UserControl1_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
+		private void VisualCompRep_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
 			e.Graphics.DrawRectangle (BlackPen, FixedBar);									// Draw the white bar rectangle.
 			e.Graphics.FillRectangle (GradientBrush, dynamicBarSizeFill);					// Fill size bar with gradient color.
