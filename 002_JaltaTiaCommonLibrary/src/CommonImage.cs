@@ -80,9 +80,9 @@ namespace JaltaTia.CommonLibrary
             fsPic.Close();
             // The memory stream is left open, because GDI+ needs the stream to stay usable for as
             // long as the image is alive.
-            MemoryStream ms2 = new MemoryStream(data);
+            MemoryStream ms = new MemoryStream(data);
 
-            return Image.FromStream(ms2);
+            return Image.FromStream(ms);
         }
 
         /// <summary>
