@@ -381,11 +381,9 @@ namespace JaltaTia.CommonLibrary
         /// <returns></returns>
         public static string GetApplicationPath()
         {
-            string strPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath) + Path.DirectorySeparatorChar;
-
             // The returned folder ends with a separator. Callers rely on this when they append
             // "Log\\" or "userconfig.xml" directly.
-            return strPath;
+            return Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath) + Path.DirectorySeparatorChar;
         }
 
         public static string GetFolderFromFilePath(string strFilePath)
@@ -483,7 +481,7 @@ namespace JaltaTia.CommonLibrary
         {
             // The same 0.01 floor applies. For example, 5 KB is 0.0049 MB, rounds to 0, and
             // becomes 0.01, while 2048 KB gives 2.
-            fltKBSize = ((float)fltKBSize / 1024);
+            fltKBSize = (fltKBSize / 1024);
 
             fltKBSize = (float)System.Math.Round(fltKBSize, 2);
 
@@ -631,7 +629,7 @@ namespace JaltaTia.CommonLibrary
         /// <param name="pWindow">Owner window</param>
         /// <param name="strAppName">Caption of the message box</param>
         /// <returns>false if the user chose not to continue</returns>
-        public static bool CE_RCheckContinueCompression(Form pWindow, string strAppName)
+        public static bool WRDCheckContinueCompression(Form pWindow, string strAppName)
         {
             Process[] aryProcesses = Process.GetProcessesByName("winword");
 
@@ -1398,7 +1396,7 @@ namespace JaltaTia.CommonLibrary
                 {
                     //Save Errors Using the innner exception, as these are the ones that have the detailed information about the error.
 
-                    string exceptioName = Exp.GetType().Name;
+                    string exceptionName = Exp.GetType().Name;
                     string exceptionMessage = Exp.Message;
                     string exceptionStackTrace = "";
                     string strErrorCode = "";
@@ -1406,7 +1404,7 @@ namespace JaltaTia.CommonLibrary
                     {
                         // When there is an inner exception, its type name replaces the outer one
                         // in the header, and its stack trace is written before the outer one.
-                        exceptioName = Exp.InnerException.GetType().Name;
+                        exceptionName = Exp.InnerException.GetType().Name;
                         exceptionStackTrace += Exp.InnerException.StackTrace + "\r\n";
                         exceptionMessage += "\r\nError : " + Exp.InnerException.Message;
                     }
@@ -1424,7 +1422,7 @@ namespace JaltaTia.CommonLibrary
                     string strExpText = strDetails + exceptionMessage;
 
                     fileWriter.WriteLine("----------------------------------------------------");
-                    fileWriter.WriteLine(strTimeStamp + strErrorCode + " - " + exceptioName);
+                    fileWriter.WriteLine(strTimeStamp + strErrorCode + " - " + exceptionName);
                     fileWriter.WriteLine(strExpText);
                     fileWriter.WriteLine("-----------------------");
                     fileWriter.WriteLine(exceptionStackTrace);
@@ -1814,7 +1812,7 @@ namespace JaltaTia.CommonLibrary
         {
             object[] CArgs ={ strIndex, false, objType, strValue };
 
-            object retVal = pptCustomProps.GetType().InvokeMember("Add",
+            pptCustomProps.GetType().InvokeMember("Add",
                                                    BindingFlags.InvokeMethod,
                                                    null, pptCustomProps, CArgs);
         }
@@ -1861,9 +1859,8 @@ namespace JaltaTia.CommonLibrary
             {
                 // Any failure returns null, so a missing member and a property whose value is null
                 // look the same to the caller.
-                object retVal = objToInvokeMemberOf.GetType().InvokeMember(strMemberName, BindingFlags.GetProperty,
+                return objToInvokeMemberOf.GetType().InvokeMember(strMemberName, BindingFlags.GetProperty,
                    null, objToInvokeMemberOf, null);
-                return retVal;
             }
             catch
             {
@@ -1873,10 +1870,8 @@ namespace JaltaTia.CommonLibrary
 
         public static object InvokeMethodOnObject(object objToInvokeMethodOf, string strMethodName)
         {
-            object retVal = objToInvokeMethodOf.GetType().InvokeMember(strMethodName, BindingFlags.InvokeMethod,
+            return objToInvokeMethodOf.GetType().InvokeMember(strMethodName, BindingFlags.InvokeMethod,
                null, objToInvokeMethodOf, null);
-
-            return retVal;
         }
 
         /// <summary>
@@ -1920,7 +1915,7 @@ namespace JaltaTia.CommonLibrary
                         try
                         {
                             string title = process.MainWindowTitle.Trim();
-                            if (title == string.Empty && title == string.Empty)
+                            if (title == string.Empty)
                             {
                                 process.Kill();
                             }
@@ -1940,7 +1935,7 @@ namespace JaltaTia.CommonLibrary
                         try
                         {
                             string title = process.MainWindowTitle.Trim();
-                            if (title == string.Empty && title == string.Empty)
+                            if (title == string.Empty)
                             {
                                 process.Kill();
                             }
@@ -2052,8 +2047,8 @@ namespace JaltaTia.CommonLibrary
 
         public static bool CheckOutlookIsInstalled(int version)
         {
-            Type Type = GetTypeFromProgID("Outlook.Application." + version);
-            return (Type != null);
+            Type typeOutlook = GetTypeFromProgID("Outlook.Application." + version);
+            return (typeOutlook != null);
            
         }
 
