@@ -25,7 +25,7 @@ namespace JaltaTia.CommonLibrary
 	/// </summary>
 	public class CompConfig
 	{
-		public int CompressionQuailty;
+		public int CompressionQuality;
 		public CompLevel CompressionLevel;
 		public bool IsTrialVersion;
 		public string InputFolderPath;

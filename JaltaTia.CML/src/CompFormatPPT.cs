@@ -78,7 +78,7 @@ namespace JaltaTia.CML
 			}
 
 			myCompConfig = new CompConfig();
-			myCompConfig.CompressionQuailty = GetCompQuality(enCompQuality);
+			myCompConfig.CompressionQuality = GetCompQuality(enCompQuality);
 			myCompConfig.CompressionLevel   = MapToPPTLibraryCompEnum(enCompQuality);
 			myCompConfig.IsTrialVersion		= false;
 

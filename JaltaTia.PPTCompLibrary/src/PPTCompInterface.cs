@@ -260,7 +260,7 @@ namespace JaltaTia.PPTCompLibrary
 				SlideCounted(pptCurrentPres.Slides.Count);
 
                 CommonUtil.WriteCompressionMsg("\r\nChecking Compression History");
-				if(ContinueCompression(pptCurrentPres, CompressionConfig.CompressionQuailty, LibraryVersion)) // checks the compression level if greater than the function backs off 
+				if(ContinueCompression(pptCurrentPres, CompressionConfig.CompressionQuality, LibraryVersion)) // checks the compression level if greater than the function backs off 
 				{
 					//Getting Hidden Slide Information
 					try
@@ -379,7 +379,7 @@ namespace JaltaTia.PPTCompLibrary
 					//Getting Teh hidden slide information and restoring it for the final presentation
 					PPTUtilFunctions.SetHiddenSlides(pptCurrentPres.Slides, blHiddenSlides);
 
-					SetCompLevel(pptCurrentPres, CompressionConfig.CompressionQuailty, LibraryVersion);
+					SetCompLevel(pptCurrentPres, CompressionConfig.CompressionQuality, LibraryVersion);
 				}
 				else
 				{
@@ -911,7 +911,7 @@ namespace JaltaTia.PPTCompLibrary
 		{
 
 			//Assigning values to CompConfig
-			CompressionConfig.CompressionQuailty = myConfig.CompressionQuailty;
+			CompressionConfig.CompressionQuality = myConfig.CompressionQuality;
 			CompressionConfig.IsTrialVersion = myConfig.IsTrialVersion;
 			CompressionConfig.CompressionLevel = myConfig.CompressionLevel;
 		}

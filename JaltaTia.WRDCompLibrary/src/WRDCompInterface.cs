@@ -260,7 +260,7 @@ namespace JaltaTia.WRDCompLibrary
 
                 CommonUtil.WriteCompressionMsg("\r\nChecking Compression History");
                 if (ContinueCompression(wrdCurrentDoc,
-                                        CompressionConfig.CompressionQuailty,
+                                        CompressionConfig.CompressionQuality,
                                         WRDCompInterface.WRDLibraryVersion))
                 {
                     resArgs.IsAlreadyCompressed = false;
@@ -401,7 +401,7 @@ namespace JaltaTia.WRDCompLibrary
 
                     // Level and version are recorded only after a real compression; the date is
                     // written on both paths below.
-                    SetCompLevel(wrdCurrentDoc, CompressionConfig.CompressionQuailty, WRDLibraryVersion);
+                    SetCompLevel(wrdCurrentDoc, CompressionConfig.CompressionQuality, WRDLibraryVersion);
                 }
                 else
                 {
@@ -1125,7 +1125,7 @@ namespace JaltaTia.WRDCompLibrary
 
         private void SetCompConfig(CompConfig myConfig)
         {
-            CompressionConfig.CompressionQuailty = myConfig.CompressionQuailty;
+            CompressionConfig.CompressionQuality = myConfig.CompressionQuality;
             CompressionConfig.IsTrialVersion = myConfig.IsTrialVersion;
             CompressionConfig.CompressionLevel = myConfig.CompressionLevel;
         }

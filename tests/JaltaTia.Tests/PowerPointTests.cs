@@ -33,7 +33,7 @@ namespace JaltaTia.Tests
 		/// <summary>Compresses as the CML does, in a "PPTCompLib" temp folder named the Windows way.</summary>
 		static PPTCompLibraryResultArgs Compress(string dir, string input, string output)
 		{
-			CompConfig config = new CompConfig { CompressionQuailty = 60, CompressionLevel = CompLevel.C_Normal, IsTrialVersion = false };
+			CompConfig config = new CompConfig { CompressionQuality = 60, CompressionLevel = CompLevel.C_Normal, IsTrialVersion = false };
 			return new PPTCompManager(config, false, dir + "\\PPTCompLib", false).CompressPresentation(input, output);
 		}
 

@@ -24,7 +24,7 @@ namespace JaltaTia.Tests
 		/// <summary>Runs the library as 001's CompFormatWRD does: a temp folder under the caller's.</summary>
 		static WRDCompLibraryResultArgs Compress(string dir, string input, string output)
 		{
-			CompConfig config = new CompConfig { CompressionQuailty = 60, CompressionLevel = CompLevel.C_Normal };
+			CompConfig config = new CompConfig { CompressionQuality = 60, CompressionLevel = CompLevel.C_Normal };
 			WRDCompManager manager = new WRDCompManager(config, false, dir + "\\WRDCompLib", false);
 			return manager.CompressDocument(input, output);
 		}

@@ -13,7 +13,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
         private static string strInputPresentation;
         private static string strOutputPresentation;
         private static float  oSize;
-        private static int cQuailty;
+        private static int cQuality;
         private static CompLevel cLevel;
         private static string strTempFolder;
         private static string strOutputHTMLFolder;
@@ -60,10 +60,10 @@ namespace JaltaTia.PPTCompLibrary.Compression
             set { oSize = value; }
         }
 
-        internal static int CompressionQuailty
+        internal static int CompressionQuality
         {
-            get { return cQuailty; }
-            set { cQuailty = value; }
+            get { return cQuality; }
+            set { cQuality = value; }
         }
 
         internal static CompLevel CompressionLevel

@@ -80,7 +80,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
                 CompressionConfig.ImageCount++;
                 // The tag is written on the returned shape, which may be a new shape. Writing it
                 // on aShape would be lost, since that shape may have been deleted.
-                SetTagCompressionLevel(newShape, CompressionConfig.CompressionQuailty);
+                SetTagCompressionLevel(newShape, CompressionConfig.CompressionQuality);
 
                 return newShape;
             }
@@ -103,7 +103,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
                 {
                     Helpers.CommonUtil.WriteCompressionMsg("\r\nBackground");
                     JaltaTia.ICL.ProcessArgs procArgs = new JaltaTia.ICL.ProcessArgs();
-                    procArgs.CompressionQuality = CompressionConfig.CompressionQuailty;
+                    procArgs.CompressionQuality = CompressionConfig.CompressionQuality;
                     procArgs.ImageFormat = JaltaTia.ICL.ImageFormatEnum.Jpeg;
                     procArgs.IsLossless = false;
                     // Alpha and extra frames are dropped for backgrounds, unlike pictures, because
@@ -138,7 +138,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
                     }
                     // The level tag and image counter are updated even when the original was kept,
                     // so this background is skipped next time at the same quality.
-                    SetTagCompressionLevel(slideBack, CompressionConfig.CompressionQuailty);
+                    SetTagCompressionLevel(slideBack, CompressionConfig.CompressionQuality);
                     CompressionConfig.ImageCount++;
                     
                 }
@@ -181,7 +181,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
 
                 //Building new Output object
                 JaltaTia.ICL.ProcessArgs procArgs = new JaltaTia.ICL.ProcessArgs();
-                procArgs.CompressionQuality = CompressionConfig.CompressionQuailty;
+                procArgs.CompressionQuality = CompressionConfig.CompressionQuality;
                 procArgs.ImageFormat = JaltaTia.ICL.ImageFormatEnum.Jpeg;
                 procArgs.IsLossless = false;
                 procArgs.PreserveAlphaChannel = true;
@@ -1620,7 +1620,7 @@ namespace JaltaTia.PPTCompLibrary.Compression
             // at the same or higher quality does nothing.
             if (currentLevelShape != -1)
             {
-               if(currentLevelShape <= CompressionConfig.CompressionQuailty)
+               if(currentLevelShape <= CompressionConfig.CompressionQuality)
                 {
                     Helpers.CommonUtil.WriteCompressionMsg("\tNo Compression needed");
                     return false;

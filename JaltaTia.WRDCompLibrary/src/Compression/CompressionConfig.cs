@@ -29,7 +29,7 @@
           static string strOutputDocument;
 
           static float oSize;
-          static int cQuailty;
+          static int cQuality;
           static CompLevel cLevel;
           static string strTempFolder;
           static string strOutputHTMLFolder;
@@ -91,10 +91,10 @@
              set { CompressionConfig.oSize = value; }
           }
 
-          internal static int CompressionQuailty
+          internal static int CompressionQuality
           {
-             get { return CompressionConfig.cQuailty; }
-             set { CompressionConfig.cQuailty = value; }
+             get { return CompressionConfig.cQuality; }
+             set { CompressionConfig.cQuality = value; }
           }
 
           internal static CompLevel CompressionLevel

@@ -121,7 +121,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
 
                     // create settings
                     ProcessArgs p = new ProcessArgs();
-                    p.CompressionQuality = CompressionConfig.CompressionQuailty;
+                    p.CompressionQuality = CompressionConfig.CompressionQuality;
                     p.ImageFormat = ImageFormatEnum.Jpeg;
                     p.IsLossless = false;
                     p.PreserveAlphaChannel = false;
@@ -192,7 +192,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
                 outFileName = CommonUtil.BuildOutString(CompressionConfig.TempFolder, ImageType.JPEG, CompressionConfig.ImageCount);
                 // create settings
                 p = new ProcessArgs();
-                p.CompressionQuality = CompressionConfig.CompressionQuailty;
+                p.CompressionQuality = CompressionConfig.CompressionQuality;
                 p.ImageFormat = ImageFormatEnum.Jpeg;
                 p.IsLossless = false;
                 p.PreserveAlphaChannel = true;
@@ -2390,7 +2390,7 @@ namespace JaltaTia.WRDCompLibrary.Compression
         /// </summary>
         private static bool IsCurrentCompLevelAllowed(int currentLevelShape, CompLevel cLevelCycle)
         {
-            if (currentLevelShape != -1 && currentLevelShape <= CompressionConfig.CompressionQuailty)
+            if (currentLevelShape != -1 && currentLevelShape <= CompressionConfig.CompressionQuality)
             {
                 CommonUtil.WriteCompressionMsg("\tNo Compression needed");
                 return false;
